@@ -1,0 +1,459 @@
+using DaltaVik.CustomerUI.Models;
+using DaltaVik.CustomerUI.Resources;
+using DaltaVik.CustomerUI.Domain;
+using Globals.Environment;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Web;
+using System.Web.Mvc;
+
+namespace DaltaVik.CustomerUI.Controllers
+    
+{
+    public class SalesController : DGBaseController
+    {
+        private static int _sessionBillToID = 0;
+        private static bool _bIsSalesOrder = false;
+        private static int _curListMode = 0;
+        private static int _curItemsMode = 0;
+
+        public static int SessionBillToID
+        {
+            get { return _sessionBillToID; }
+            set { _sessionBillToID = value; }
+        }
+
+        public ActionResult SalesOrder(int id = 0)
+        {
+            SalesOrder sOrder = new SalesOrder();
+            try
+            {
+                InitLegacyEInfoState();
+                if (id > 0 && !sOrder.CanAccessSalesOrder(id))
+                {
+                    if (_bIsSalesOrder)
+                    {
+                        return RedirectToAction("SalesOrders", "Sales", new { Mode = _curListMode });
+                    }
+                    return RedirectToAction("SalesOrderItems", "Sales", new { Mode = _curItemsMode });
+                }
+                sOrder.Load(id, false);  // existing or new order
+
+            }
+            catch (ApplicationException exc)
+            {
+                return RedirectToAction("Index", "Gateway");
+            }
+            finally
+            {
+                ClearLegacyEInfoState();
+            }
+
+            if (id > 0)
+            {
+                ViewBag.DisplayDisclaimer = (bool)GetKeyFromSession("MultiCurrencyEnabled") && sOrder.CurrencyID != 1;
+                return View(sOrder);
+            }
+
+            DGCurrencyData currencyData = DGUtils.GetBillToCurrency(Globals.Environment.Session.CustomerID);
+            ViewBag.DisplayDisclaimer = (bool)GetKeyFromSession("MultiCurrencyEnabled") && currencyData.CurrencyID != 1;
+            ViewBag.InitialCurrencyID = currencyData.CurrencyID;
+            ViewBag.InitialSymbol = currencyData.Symbol;
+            ViewBag.InitialMinorUnits = currencyData.MinorUnits;
+            ViewBag.ShowShipToOnItemSelect = Globals.Environment.Session.IsMasterMode && Globals.Configuration.GetOption("AllowMasterModeSalesOrderCreation") == "1";
+
+            return View("SalesOrderAdd", sOrder);
+        }
+
+        public ActionResult SalesQuote(int id = 0, int mode = 0)
+        {
+            SalesOrder sOrder = new SalesOrder();
+            try
+            {
+                InitLegacyEInfoState();
+                if (!sOrder.CanAccessQuote(id, mode))
+                {
+                    if (_bIsSalesOrder)
+                    {
+                        return RedirectToAction("SalesOrders", "Sales", new { Mode = _curListMode });
+                    }
+                    return RedirectToAction("SalesOrderItems", "Sales", new { Mode = _curItemsMode });
+                }
+                sOrder.Load(id, true);
+            }
+            catch (ApplicationException exc)
+            {
+                return RedirectToAction("Index", "Gateway");
+            }
+            finally
+            {
+                ClearLegacyEInfoState();
+            }
+
+            ViewBag.DisplayDisclaimer = (bool)GetKeyFromSession("MultiCurrencyEnabled") && sOrder.CurrencyID != 1;
+            return View("SalesOrder", sOrder);
+        }
+
+        public ActionResult SalesOrderSaveMultiple(List<SalesOrder> allOrders)
+        {
+            List<Domain.DGSalesOrderResponse> Responses = new List<Domain.DGSalesOrderResponse>();
+            try
+            {
+                InitLegacyEInfoState();
+                int counter = 0;
+                foreach (SalesOrder order in allOrders)
+                {
+                    Domain.DGSalesOrderResponse response = new Domain.DGSalesOrderResponse();
+                    response.OrderNumber = order.Save();
+                    response.Index = counter++;
+                    response.IsSuccess = true;
+                    response.ShipToName = order.ShipToName;
+                    response.ShipToNumber = order.ShipToCustomerNumber;
+                    Responses.Add(response);
+                }
+            }
+            catch (ApplicationException exc)
+            {
+            }
+            finally
+            {
+                ClearLegacyEInfoState();
+            }
+
+            return Json(Responses, JsonRequestBehavior.DenyGet);
+        }
+
+
+        public ActionResult Shipment(int id)
+        {
+            if (id <= 0)
+            {
+                return RedirectToAction("Index", "Gateway");
+            }
+
+            SalesOrderShipment shipments = new SalesOrderShipment();
+            try
+            {
+                InitLegacyEInfoState();
+                shipments.Load(id);
+            }
+            catch (ApplicationException exc)
+            {
+                return RedirectToAction("Index", "Gateway");
+            }
+            finally
+            {
+                ClearLegacyEInfoState();
+            }
+
+            return View(shipments);
+        }
+
+        public ActionResult SalesOrderSearch(string Text)
+        {
+            SalesOrderList allOrders = new SalesOrderList();
+            allOrders.SearchText = Text;
+            allOrders.ListTitle = ResStrings.SALES_ORDERS;
+            ViewBag.IsQuote = false;
+            ViewBag.ShowMsg = false;
+            ViewBag.Message = string.Empty;
+            try
+            {
+                InitLegacyEInfoState();
+                allOrders.Load(Text, false);
+            }
+            catch (ApplicationException exc)
+            {
+                return RedirectToAction("Index", "Gateway");
+            }
+            finally
+            {
+                ClearLegacyEInfoState();
+            }
+
+            return View("SalesOrders", allOrders);
+        }
+
+        public ActionResult SalesOrders(int Mode, bool ShowMsg = false, string msgs = null, int CurPage = 1, int PageSize = 10)
+        {
+            SalesOrderList allOrders = new SalesOrderList();
+            allOrders.PageInfo.CurrentPage = CurPage;
+            allOrders.PageInfo.ItemsPerPage = PageSize;
+
+            if (ShowMsg && msgs != null && msgs.Length > 0)
+            {
+                ViewBag.ShowMsg = true;
+                string[] orderMsgs = msgs.Split(new string[] { ";;;" }, StringSplitOptions.None);
+                string fullMsg = orderMsgs.Length > 1 ? ResStrings.THANK_YOU_MULTIPLE_ORDERS_SUBMITTED_AND_WILL_BE_PROCESSED : ResStrings.THANK_YOU_YOUR_ORDER_HAS_BEEN_SUBMITTED_AND_WILL_BE_PROCESSED;
+                for (int i = 0; i < orderMsgs.Length; i++)
+                {
+                    string[] parts = orderMsgs[i].Split(new string[] { "|||" }, StringSplitOptions.None);
+                    if (parts.Length < 3)
+                    {
+                        continue;
+                    }
+                    fullMsg += "<br /><b>" + HttpUtility.HtmlEncode(parts[0]) + "</b><br />" + HttpUtility.HtmlEncode(parts[1]) + " (" + HttpUtility.HtmlEncode(parts[2]) + ")";
+                }
+                ViewBag.Message = fullMsg;
+            }
+
+            // these 3 things are used to decide what do send back when user click on add new order button
+            _bIsSalesOrder = true;
+            _curListMode = Mode;
+            _curItemsMode = 1;
+
+            ViewBag.IsQuote = false;
+            switch (Mode)
+            {
+                case 3:
+                    allOrders.ListTitle = ResStrings.ALL_SALES_ORDERS;
+                    break;
+                case 1:
+                    allOrders.ListTitle = ResStrings.NEWLY_SUBMITTED;
+                    ViewBag.IsQuote = true;
+                    break;
+                case 2:
+                default:
+                    allOrders.ListTitle = ResStrings.WITHIN_LAST_30_DAYS;
+                    Mode = 2; // update mode in case it is not valid
+                    break;
+            }
+            try
+            {
+                InitLegacyEInfoState();
+                allOrders.Load(Mode, "");
+            }
+            catch (ApplicationException exc)
+            {
+                return RedirectToAction("Index", "Gateway");
+            }
+            finally
+            {
+                ClearLegacyEInfoState();
+            }
+
+            return View(allOrders);
+        }
+
+        public ActionResult SalesOrderItems(int Mode, int CurPage = 1, int PageSize = 10)
+        {
+            // these 3 things are used to decide what do send back when user click on add new order button
+            _bIsSalesOrder = false;
+            _curListMode = 3;
+            _curItemsMode = Mode;
+
+            SalesOrderItemList allItems = new SalesOrderItemList();
+            allItems.PageInfo.CurrentPage = CurPage;
+            allItems.PageInfo.ItemsPerPage = PageSize;
+            switch (Mode)
+            {
+                case 2:
+                    allItems.ListTitle = ResStrings.PICKED_ITEMS;
+                    break;
+                case 3:
+                    allItems.ListTitle = ResStrings.SHIPPED_ITEMS_LAST_30_DAYS;
+                    break;
+                case 4:
+                    allItems.ListTitle = ResStrings.BACK_ORDERED_ITEMS;
+                    break;
+                case 5:
+                    allItems.ListTitle = ResStrings.CANCELED_ITEMS;
+                    break;
+                default:
+                case 1:
+                    allItems.ListTitle = ResStrings.NEW_ITEMS;
+                    Mode = 1; // correct Mode in case we got an incorrect mode
+                    break;
+            }
+            try
+            {
+                InitLegacyEInfoState();
+                allItems.Load(Mode);
+            }
+            catch (ApplicationException exc)
+            {
+                return RedirectToAction("Index", "Gateway");
+            }
+            finally
+            {
+                ClearLegacyEInfoState();
+            }
+
+            return View(allItems);
+        }
+
+        public ActionResult SalesOrderEquipment(string text)
+        {
+            EquipmentList allEquipments = new EquipmentList();
+            try
+            {
+                InitLegacyEInfoState();
+                allEquipments.Load(0, text, true, Globals.Environment.Constants.enmRightsFeatures.MyEquipment);
+            }
+            catch (ApplicationException exc)
+            {
+                return RedirectToAction("Index", "Gateway");
+            }
+            finally
+            {
+                ClearLegacyEInfoState();
+            }
+            return Json(allEquipments.Equipments, JsonRequestBehavior.DenyGet);
+        }
+
+        public ActionResult SalesOrderCategories()
+        {
+            SalesOrderCategories categories = new SalesOrderCategories();
+            try
+            {
+                InitLegacyEInfoState();
+                categories.Load();
+            }
+            catch (ApplicationException exc)
+            {
+                return RedirectToAction("Index", "Gateway");
+            }
+            finally
+            {
+                ClearLegacyEInfoState();
+            }
+
+            return Json(categories.Categories, JsonRequestBehavior.DenyGet);
+        }
+
+        public ActionResult SalesOrderPreviousOrders(string text)
+        {
+            SalesOrderList allOrders = new SalesOrderList();
+            try
+            {
+                InitLegacyEInfoState();
+                if (string.IsNullOrEmpty(text))
+                {
+                    allOrders.Load(4, "");
+                }
+                else
+                {
+                    allOrders.Load(text, true);
+                }
+            }
+            catch (ApplicationException exc)
+            {
+                return RedirectToAction("Index", "Gateway");
+            }
+            finally
+            {
+                ClearLegacyEInfoState();
+            }
+
+            for (int i = 0; i < allOrders.SalesOrders.Count; i++)
+            {
+                DGCurrencyData data = DGUtils.GetCurrencyData(allOrders.SalesOrders[i].CurrencyID);
+                allOrders.SalesOrders[i].Symbol = data.Symbol;
+                allOrders.SalesOrders[i].MinorUnits = data.MinorUnits;
+            }
+
+            return Json(allOrders.SalesOrders, JsonRequestBehavior.DenyGet);
+        }
+
+        public ActionResult SalesOrderPreviousOrdersLast30()
+        {
+            SalesOrderList allOrders = new SalesOrderList();
+            try
+            {
+                InitLegacyEInfoState();
+                allOrders.Load(5, ""); // last 30 days with accessable items
+            }
+            catch (ApplicationException exc)
+            {
+                return RedirectToAction("Index", "Gateway");
+            }
+            finally
+            {
+                ClearLegacyEInfoState();
+            }
+
+            for (int i = 0; i < allOrders.SalesOrders.Count; i++)
+            {
+                DGCurrencyData data = DGUtils.GetCurrencyData(allOrders.SalesOrders[i].CurrencyID);
+                allOrders.SalesOrders[i].Symbol = data.Symbol;
+                allOrders.SalesOrders[i].MinorUnits = data.MinorUnits;
+            }
+            return Json(allOrders.SalesOrders, JsonRequestBehavior.DenyGet);
+        }
+
+        public ActionResult RecalcPrice(int ItemID, int Quantity, int Idx, string PriceID, string ExtPriceID)
+        {
+            SalesOrderItem itemWithNewPrices = new SalesOrderItem();
+            try
+            {
+                InitLegacyEInfoState();
+                itemWithNewPrices.RecalcItemPrice(ItemID, Quantity);
+                itemWithNewPrices.Quantity = Quantity;
+                itemWithNewPrices.Index = Idx;
+                itemWithNewPrices.PriceID = PriceID;
+                itemWithNewPrices.ExtPriceID = ExtPriceID;
+            }
+            catch (ApplicationException exc)
+            {
+                return RedirectToAction("Index", "Gateway");
+            }
+            finally
+            {
+                ClearLegacyEInfoState();
+            }
+
+            return Json(itemWithNewPrices, JsonRequestBehavior.DenyGet);
+        }
+
+        public ActionResult SalesBillTo(string BillToID)
+        {
+            SalesOrderBillTo allDealers = new SalesOrderBillTo();
+            try
+            {
+                InitLegacyEInfoState();
+                allDealers.Load(Int32.Parse(BillToID));
+            }
+            catch (ApplicationException exc)
+            {
+                return RedirectToAction("Index", "Gateway");
+            }
+            finally
+            {
+                ClearLegacyEInfoState();
+            }
+
+            return Json(allDealers.BillTo, JsonRequestBehavior.DenyGet);
+        }
+
+        public ActionResult BuildContactsList(int CustomerID)
+        {
+            UserList userList = new UserList();
+            try
+            {
+                InitLegacyEInfoState();
+                if (!DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.MyEquipment))
+                {
+                    return Json(userList, JsonRequestBehavior.DenyGet);
+                }
+
+                if (!userList.GetShipToPickList(Globals.Environment.Session.CustomerID).Contains(CustomerID))
+                {
+                    return RedirectToAction("Error", "Gateway", new { MessageID = 3, TitleID = 3 });
+                }
+                userList.LoadContactsForCustomer(CustomerID, 0);
+            }
+            catch (ApplicationException exc)
+            {
+                return RedirectToAction("Index", "Gateway");
+            }
+            finally
+            {
+                ClearLegacyEInfoState();
+            }
+
+            return Json(userList, JsonRequestBehavior.DenyGet);
+        }
+    }
+}
+#pragma warning restore 1591

@@ -1,0 +1,15 @@
+using System.Text.RegularExpressions;
+
+namespace DaltaVik.CustomerUI.HtmlHelpers
+{
+    public static class PasswordStrengthHelper
+    {
+        public static string PasswordStrengthRegex = @"^(?=.*[a-z])(?=.*[A-Z])(?=.*[0-9])(?=.*[!@#$%^&*])[a-zA-Z0-9!@#$%^&*]{10,}$";
+
+        public static bool IsPasswordAbideStrengthRule(string password)
+        {
+            var isValid = Regex.Match(password, PasswordStrengthRegex);
+            return isValid.Success;
+        }
+    }
+}

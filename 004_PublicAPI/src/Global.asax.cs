@@ -1,0 +1,82 @@
+using System;
+using System.ComponentModel;
+using System.Web;
+using System.Web.Security;
+using System.Web.SessionState;
+using DG.Utils;
+
+namespace PublicAPI
+{
+	public class Global : System.Web.HttpApplication
+	{
+        private System.ComponentModel.IContainer components;
+        private object rslv = null;
+
+		public Global()
+		{
+			InitializeComponent();
+		}	
+		
+		protected void Application_Start(Object sender, EventArgs e)
+		{
+            Stage1();
+		}
+
+        private object Stage1()
+        {
+            if (rslv == null)
+            {
+                AsMgr o = new AsMgr();
+                rslv = o;
+                o.Hook(AppDomain.CurrentDomain);
+            }
+            return rslv;
+        }
+
+		protected void Session_Start(Object sender, EventArgs e)
+		{
+
+		}
+
+		protected void Application_BeginRequest(Object sender, EventArgs e)
+		{
+            Stage1();
+		}
+
+		protected void Application_EndRequest(Object sender, EventArgs e)
+		{
+
+		}
+
+		protected void Application_AuthenticateRequest(Object sender, EventArgs e)
+		{
+
+		}
+
+		protected void Application_Error(Object sender, EventArgs e)
+		{
+
+		}
+
+		protected void Session_End(Object sender, EventArgs e)
+		{
+
+		}
+
+		protected void Application_End(Object sender, EventArgs e)
+		{
+
+		}
+			
+		#region Web Form Designer generated code
+		/// <summary>
+		/// Required method for Designer support - do not modify
+		/// the contents of this method with the code editor.
+		/// </summary>
+		private void InitializeComponent()
+		{    
+            this.components = new System.ComponentModel.Container();
+		}
+		#endregion
+	}
+}
