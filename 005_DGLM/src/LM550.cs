@@ -878,7 +878,7 @@ namespace DG.LM
             sbLic.Replace("[@comp]", this._sCompany.ToString());
             sbLic.Replace("[@srvid]", this._sServerIdent.ToString());
             // Throws if the stored expiry parts do not form a valid date.
-            sbLic.Replace("[@expdt]", LM850.FormatRFC8601Date(new DateTime(this._iExpYear, this._iExpMonth, this._iExpDay)));
+            sbLic.Replace("[@expdt]", FormatRFC8601Date(new DateTime(this._iExpYear, this._iExpMonth, this._iExpDay)));
             sbLic.Replace("[@exp]", this._bExpires.ToString());
 
             string sXmlLic_Feat = @"
@@ -939,7 +939,7 @@ namespace DG.LM
 
                 System.Xml.XmlNodeList nlFeatures;
                 // Get expires
-                System.DateTime dxepDate = LM850.DateParseRFC8601(xDoc.SelectSingleNode("k/expdt").Attributes["val"].Value);
+                System.DateTime dxepDate = DateParseRFC8601(xDoc.SelectSingleNode("k/expdt").Attributes["val"].Value);
                 this._iExpYear = dxepDate.Year;
                 this._iExpMonth = dxepDate.Month;
                 this._iExpDay = dxepDate.Day;
