@@ -91,6 +91,20 @@ start_smtp() {
 
 fresh_db() { stop_all; rm -rf "$RUN/mysql"; }
 
+# A web program (its web root holds web.config and bin/) under fastcgi-mono-server4, behind
+# nginx on 127.0.0.1:$WEB_PORT with the repo's nginx.conf filled in.
+host_web() { # webroot
+  mkdir -p "$RUN/nginx"
+  sed -e "s#@WEB_PORT@#$WEB_PORT#g; s#@FCGI_PORT@#$FCGI_PORT#g; s#@WEBROOT@#$1#g; s#@RUN@#$RUN#g" \
+    "$ROOT/nginx.conf" >"$RUN/nginx.conf"
+  fastcgi-mono-server4 /applications=/:"$1"/ /socket=tcp:127.0.0.1:"$FCGI_PORT" >"$RUN/fastcgi.log" 2>&1 &
+  PIDS+=($!)
+  wait_port "$FCGI_PORT" fastcgi-mono-server4
+  nginx -e "$RUN/nginx-error.log" -c "$RUN/nginx.conf" -p "$RUN/nginx" &
+  PIDS+=($!)
+  wait_port "$WEB_PORT" nginx
+}
+
 cmd="${1:-}"
 case "$cmd" in
   test)
@@ -101,6 +115,14 @@ case "$cmd" in
     start_db; start_tds; start_smtp
     dotnet test "$ROOT/tests/Enterprise.Tests/Enterprise.Tests.csproj" --no-build -nologo "${@:2}"
     ;;
+  api)
+    need_packages
+    dotnet build "$ROOT/004_PublicAPI/PublicAPI.csproj" -nologo -v q
+    trap stop_all EXIT INT TERM
+    start_db; start_tds
+    host_web "$ROOT/004_PublicAPI"
+    echo "Public API: http://127.0.0.1:$WEB_PORT/App_AdaptiONAPIService.asmx (Ctrl-C stops)"
+    wait ;;
   db)
     need_packages
     trap stop_all EXIT INT TERM

@@ -4,6 +4,7 @@ using System.Web;
 using System.Web.Services;
 using DG.LM;
 using WSObjects;
+using WSTypes = WSObjects.WSTypes;
 using System.Reflection;
 
 namespace PublicAPI

@@ -29,6 +29,8 @@ namespace DG.LM
         DG_REMOTETECH = 0x00000008,
         [Description("Digital Barcode")]
         DG_BARCODE = 0x00000010,
+        // The public API (the barcode/scanning product) names it so.
+        EnputaPRO = DG_BARCODE,
         [Description("Digital Quote Manager")]
         DG_SALESQMGR = 0x00000020,
         [Description("Partner Integration Portal (PIP)")]

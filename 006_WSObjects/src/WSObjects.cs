@@ -2,9 +2,6 @@ using System;
 using System.Security.Cryptography;
 using Microsoft.Win32;
 using WSObjects.WSTypes;
-using coshDBUTLW;
-using coshEABLW;
-using coshUTL;
 
 namespace WSObjects
 {

@@ -1,5 +1,4 @@
 using System;
-using DG = DataGateway;
 using System.Data;
 using System.Data.Common;
 

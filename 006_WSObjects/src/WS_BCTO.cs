@@ -1,5 +1,4 @@
 using DG.DB;
-using DG.SN;
 using WSObjects.WSTypes;
 
 namespace WSObjects

@@ -5,13 +5,10 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Text;
-using DG.Preferences;
 using DG.Common;
 using DG.DB;
 using DG.DB.Utils;
-using DG.Utils.ErrorLog;
 using DG.Utils.Net.DGServer;
-using DG.Utils.Net.Volatile;
 using System.Resources;
 using DG.Utils.Threading;
 
@@ -1100,6 +1097,7 @@ namespace WSObjects
             rInsert = 2, // create
             rUpdate = 4, // edit
             rDelete = 8, // kill
+            View = rSelect, Edit = rUpdate, // the names the web methods use
         }
 
         /// <summary>

@@ -1,0 +1,1 @@
+<%@ Application Inherits="PublicAPI.Global" Language="C#" %>
