@@ -83,7 +83,7 @@ start_tds() {
 
 start_smtp() {
   mkdir -p "$RUN/mail"
-  (cd "$RUN/mail" && python3 -m aiosmtpd -n -l "127.0.0.1:$SMTP_PORT" -c aiosmtpd.handlers.Mailbox "$RUN/mail/box") \
+  (cd "$RUN/mail" && /usr/bin/python3 -m aiosmtpd -n -l "127.0.0.1:$SMTP_PORT" -c aiosmtpd.handlers.Mailbox "$RUN/mail/box") \
     >"$RUN/smtp.log" 2>&1 &
   PIDS+=($!)
   wait_port "$SMTP_PORT" "SMTP receiver"
@@ -99,6 +99,7 @@ case "$cmd" in
     fresh_db
     trap stop_all EXIT
     start_db; start_tds; start_smtp
+    for f in "$ROOT"/tests/Enterprise.Tests/db/*.sql; do [ -e "$f" ] && sql "$COMPANY_DB" <"$f"; done
     dotnet test "$ROOT/tests/Enterprise.Tests/Enterprise.Tests.csproj" --no-build -nologo "${@:2}"
     ;;
   db)

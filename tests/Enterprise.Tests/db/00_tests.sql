@@ -1,0 +1,12 @@
+-- Test fixtures loaded into the company database by ./run.sh test (after db/).
+CREATE TABLE DbTestRows (ID INT PRIMARY KEY, Name VARCHAR(50));
+
+-- Shaped like the program's paged lists: rows, a summary, and an output count.
+DELIMITER //
+CREATE PROCEDURE DbTest_List(IN Prefix VARCHAR(10), OUT TotalCount INT)
+BEGIN
+    SELECT ID, Name FROM DbTestRows WHERE Name LIKE CONCAT(Prefix, '%') ORDER BY ID;
+    SELECT CAST(COUNT(*) AS INT) AS Total FROM DbTestRows;
+    SELECT COUNT(*) INTO TotalCount FROM DbTestRows WHERE Name LIKE CONCAT(Prefix, '%');
+END //
+DELIMITER ;
