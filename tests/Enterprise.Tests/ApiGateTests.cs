@@ -23,7 +23,7 @@ namespace Enterprise.Tests
             WS_Utils.CloseConnection();
         }
 
-        private static AuthInfo Auth(string sUser, string sPassword, string sVersion = "8.1.0")
+        private static AuthInfo Auth(string sUser, string sPassword, string sVersion = "8.1.0.0")
         {
             return new AuthInfo { User = sUser, Password = sPassword, CompanyID = "DGCompany", Version = sVersion };
         }
@@ -43,7 +43,7 @@ namespace Enterprise.Tests
         public void ServerStatusShowsTheDatabaseTimeAndTestWSAddsOne()
         {
             DGAPIService svc = new DGAPIService();
-            Assert.Contains("SQL Server connection established.  Current database time is " + DateTime.Now.Year, svc.getServerStatus());
+            Assert.Contains("SQL Server connection established.  Current database time is " + DateTime.Today.ToString("d") + " ", svc.getServerStatus());
             Assert.Equal("42", svc.testWS(41));
         }
 
@@ -67,7 +67,7 @@ namespace Enterprise.Tests
             AddUser("api5002", "secret");
             Assert.Contains("Some values are missing", Refusal(() => WS_Utils.Authorize(Auth("api5002", ""), Features.EnputaPRO)));
             Assert.Equal("This version of DBC, 8.2.0, is not compatible with eautomate database version 8.1.0.",
-                Refusal(() => WS_Utils.Authorize(Auth("api5002", "secret", "8.2.0"), Features.EnputaPRO)));
+                Refusal(() => WS_Utils.Authorize(Auth("api5002", "secret", "8.2.0.0"), Features.EnputaPRO)));
             Assert.Equal("Not authorized.  Incorrect user or password.", Refusal(() => WS_Utils.Authorize(Auth("api5002", "Secret"), Features.EnputaPRO)));
             Assert.Equal("Not authorized.  Incorrect user or password.", Refusal(() => WS_Utils.Authorize(Auth("api5099", "secret"), Features.EnputaPRO)));
         }
