@@ -4,17 +4,11 @@ using System.Web;
 
 using DG;
 using DG.DB;
-using DG.Resources;
-using DG.Security.Data;
 using DG.Utils;
 
 using Globals;
-using Globals.Configuration;
+using static Globals.Configuration;
 
-using LocalCache;
-
-using coLib.SharedObjects;
-using coWeb;
 
 namespace einfo
 {

@@ -7,9 +7,7 @@ using DG.DB;
 using DG.Exceptions;
 
 using Globals;
-using Globals.Configuration;
-using Globals.Data.Search;
-using LocalCache;
+using static Globals.Configuration;
 
 namespace einfo
 {

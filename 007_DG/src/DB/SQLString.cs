@@ -33,6 +33,13 @@ namespace DG.DB
             _sql.Length = 0;
         }
 
+        /// <summary>
+        /// Values go into the text as they are added, so there are none kept to reset.
+        /// </summary>
+        public void ResetParams()
+        {
+        }
+
         public string getSQLString()
         {
             return _sql.ToString();
