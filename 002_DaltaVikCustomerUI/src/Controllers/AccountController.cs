@@ -8,7 +8,7 @@
 	using DG.CCP; 
 	using DG.CCP.W; 
 	using Globals; 
-	using Globals.Configuration; 
+	using static Globals.Configuration; 
 	using Environment = Globals.Environment; 
 	using DaltaVik.CustomerUI.Resources; 
 	using DaltaVik.CustomerUI.Domain; 

@@ -1,7 +1,7 @@
 using DaltaVik.CustomerUI.Models;
 using DaltaVik.CustomerUI.Resources;
 using DaltaVik.CustomerUI.Domain;
-using Globals.Environment;
+using static Globals.Environment;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -5,21 +5,15 @@ using DaltaVik.CustomerUI.Models;
 using DaltaVik.CustomerUI.Resources;
 using DG.EA.BL;
 using DG.Exceptions;
-using Globals.Environment;
-using Globals.Environment.Constants;
+using Environment = Globals.Environment;
+using static Globals.Environment.Constants;
 using System;
 using System.Collections;
 using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.Security;
-using CommUtilsLib;
 using einfo;
-using DaltaVik.CustomerUI.HtmlHelpers.GoogleAuthenticator;
-using DaltaVik.CustomerUI.HtmlHelpers.ReCaptcha;
-using Newtonsoft.Json;
-using DaltaVik.CustomerUI.Loggers;
-using DaltaVik.CustomerUI.Interfaces;
 using DG.DB.Utils;
 
 namespace DaltaVik.CustomerUI.Controllers
