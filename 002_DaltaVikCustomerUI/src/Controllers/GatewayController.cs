@@ -184,10 +184,10 @@ namespace DaltaVik.CustomerUI.Controllers
                         }
                         return RedirectToAction("UserProfile", "UserManagement", new
                         {
-                            ContactID = int.Parse(einfo.DBSession.Get("ContactID")),
+                            id = int.Parse(einfo.DBSession.Get("ContactID")),
                             IsPasswordExpired = loginResult == einfo.Contact.LoginResult.PasswordExpired,
-                            pwd = model.Password,
-                            accesslevel = accesslevel
+                            password = model.Password,
+                            InboxComp = accesslevel
                         });
                     default:
                         ModelState.AddModelError("", ResErrors.USERNAME_PASSWORD_INCORRECT_MSG);
