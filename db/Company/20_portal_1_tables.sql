@@ -164,27 +164,6 @@ CREATE TABLE SCEquipmentMoveOrders (
     Status CHAR(1) NOT NULL DEFAULT 'O'
 );
 
--- Sales orders; Status N newly submitted, O open, C closed. Lines: Status N new, P picked,
--- S shipped (on ShipDate), B back-ordered, X canceled.
-CREATE TABLE SOSalesOrders (
-    SOID INT NOT NULL PRIMARY KEY,
-    SONumber VARCHAR(32) NOT NULL,
-    CustomerID INT NOT NULL,
-    OrderType VARCHAR(16) NULL,
-    SODate DATETIME NOT NULL,
-    Status CHAR(1) NOT NULL DEFAULT 'N',
-    KEY IX_SOSalesOrders_Customer (CustomerID)
-);
-CREATE TABLE SOSalesOrderDetails (
-    SODetailID INT NOT NULL PRIMARY KEY,
-    SOID INT NOT NULL,
-    ItemID INT NULL,
-    Quantity DECIMAL(19,4) NOT NULL DEFAULT 0,
-    Status CHAR(1) NOT NULL DEFAULT 'N',
-    ShipDate DATETIME NULL,
-    KEY IX_SOSalesOrderDetails_SO (SOID)
-);
-
 -- Service calls; Status P pending, S scheduled, D dispatched, H on hold, C/CMP/OKB cleared,
 -- I invoiced, X canceled.
 CREATE TABLE SCServiceCalls (

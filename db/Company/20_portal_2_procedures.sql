@@ -134,22 +134,25 @@ BEGIN
     SELECT vTotal AS Total, vOnContract AS OnContract, vOffContract AS OffContract;
 END //
 
--- Dashboard: the sales orders card; OrderTypes (comma separated) limits the order types when
--- given.
+-- Dashboard: the sales orders card, over the orders of 31_so.sql (StatusID 2 and 3 closed): lines
+-- still to ship (New, or Picked once scanned), shipped on orders of the last 30 days, back-ordered
+-- and canceled; open orders, orders of the last 30 days and all orders. SOOrders has no order type
+-- yet, so OrderTypes is not applied.
 CREATE PROCEDURE Web_CustomerOrderSummary(IN CustomerID INT, IN OrderTypes VARCHAR(255), IN IsMasterMode TINYINT(1))
 BEGIN
     DECLARE vNew, vPicked, vShipped, vBackordered, vCanceled, vNewOrders, vOrdersLast30, vOrdersHistory INT;
     DROP TEMPORARY TABLE IF EXISTS tmpOrders;
-    CREATE TEMPORARY TABLE tmpOrders (SOID INT PRIMARY KEY, SODate DATETIME, Status CHAR(1));
+    CREATE TEMPORARY TABLE tmpOrders (SOID INT PRIMARY KEY, OrderDate DATETIME, IsOpen TINYINT(1));
     INSERT INTO tmpOrders
-    SELECT o.SOID, o.SODate, o.Status FROM SOSalesOrders o JOIN ARCustomers c ON c.CustomerID = o.CustomerID
-    WHERE (o.CustomerID = CustomerID OR (IsMasterMode = 1 AND c.MasterCustomerID = CustomerID))
-        AND (COALESCE(OrderTypes, '') = '' OR FIND_IN_SET(o.OrderType, REPLACE(OrderTypes, ' ', '')) > 0);
-    SELECT SUM(d.Status = 'N'), SUM(d.Status = 'P'), SUM(d.Status = 'S' AND d.ShipDate >= DATE_SUB(NOW(), INTERVAL 30 DAY)),
-        SUM(d.Status = 'B'), SUM(d.Status = 'X')
+    SELECT o.SOID, o.Date, o.StatusID NOT IN (2, 3) FROM SOOrders o JOIN ARCustomers c ON c.CustomerID = o.CustomerID
+    WHERE o.CustomerID = CustomerID OR (IsMasterMode = 1 AND c.MasterCustomerID = CustomerID);
+    SELECT SUM(t.IsOpen = 1 AND d.Quantity - d.Canceled - d.Shipped - d.BackOrdered > 0 AND q.SOID IS NULL),
+        SUM(t.IsOpen = 1 AND d.Quantity - d.Canceled - d.Shipped - d.BackOrdered > 0 AND q.SOID IS NOT NULL),
+        SUM(d.Shipped > 0 AND t.OrderDate >= DATE_SUB(NOW(), INTERVAL 30 DAY)), SUM(t.IsOpen = 1 AND d.BackOrdered > 0), SUM(d.Canceled > 0)
     INTO vNew, vPicked, vShipped, vBackordered, vCanceled
-    FROM tmpOrders t JOIN SOSalesOrderDetails d ON d.SOID = t.SOID;
-    SELECT SUM(t.Status = 'N'), SUM(t.SODate >= DATE_SUB(NOW(), INTERVAL 30 DAY)), COUNT(*)
+    FROM tmpOrders t JOIN SOOrderDetails d ON d.SOID = t.SOID
+        LEFT JOIN (SELECT DISTINCT s.SOID, s.ItemID FROM SOQOrderDetails s) q ON q.SOID = d.SOID AND q.ItemID = d.ItemID;
+    SELECT SUM(t.IsOpen), SUM(t.OrderDate >= DATE_SUB(NOW(), INTERVAL 30 DAY)), COUNT(*)
     INTO vNewOrders, vOrdersLast30, vOrdersHistory
     FROM tmpOrders t;
     DROP TEMPORARY TABLE tmpOrders;

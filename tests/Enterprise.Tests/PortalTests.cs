@@ -213,8 +213,8 @@ namespace Enterprise.Tests
             Contact.Login("c52810@portal.test", PWD);
             TestDb.Exec("INSERT INTO ARInvoices (InvoiceID, InvoiceNumber, CustomerID, InvoiceDate, Balance) VALUES (52801, 'I1', 52801, NOW(), 40), (52802, 'I2', 52801, '2020-01-01', 0)");
             TestDb.Exec("INSERT INTO SCEquipments (EquipmentID, EquipmentNumber, CustomerID, ContractID, IsMetered, NextMeterReadDate) VALUES (52801, 'E1', 52801, 1, 1, '2020-01-01'), (52802, 'E2', 52801, NULL, 0, NULL)");
-            TestDb.Exec("INSERT INTO SOSalesOrders (SOID, SONumber, CustomerID, SODate, Status) VALUES (52801, 'S1', 52801, NOW(), 'N')");
-            TestDb.Exec("INSERT INTO SOSalesOrderDetails (SODetailID, SOID, Status, ShipDate) VALUES (52801, 52801, 'N', NULL), (52802, 52801, 'S', NOW()), (52803, 52801, 'B', NULL)");
+            TestDb.Exec("INSERT INTO SOOrders (SOID, SONumber, CustomerID, Date) VALUES (52801, 'S1', 52801, NOW())");
+            TestDb.Exec("INSERT INTO SOOrderDetails (DetailID, SOID, ItemID, Quantity, Shipped, BackOrdered) VALUES (52801, 52801, 1, 2, 0, 0), (52802, 52801, 2, 1, 1, 0), (52803, 52801, 3, 2, 0, 2)");
             TestDb.Exec("INSERT INTO SCServiceCalls (CallID, CallNumber, CustomerID, Status, CallOpenDate) VALUES (52801, 'C1', 52801, 'P', NOW()), (52802, 'C2', 52801, 'H', NOW()), (52803, 'C3', 52801, 'I', NOW())");
             TestDb.Exec("INSERT INTO SCEquipmentMoveOrders (MoveOrderID, EquipmentID, CustomerID, RequestDate) VALUES (52801, 52801, 52801, NOW())");
             TestDb.Exec("INSERT INTO WebNotifications (NotificationID, CallID, Created) VALUES (52801, 52801, NOW())");
