@@ -1,4 +1,7 @@
+using System;
+using System.Configuration;
 using System.IO;
+using System.Reflection;
 using System.Web;
 using System.Web.SessionState;
 using DaltaVik.CustomerUI.Controllers;
@@ -17,6 +20,10 @@ namespace Enterprise.Tests
             SessionStateUtility.AddHttpSessionStateToContext(context, new HttpSessionStateContainer("test", new SessionStateItemCollection(),
                 new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
             System.Web.HttpContext.Current = context;
+            // Mono's System.Web sends configuration reads made under an HttpContext to the web
+            // configuration, which needs a hosted application; the tests read their App.config.
+            typeof(ConfigurationManager).GetMethod("ChangeConfigurationSystem", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null,
+                new[] { Activator.CreateInstance(typeof(ConfigurationManager).Assembly.GetType("System.Configuration.ClientConfigurationSystem"), true) });
             InitLegacyEInfoState();
         }
     }
