@@ -470,10 +470,12 @@ namespace DaltaVik.CustomerUI.Controllers
         public ActionResult Meters(EquipmentList list)
         {
             Boolean bPostedAll = true;  //If the meters are not post somewhere the list is returned
+            InitLegacyEInfoState();
             foreach(Equipment eq in list.Equipments)
             {
                 if (!eq.PostMeters()) bPostedAll = false;              
             }
+            ClearLegacyEInfoState();
 
             //We post metters one Equipment at a time, some are success, some are missing
             //redirect to "card 1" only when all were posted
@@ -575,6 +577,10 @@ namespace DaltaVik.CustomerUI.Controllers
             catch (ApplicationException aex)
             {
                 string strError = aex.Message;
+            }
+            finally
+            {
+                ClearLegacyEInfoState();
             }
 
             return Json(meterResponses, JsonRequestBehavior.AllowGet);
@@ -797,10 +803,6 @@ namespace DaltaVik.CustomerUI.Controllers
                 string strError = aex.Message;
                 oMResponse.IsSuccess = false;
                 return oMResponse;
-            }
-            finally
-            {
-                ClearLegacyEInfoState();
             }
             return oMResponse;
         }

@@ -34,6 +34,7 @@ namespace DaltaVik.CustomerUI.Models
         public const int OffContract = 2;
         public const int Search = 3;
         public const int MixItems = 4;
+        public const int MAIN = All, SEARCH = Search, MIX_SEARCH = MixItems;
     }
 
     public struct EquipmentMeterListMode
@@ -84,5 +85,12 @@ namespace DaltaVik.CustomerUI.Models
     {
         public const int All = 0;
         public const int Open = 1;
+    }
+
+    // The list modes under the names ServiceController gives them.
+    public static class Enums
+    {
+        public struct EquipmentListMode { public const int MAIN = Models.EquipmentListMode.All; }
+        public struct MoveListMode { public const int OPEN = EquipmentMoveOrderListMode.Open; }
     }
 }

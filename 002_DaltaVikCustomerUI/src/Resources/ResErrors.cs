@@ -29,6 +29,10 @@ namespace DaltaVik.CustomerUI.Resources
         public static string EMAIL_ADDRESS_IN_USE_WEB_ACCOUNT_NOT_VALID => _resourceManager.GetString("EMAIL_ADDRESS_IN_USE_WEB_ACCOUNT_NOT_VALID", Culture);
         public static string EMAIL_IN_USE_EXTRA_HINT => _resourceManager.GetString("EMAIL_IN_USE_EXTRA_HINT", Culture);
         public static string EQUIPMENT_PRIMARY_NOTE_ERROR_MSG => _resourceManager.GetString("EQUIPMENT_PRIMARY_NOTE_ERROR_MSG", Culture);
+        public static string METER_READING_BELOW_LAST_READING => _resourceManager.GetString("METER_READING_BELOW_LAST_READING", Culture);
+        public static string METER_READING_IS_MISSING => _resourceManager.GetString("METER_READING_IS_MISSING", Culture);
+        public static string METER_READING_OUTSIDE_SANITY_CHECK => _resourceManager.GetString("METER_READING_OUTSIDE_SANITY_CHECK", Culture);
+        public static string METER_READING_ROLLED_OVER => _resourceManager.GetString("METER_READING_ROLLED_OVER", Culture);
         public static string METERS_WERE_POSTED => _resourceManager.GetString("METERS_WERE_POSTED", Culture);
         public static string NO_METERS_WERE_POSTED => _resourceManager.GetString("NO_METERS_WERE_POSTED", Culture);
         public static string NO_RIGHTS_FOR_THIS_LOCATION => _resourceManager.GetString("NO_RIGHTS_FOR_THIS_LOCATION", Culture);
