@@ -113,15 +113,27 @@ BEGIN
 END //
 
 -- Dashboard: the meters card (Mode 1); metered equipment of the customer or, with MasterID, of
--- all the master's locations, and those due for a reading.
+-- all the master's locations, and those due for a reading. The meter pages: Mode 2 lists that
+-- equipment (vWebEquipment, 42_service.sql) by number or serial number, one row per meter read
+-- (not virtual), Mode 3 only the equipment due.
 CREATE PROCEDURE Web_GetMeterInfo(IN CustomerID INT, IN MasterID INT, IN Mode INT, IN SearchText VARCHAR(255))
 BEGIN
     DECLARE vDue, vAll INT;
+    DECLARE vLike VARCHAR(257) DEFAULT CONCAT('%', COALESCE(SearchText, ''), '%');
+    IF Mode = 1 THEN
     SELECT SUM(CASE WHEN e.NextMeterReadDate <= NOW() THEN 1 ELSE 0 END), COUNT(*) INTO vDue, vAll
     FROM SCEquipments e JOIN ARCustomers c ON c.CustomerID = e.CustomerID
     WHERE e.Active = 1 AND e.IsMetered = 1
         AND (e.CustomerID = CustomerID OR (COALESCE(MasterID, 0) > 0 AND c.MasterCustomerID = MasterID));
     SELECT COALESCE(vDue, 0) AS MetersDue, vAll AS MetersAll;
+    ELSE
+        SELECT v.*, m.MeterID, m.MeterType, m.LastDisplay, m.LastReadingDate
+        FROM vWebEquipment v JOIN MTMeters m ON m.EquipmentID = v.EquipmentID AND m.Active = 1 AND m.IsVirtual = 0
+        WHERE v.Active = 1 AND v.IsMetered = 1 AND (Mode = 2 OR v.NextMeterReadDate <= NOW())
+            AND (v.CustomerID = CustomerID OR (COALESCE(MasterID, 0) > 0 AND v.MasterCustomerID = MasterID))
+            AND (v.EquipmentNumber LIKE vLike OR v.SerialNumber LIKE vLike)
+        ORDER BY v.EquipmentNumber, v.EquipmentID, m.MeterID;
+    END IF;
 END //
 
 -- Dashboard: the equipment card.
