@@ -383,7 +383,7 @@ namespace DG.EA.BL
             Connection.ExecuteSQLString(q);
 
             q = new SQLString("UPDATE ICInventory SET Quantity = Quantity + [@Qty] WHERE ItemID = [@ItemID] AND WarehouseID = [@WarehouseID] ");
-            q.Append("AND ISNULL(BinID, 0) = [@BinID] AND SerialNumber = [@SerialNumber]");
+            q.Append("AND ISNULL(BinID, 0) = [@BinID] AND ISNULL(SerialNumber, '') = [@SerialNumber]");
             q.addInt("@Qty", b.Quantity);
             q.addInt("@ItemID", d.ItemID);
             q.addInt("@WarehouseID", b.WarehouseID);
@@ -391,7 +391,7 @@ namespace DG.EA.BL
             q.addString("@SerialNumber", d.SerialNumber);
             if (Connection.ExecuteSQLString(q) == 0)
             {
-                q = new SQLString("INSERT INTO ICInventory (ItemID, WarehouseID, BinID, SerialNumber, Quantity) VALUES ([@ItemID], [@WarehouseID], [@BinID], [@SerialNumber], [@Qty])");
+                q = new SQLString("INSERT INTO ICInventory (ItemID, WarehouseID, BinID, SerialNumber, Quantity) VALUES ([@ItemID], [@WarehouseID], [@BinID], NULLIF([@SerialNumber], ''), [@Qty])");
                 q.addInt("@ItemID", d.ItemID);
                 q.addInt("@WarehouseID", b.WarehouseID);
                 q.addID("@BinID", b.BinID);
