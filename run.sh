@@ -124,6 +124,14 @@ case "$cmd" in
     host_web "$ROOT/004_PublicAPI"
     echo "Public API: http://127.0.0.1:$WEB_PORT/App_AdaptiONAPIService.asmx (Ctrl-C stops)"
     wait ;;
+  portal)
+    need_packages
+    dotnet build "$ROOT/002_DaltaVikCustomerUI/DaltaVikCustomerUI.csproj" -nologo -v q
+    trap stop_all EXIT INT TERM
+    start_db; start_tds; start_smtp
+    host_web "$ROOT/002_DaltaVikCustomerUI"
+    echo "Customer portal: http://127.0.0.1:$WEB_PORT/Gateway/Login (Ctrl-C stops; e-mail lands in $RUN/mail/box)"
+    wait ;;
   db)
     need_packages
     trap stop_all EXIT INT TERM
