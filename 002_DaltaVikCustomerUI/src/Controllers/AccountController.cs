@@ -6,17 +6,11 @@
 	using DaltaVik.CustomerUI.Models; 
 	using DG.DB; 
 	using DG.CCP; 
-	using DG.CCP.W; 
 	using Globals; 
 	using static Globals.Configuration; 
 	using Environment = Globals.Environment; 
 	using DaltaVik.CustomerUI.Resources; 
 	using DaltaVik.CustomerUI.Domain; 
-	using gdrTH = Globals.Data.RecordTools.Helper; 
-	using gdrR = Globals.Data.RecordTools.Record; 
-	using gdrRL = Globals.Data.RecordTools.RecordList; 
-	using gdrFF = Globals.Data.RecordTools.FilterField; 
-	using gdrSF = Globals.Data.RecordTools.SortField; 
 
 	namespace DaltaVik.CustomerUI.Controllers
 	{ 

@@ -1,11 +1,7 @@
 using System;
 using System.Collections.Generic;
-using shDBIW;
 using DG.DB;
-using System.Web.Http;
 using System.Data;
-using shCOMM;
-using shCCPW;
 using DaltaVik.CustomerUI.HtmlHelpers;
 
 
@@ -18,7 +14,6 @@ using einfo;
 
 using DaltaVik.CustomerUI.Controllers;
 
-using o = Globals.Environment.DebugObject;
 
 
 

@@ -25,10 +25,14 @@ namespace DaltaVik.CustomerUI.Resources
         public static string BACK_ORDERED_ITEMS => _resourceManager.GetString("BACK_ORDERED_ITEMS", Culture);
         public static string CANCELED => _resourceManager.GetString("CANCELED", Culture);
         public static string CANCELED_ITEMS => _resourceManager.GetString("CANCELED_ITEMS", Culture);
+        public static string CASH => _resourceManager.GetString("CASH", Culture);
+        public static string CHECK => _resourceManager.GetString("CHECK", Culture);
         public static string CLEARED => _resourceManager.GetString("CLEARED", Culture);
         public static string COMPLETED => _resourceManager.GetString("COMPLETED", Culture);
+        public static string CREDIT_CARD => _resourceManager.GetString("CREDIT_CARD", Culture);
         public static string DECEMBER => _resourceManager.GetString("DECEMBER", Culture);
         public static string DISPATCHED => _resourceManager.GetString("DISPATCHED", Culture);
+        public static string EFT => _resourceManager.GetString("EFT", Culture);
         public static string EMAIL_ADDRESS_CANNOT_BE_EMPTY => _resourceManager.GetString("EMAIL_ADDRESS_CANNOT_BE_EMPTY", Culture);
         public static string EMAIL_ADDRESS_IS_ALREADY_BEING_USED => _resourceManager.GetString("EMAIL_ADDRESS_IS_ALREADY_BEING_USED", Culture);
         public static string EQUIPMENT_PRIMARY_NOTE_SAVE_MSG => _resourceManager.GetString("EQUIPMENT_PRIMARY_NOTE_SAVE_MSG", Culture);

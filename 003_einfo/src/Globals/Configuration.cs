@@ -76,6 +76,11 @@ namespace Globals
 
             public static int CCVaultProviderID => int.TryParse(GetOption("CCVaultProviderID"), out int iID) ? iID : 0;
             public static bool CCVaultProviderIsSet => CCVaultProviderID > 0;
+
+            /// <summary>
+            /// Whether the vault is the site's card vault.
+            /// </summary>
+            public static bool CCVaultProviderIsEnabled(int iVaultProviderID) => iVaultProviderID > 0 && iVaultProviderID == CCVaultProviderID;
             public static bool DoNotEnforceContactIdentity => GetOptionBool("DoNotEnforceContactIdentity");
 
             public static class Email

@@ -102,6 +102,11 @@ namespace Globals
         public static string dbDatabase => ConfigurationManager.AppSettings["DatabaseName"];
 
         /// <summary>
+        /// The company the portal serves: its database's name.
+        /// </summary>
+        public static string Company => dbDatabase;
+
+        /// <summary>
         /// Binds the environment to the page that serves this request.
         /// </summary>
         public static void Init(Page page)
