@@ -8,6 +8,7 @@ TDS_PORT="${TDS_PORT:-14330}"      # the SQL Server stand-in (stubs/SqlServer)
 WEB_PORT="${WEB_PORT:-8080}"       # nginx in front of the web program
 FCGI_PORT="${FCGI_PORT:-9000}"     # fastcgi-mono-server4
 SMTP_PORT="${SMTP_PORT:-2525}"     # local SMTP receiver
+VAULT_PORT="${VAULT_PORT:-8091}"   # the card vault stand-in (stubs/CardVault)
 export DB_PORT TDS_PORT SMTP_PORT
 export DG_DATABASESERVER="127.0.0.1,$TDS_PORT"
 mkdir -p "$RUN"
@@ -89,6 +90,19 @@ start_smtp() {
   wait_port "$SMTP_PORT" "SMTP receiver"
 }
 
+# The card vault and the document queue service stand-ins (stubs/CardVault, stubs/DocQueue).
+start_vault() {
+  /usr/bin/python3 "$ROOT/stubs/CardVault/cardvault.py" --port "$VAULT_PORT" >"$RUN/vault.log" 2>&1 &
+  PIDS+=($!)
+  wait_port "$VAULT_PORT" "card vault stand-in"
+}
+
+start_docqueue() {
+  /usr/bin/python3 "$ROOT/stubs/DocQueue/docqueue.py" --socket "$RUN/mysql.sock" --database "$COMPANY_DB" \
+    --smtp-port "$SMTP_PORT" >"$RUN/docqueue.log" 2>&1 &
+  PIDS+=($!)
+}
+
 fresh_db() { stop_all; rm -rf "$RUN/mysql"; }
 
 # A web program (its web root holds web.config and bin/) under fastcgi-mono-server4, behind
@@ -112,7 +126,7 @@ case "$cmd" in
     dotnet build "$ROOT/Enterprise.sln" -nologo -v q
     fresh_db
     trap stop_all EXIT
-    start_db; start_tds; start_smtp
+    start_db; start_tds; start_smtp; start_vault; start_docqueue
     for f in "$ROOT"/tests/Enterprise.Tests/db/*.sql; do [ -e "$f" ] && sql "$COMPANY_DB" <"$f"; done
     dotnet test "$ROOT/tests/Enterprise.Tests/Enterprise.Tests.csproj" --no-build -nologo "${@:2}"
     ;;

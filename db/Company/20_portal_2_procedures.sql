@@ -109,7 +109,8 @@ END //
 -- Whether the customer has an invoice with a balance that no payment is scheduled for.
 CREATE PROCEDURE Web_ARUnscheduledInvoiceExists(IN CustomerID INT, OUT `Exists` TINYINT(1))
 BEGIN
-    SET `Exists` = EXISTS (SELECT 1 FROM ARInvoices i WHERE i.CustomerID = CustomerID AND i.Balance > 0);
+    SET `Exists` = EXISTS (SELECT 1 FROM ARInvoices i WHERE i.CustomerID = CustomerID AND i.Balance > 0
+        AND NOT EXISTS (SELECT 1 FROM WebPaymentInvoices pi WHERE pi.InvoiceID = i.InvoiceID));
 END //
 
 -- Dashboard: the meters card (Mode 1); metered equipment of the customer or, with MasterID, of

@@ -60,7 +60,9 @@ namespace DG.CCP
             Add(sb, "zip", _oCard.Zip);
             Add(sb, "phone", _oCard.Phone);
             Add(sb, "return_url", sReturnUrl);
-            HttpContext.Current.Response.Redirect(sb.ToString(), false);
+            HttpResponse response = HttpContext.Current.Response;
+            response.StatusCode = 302;
+            response.RedirectLocation = sb.ToString();
         }
 
         /// <summary>
