@@ -142,7 +142,7 @@ case "$cmd" in
     need_packages
     dotnet build "$ROOT/002_DaltaVikCustomerUI/DaltaVikCustomerUI.csproj" -nologo -v q
     trap stop_all EXIT INT TERM
-    start_db; start_tds; start_smtp
+    start_db; start_tds; start_smtp; start_vault; start_docqueue
     host_web "$ROOT/002_DaltaVikCustomerUI"
     echo "Customer portal: http://127.0.0.1:$WEB_PORT/Gateway/Login (Ctrl-C stops; e-mail lands in $RUN/mail/box)"
     wait ;;
