@@ -11,6 +11,7 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.Security;
+using ServiceCallSearchMode = DaltaVik.CustomerUI.Models.ServiceCallListMode;
 
 namespace DaltaVik.CustomerUI.Controllers
 {

@@ -79,6 +79,7 @@ namespace DaltaVik.CustomerUI.Models
         public const int Cleared = 5;
         public const int Invoiced = 6;
         public const int History = 7;
+        public const int PENDING_CALLS = Pending, SCHEDULED_CALLS = Scheduled, DISPATCHED_CALLS = Dispatched, ON_HOLD_CALLS = OnHold, CLEARED_BILLED_CALLS = Cleared, INVOICED_CALLS = Invoiced, SHOW_ALL_CALLS = History;
     }
 
     public struct EquipmentMoveOrderListMode

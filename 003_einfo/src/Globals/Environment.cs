@@ -107,6 +107,15 @@ namespace Globals
         public static string Company => dbDatabase;
 
         /// <summary>
+        /// The service call the user last opened, kept in the ASP.NET session.
+        /// </summary>
+        public static int SCallID
+        {
+            get { return HttpContext.Current.Session["SCallID"] as int? ?? 0; }
+            set { HttpContext.Current.Session["SCallID"] = value; }
+        }
+
+        /// <summary>
         /// Binds the environment to the page that serves this request.
         /// </summary>
         public static void Init(Page page)
