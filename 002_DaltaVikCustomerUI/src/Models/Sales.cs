@@ -438,9 +438,9 @@ namespace DaltaVik.CustomerUI.Models
         public bool Load(int id)
         {
             // If the session still holds the same bill-to customer, return
-            if (Controllers.SalesController.SessionBillToID == id) return true;
+            if (Equals(System.Web.HttpContext.Current.Session["SessionBillToID"], id)) return true;
 
-            Controllers.SalesController.SessionBillToID = id;
+            System.Web.HttpContext.Current.Session["SessionBillToID"] = id;
             bool retVal = false;
             SQLString sql = new SQLString();
             sql.Append("EXEC einfo_Sales_GetCustomerBillingInfo [@CustomerID]");
