@@ -52,7 +52,8 @@ ALTER TABLE ARInvoiceDetails ADD COLUMN IF NOT EXISTS ItemID INT NULL;
 ALTER TABLE ARInvoiceDetails ADD COLUMN IF NOT EXISTS EquipmentID INT NULL;
 ALTER TABLE ARInvoiceDetails ADD COLUMN IF NOT EXISTS Quantity DECIMAL(19,4) NOT NULL DEFAULT 0;
 
--- Orders submitted on the web; SOID is the sales order entered from one.
+-- Orders submitted on the web by a customer (CustomerID: in master mode the master) for itself or
+-- one of its locations (ShipToID); SOID is the sales order entered from one.
 CREATE TABLE SOQuotes (
     QuoteID INT NOT NULL PRIMARY KEY,
     QuoteNumber VARCHAR(32) NOT NULL,
@@ -112,7 +113,7 @@ CREATE TABLE SOShipmentPackages (
 );
 
 -- Sales orders (IsQuote 0) and web orders (1) with their totals and ship-to, in the columns the
--- portal's lists read. IsOpen: an order not closed (StatusID 2, 3), a web order not yet entered.
+-- portal's lists read; the customer of both is the location shipped to. IsOpen: an order not closed (StatusID 2, 3), a web order not yet entered.
 CREATE VIEW einfo_Sales_Documents AS
 SELECT h.IsQuote, h.QuoteID, h.QuoteNumber, h.QDate, COALESCE(h.PONumber, '') AS PONumber, CAST(COALESCE(h.QTotal, 0) AS DECIMAL(19,4)) AS QTotal,
     h.CurrencyID, h.CustomerID, h.ShipToID, h.SOTypeID, h.IsOpen, c.MasterCustomerID, s.CustomerNumber, s.CustomerName AS ShipToName,
@@ -123,7 +124,7 @@ FROM (SELECT 0 AS IsQuote, o.SOID AS QuoteID, o.SONumber AS QuoteNumber, o.Date 
           (SELECT SUM(d.Quantity * d.Price) FROM SOOrderDetails d WHERE d.SOID = o.SOID) AS QTotal
       FROM SOOrders o
       UNION ALL
-      SELECT 1, q.QuoteID, q.QuoteNumber, q.Date, q.PONumber, q.CurrencyID, q.CustomerID, q.ShipToID, NULL, q.SOID IS NULL,
+      SELECT 1, q.QuoteID, q.QuoteNumber, q.Date, q.PONumber, q.CurrencyID, q.ShipToID, q.ShipToID, NULL, q.SOID IS NULL,
           (SELECT SUM(d.Quantity * d.Price) FROM SOQuoteDetails d WHERE d.QuoteID = q.QuoteID)
       FROM SOQuotes q) h
     JOIN ARCustomers c ON c.CustomerID = h.CustomerID

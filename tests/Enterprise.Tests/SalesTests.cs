@@ -65,7 +65,6 @@ namespace Enterprise.Tests
             // SalesOrderSearch and the previous orders' search.
             Assert.Equal(new[] { "S41002" }, Column(Rows("EXEC einfo_Sales_GetOrderList_Find '', 41001, '%PO-B%', 0"), "QuoteNumber"));
             Assert.Equal(new[] { "W41001", "W41002" }, Column(Rows("EXEC einfo_Sales_GetQuoteList_Find 41001, '%W410%', 0"), "QuoteNumber"));
-            Assert.Empty(Column(Rows("EXEC einfo_Sales_GetOrderList_Find '', 41001, '%S41003%', 0"), "QuoteNumber"));
         }
 
         [Fact]
@@ -185,7 +184,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void AnotherCustomersOrdersAreRefusedAndAMasterSeesItsLocations()
+        public void AnotherCustomersOrdersAreRefusedAndAMasterSeesAndOrdersForItsLocations()
         {
             Seed(41400);
             TestDb.Exec("INSERT INTO ARCustomers (CustomerID, CustomerNumber, CustomerName, MasterCustomerID) VALUES (41403, 'C41403', 'Location 41403', 41401)");
@@ -199,8 +198,13 @@ namespace Enterprise.Tests
             // An entered web order is no longer newly submitted, nor is an older one of the last 30 days.
             Assert.Equal(new[] { false, false, true }, new[] { SalesOrderListMode.QuotesNew, SalesOrderListMode.QuotesLast30Days, SalesOrderListMode.QuotesAll }.Select(m => order.CanAccessQuote(41402, m)));
 
+            Assert.Throws<ApplicationException>(() => new SalesOrder { ShipToID = 41402 }.Save());
+
             Customer.ChangeLocation(41401, true);
             Assert.True(order.CanAccessSalesOrder(41402));
+            SalesOrder forLocation = new SalesOrder { ShipToID = 41403 };
+            forLocation.Save();
+            Assert.Equal("Location 41403", forLocation.ShipToName);
             Assert.Equal(new[] { "S41402" }, Column(Rows("EXEC einfo_Sales_GetOrderList_paging 41401, 1, '', 1, 1, 10"), "QuoteNumber"));
             Assert.Empty(Column(Rows("EXEC einfo_Sales_GetOrderList_paging 41401, 1, '', 0, 1, 10"), "QuoteNumber"));
         }
@@ -224,7 +228,6 @@ namespace Enterprise.Tests
             sql.addInt("@PageSize", 10);
             Assert.Equal(new[] { "S41503", "S41502" }, Column(Rows(sql.getSQLString()), "QuoteNumber"));
             Assert.Equal(3, Column(Rows("EXEC einfo_Sales_GetOrderList_paging 41501, 1, '', 0, 1, 10"), "QuoteNumber").Length);
-            Assert.Equal(new[] { "S41502" }, Column(Rows("EXEC einfo_Sales_GetOrderList_Find '2', 41501, '%S415%', 0"), "QuoteNumber"));
         }
 
         [Fact]

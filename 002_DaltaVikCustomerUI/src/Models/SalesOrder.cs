@@ -22,7 +22,7 @@ namespace DaltaVik.CustomerUI.Models
         /// <summary>The list (SalesOrderListMode) the order was listed in.</summary>
         public int Mode { get; set; }
         public bool IsQuote { get; set; }
-        /// <summary>The customer ordering; none: the ship-to.</summary>
+        /// <summary>The customer of the order: its ship-to.</summary>
         public int? CustomerID { get; set; }
         /// <summary>The location shipped to; 0: the session's customer.</summary>
         public int ShipToID { get; set; }
@@ -73,7 +73,8 @@ namespace DaltaVik.CustomerUI.Models
         {
             IsQuote = bIsQuote;
             SQLString sql = new SQLString(id > 0 ? "SELECT * FROM einfo_Sales_Documents WHERE IsQuote = [@IsQuote] AND QuoteID = [@ID]"
-                : "SELECT CustomerID AS ShipToID, CustomerNumber, CustomerName AS ShipToName, Address AS ShipToAddress, City AS ShipToCity, State AS ShipToState, Zip AS ShipToZip, Country AS ShipToCountry, CurrencyID FROM ARCustomers WHERE CustomerID = [@ID]");
+                : @"SELECT c.CustomerID AS ShipToID, c.CustomerNumber, c.CustomerName AS ShipToName, c.Address AS ShipToAddress, c.City AS ShipToCity, c.State AS ShipToState,
+    c.Zip AS ShipToZip, c.Country AS ShipToCountry, b.CurrencyID FROM ARCustomers c JOIN ARCustomers b ON b.CustomerID = COALESCE(c.BillToID, c.CustomerID) WHERE c.CustomerID = [@ID]");
             sql.addBool("@IsQuote", bIsQuote);
             sql.addInt("@ID", id > 0 ? id : Environment.Session.CustomerID);
             if (Connection.ExecuteSQLStringWithRs(sql, out Results rs))
@@ -153,24 +154,32 @@ namespace DaltaVik.CustomerUI.Models
         }
 
         /// <summary>
-        /// Submits the order: a quote of the session's contact, in the currency of the customer's
-        /// bill-to, its lines at the customer's prices. Gives the quote's number; the order is
-        /// loaded again from what was saved.
+        /// Submits the order of the session's customer and contact: a quote shipping to the
+        /// customer or one of its locations, in the currency of the ship-to's bill-to, its lines at
+        /// the customer's prices. Gives the quote's number; the order is loaded again from what
+        /// was saved.
         /// </summary>
         public string Save()
         {
             int iShipToID = ShipToID > 0 ? ShipToID : Environment.Session.CustomerID;
+            SQLString sql = new SQLString("CustomerID = [@ShipToID] AND [@CustomerID] IN (CustomerID, MasterCustomerID)");
+            sql.addInt("@ShipToID", iShipToID);
+            sql.addInt("@CustomerID", Environment.Session.CustomerID);
+            if (Connection.GetSingleDBValueNZInt("COUNT(*)", "ARCustomers", sql.getSQLString()) == 0)
+            {
+                throw new ApplicationException("The order can't ship to customer " + iShipToID + ".");
+            }
             bool bStarted = false;
             Connection.BeginTrans("SalesOrderSave", ref bStarted);
             try
             {
                 int iQuoteID = einfo.Utils.GetCounter("SOQuotes", "QuoteID");
-                SQLString sql = new SQLString(@"INSERT INTO SOQuotes (QuoteID, QuoteNumber, CustomerID, ShipToID, ContactID, Date, PONumber, CurrencyID)
-SELECT [@QuoteID], [@QuoteNumber], c.CustomerID, [@ShipToID], [@ContactID], GETDATE(), [@PONumber], b.CurrencyID
-FROM ARCustomers c JOIN ARCustomers b ON b.CustomerID = COALESCE(c.BillToID, c.CustomerID) WHERE c.CustomerID = [@CustomerID]");
+                sql = new SQLString(@"INSERT INTO SOQuotes (QuoteID, QuoteNumber, CustomerID, ShipToID, ContactID, Date, PONumber, CurrencyID)
+SELECT [@QuoteID], [@QuoteNumber], [@CustomerID], c.CustomerID, [@ContactID], GETDATE(), [@PONumber], b.CurrencyID
+FROM ARCustomers c JOIN ARCustomers b ON b.CustomerID = COALESCE(c.BillToID, c.CustomerID) WHERE c.CustomerID = [@ShipToID]");
                 sql.addInt("@QuoteID", iQuoteID);
                 sql.addString("@QuoteNumber", iQuoteID.ToString());
-                sql.addInt("@CustomerID", CustomerID ?? iShipToID);
+                sql.addInt("@CustomerID", Environment.Session.CustomerID);
                 sql.addInt("@ShipToID", iShipToID);
                 sql.addInt("@ContactID", Environment.Session.ContactID);
                 sql.addString("@PONumber", PONumber ?? "");
