@@ -18,10 +18,7 @@ ALTER TABLE SOOrderDetails ADD COLUMN IF NOT EXISTS EquipmentID INT NULL;
 ALTER TABLE ICItems ADD COLUMN IF NOT EXISTS CategoryID INT NULL;
 ALTER TABLE ICItems ADD COLUMN IF NOT EXISTS Price DECIMAL(19,4) NOT NULL DEFAULT 0;
 ALTER TABLE ICItems ADD COLUMN IF NOT EXISTS Stocked TINYINT(1) NOT NULL DEFAULT 1;
--- The equipment's model.
-ALTER TABLE SCEquipments ADD COLUMN IF NOT EXISTS ItemID INT NULL;
 ALTER TABLE ARInvoices ADD COLUMN IF NOT EXISTS SOID INT NULL;
-ALTER TABLE ARInvoices ADD COLUMN IF NOT EXISTS PONumber VARCHAR(64) NULL;
 
 CREATE TABLE IF NOT EXISTS ICCategories (
     CategoryID INT NOT NULL PRIMARY KEY,
@@ -37,20 +34,16 @@ CREATE TABLE IF NOT EXISTS ICItemPrices (
     Price DECIMAL(19,4) NOT NULL
 );
 
--- The supplies of a model (ItemID) that its equipment is ordered with.
+-- The supplies of a model (ItemID; SCEquipments.ItemID, 42_service.sql) that its equipment is
+-- ordered with.
 CREATE TABLE IF NOT EXISTS ICItemSupplies (
     ItemID INT NOT NULL,
     SupplyItemID INT NOT NULL,
     PRIMARY KEY (ItemID, SupplyItemID)
 );
 
-CREATE TABLE IF NOT EXISTS ARInvoiceDetails (
-    InvoiceDetailID INT AUTO_INCREMENT PRIMARY KEY,
-    InvoiceID INT NOT NULL
-);
-ALTER TABLE ARInvoiceDetails ADD COLUMN IF NOT EXISTS ItemID INT NULL;
+-- The equipment a service invoice's line was for.
 ALTER TABLE ARInvoiceDetails ADD COLUMN IF NOT EXISTS EquipmentID INT NULL;
-ALTER TABLE ARInvoiceDetails ADD COLUMN IF NOT EXISTS Quantity DECIMAL(19,4) NOT NULL DEFAULT 0;
 
 -- Orders submitted on the web by a customer (CustomerID: in master mode the master) for itself or
 -- one of its locations (ShipToID); SOID is the sales order entered from one.

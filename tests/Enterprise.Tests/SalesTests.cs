@@ -256,7 +256,7 @@ namespace Enterprise.Tests
             Seed(41700);
             TestDb.Exec("INSERT INTO ICItems (ItemID, Item) VALUES (41701, 'I41701'), (41702, 'I41702')");
             TestDb.Exec($"INSERT INTO ARInvoices (InvoiceID, InvoiceNumber, CustomerID, InvoiceDate) VALUES (41701, 'N41701', 41702, '{Days(10)}'), (41702, 'N41702', 41701, '{Days(40)}')");
-            TestDb.Exec("INSERT INTO ARInvoiceDetails (InvoiceID, ItemID, EquipmentID, Quantity) VALUES (41701, 41701, 41701, 1), (41702, 41702, NULL, 1)");
+            TestDb.Exec("INSERT INTO ARInvoiceDetails (InvoiceDetailID, InvoiceID, ItemNumber, EquipmentID, Quantity) VALUES (41701, 41701, 'I41701', 41701, 1), (41702, 41702, 'I41702', NULL, 1)");
 
             // As MobileController.SalesOrderSave asks for each line: a service invoice for the equipment.
             Assert.Contains("N41701", new LastSalesServiceInvoiceInformation(41701, 41701, DateTime.Now, 41701, 41701).WarningMessage);

@@ -17,8 +17,8 @@ namespace DG.EA.BL
         public LastSalesServiceInvoiceInformation(int iCustomerID, int iShipToID, DateTime dtDate, int iItemID, int iEquipmentID)
         {
             SQLString sql = new SQLString(@"SELECT TOP 1 i.InvoiceNumber, i.InvoiceDate, t.Item FROM ARInvoices i
-JOIN ARInvoiceDetails d ON d.InvoiceID = i.InvoiceID JOIN ICItems t ON t.ItemID = d.ItemID
-WHERE d.ItemID = [@ItemID] AND i.InvoiceDate <= [@Date] AND i.InvoiceDate > DATEADD(dd, -30, [@Date])
+JOIN ARInvoiceDetails d ON d.InvoiceID = i.InvoiceID JOIN ICItems t ON t.Item = d.ItemNumber
+WHERE t.ItemID = [@ItemID] AND i.InvoiceDate <= [@Date] AND i.InvoiceDate > DATEADD(dd, -30, [@Date])
     AND (i.CustomerID IN ([@CustomerID], [@ShipToID]) OR ([@EquipmentID] > 0 AND d.EquipmentID = [@EquipmentID]))
 ORDER BY i.InvoiceDate DESC");
             sql.addInt("@ItemID", iItemID);
