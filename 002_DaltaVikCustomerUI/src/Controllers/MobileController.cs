@@ -425,7 +425,7 @@ namespace DaltaVik.CustomerUI.Controllers
                 ClearLegacyEInfoState();
             }
 
-            return RedirectToAction("Error", "Mobile", new { errorCode = 4, severityCode = 1, equipmentID = serviceCall.EquipmentID, key = key });
+            return RedirectToAction("Error", "Mobile", new { errorCode = 4, severityCode = 1, id = serviceCall.EquipmentID, key = key });
         }
 
         /// <summary>
