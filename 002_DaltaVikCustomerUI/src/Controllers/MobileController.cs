@@ -614,7 +614,7 @@ namespace DaltaVik.CustomerUI.Controllers
                         //Redirect the user to the equipments page
                         return RedirectToAction("Equipments", "Mobile", new
                         {
-                            key = ConfigurationManager.AppSettings["MobileAccessToken"]
+                            key = key
                         });
                     case einfo.Contact.LoginResult.ExternalAuthenticationSuccess:
                     case einfo.Contact.LoginResult.ExternalAuthenticationSuccessRequiresAssociation:
