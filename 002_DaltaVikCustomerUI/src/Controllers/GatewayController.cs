@@ -942,11 +942,11 @@ namespace DaltaVik.CustomerUI.Controllers
                     case "equip":
                         return RedirectToAction("EquipmentView", "Service", new { id = EquipmentID });
                     case "meter":
-                        return RedirectToAction("Meters", "Service", new { id = EquipmentNumber, actionID = 0 });
+                        return RedirectToAction("Meters", "Service", new { Text = EquipmentNumber, actionID = 0 });
                     case "sales":
                         return RedirectToAction("SalesOrder", "Sales", new { id = EquipmentID });
                     case "service":
-                        return RedirectToAction("ServiceCallAdd", "Service", new { id = EquipmentID });
+                        return RedirectToAction("ServiceCallAdd", "Service", new { eqID = EquipmentID });
                     default:
                         break;
                 }

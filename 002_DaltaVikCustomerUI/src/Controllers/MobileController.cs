@@ -272,7 +272,7 @@ namespace DaltaVik.CustomerUI.Controllers
                     ViewBag.EquipmentID = id;
 
                     //---If there are no "meterable" equipments, let the user know
-                    return RedirectToAction("Error", "Mobile", new { errorCode = 7, severityCode = 0 });
+                    return RedirectToAction("Error", "Mobile", new { errorCode = 7, severityCode = 0, key = key, id = id });
                 }
 
                 //---Read the equipment for the top name
@@ -508,7 +508,7 @@ namespace DaltaVik.CustomerUI.Controllers
         /// <returns></returns>
         [AllowAnonymous]
         [HttpPost]
-        public ActionResult SupplyOrder()
+        public ActionResult SupplyOrder(string key)
         {
             try
             {
@@ -523,7 +523,7 @@ namespace DaltaVik.CustomerUI.Controllers
                 ClearLegacyEInfoState();
             }
 
-            return RedirectToAction("Equipment", "Service", new { key = ConfigurationManager.AppSettings["MobileAccessToken"], id = 0 });
+            return RedirectToAction("Equipments", "Mobile", new { key = key, id = 0 });
         }
 
 

@@ -439,7 +439,7 @@ namespace DaltaVik.CustomerUI.Controllers
 
                 if (!userList.GetShipToPickList(Globals.Environment.Session.CustomerID).Contains(CustomerID))
                 {
-                    return RedirectToAction("Error", "Gateway", new { MessageID = 3, TitleID = 3 });
+                    return RedirectToAction("Error", "Gateway", new { errorCode = 3, severityCode = 3 });
                 }
                 userList.LoadContactsForCustomer(CustomerID, 0);
             }

@@ -48,8 +48,8 @@ namespace DaltaVik.CustomerUI.Controllers
             {
                 Environment.SuppressError(appEx);
                 return RedirectToAction("Error", "Gateway", new {
-                    id = (int)Models.ErrorCodes.UnknownException,
-                    type = (int)Models.ErrorCodes.UnknownException
+                    errorCode = (int)Models.ErrorCodes.UnknownException,
+                    severityCode = (int)Models.ErrorCodes.UnknownException
                 });
             }
             finally
@@ -89,8 +89,8 @@ namespace DaltaVik.CustomerUI.Controllers
                             {
                                 return RedirectToAction("Error", "Gateway", new
                                 {
-                                    id = (int)Models.ErrorCodes.InsufficientRights,
-                                    type = (int)Models.ErrorCodes.InsufficientRights
+                                    errorCode = (int)Models.ErrorCodes.InsufficientRights,
+                                    severityCode = (int)Models.ErrorCodes.InsufficientRights
                                 });
                             }
                             else
@@ -140,8 +140,8 @@ namespace DaltaVik.CustomerUI.Controllers
             {
                 Environment.SuppressError(appEx);
                 return RedirectToAction("Error", "Gateway", new {
-                    id = (int)Models.ErrorCodes.UnknownException,
-                    type = (int)Models.ErrorCodes.UnknownException
+                    errorCode = (int)Models.ErrorCodes.UnknownException,
+                    severityCode = (int)Models.ErrorCodes.UnknownException
                 });
             }
             finally
@@ -311,8 +311,8 @@ namespace DaltaVik.CustomerUI.Controllers
             {
                 Environment.SuppressError(appEx);
                 return RedirectToAction("Error", "Gateway", new {
-                    id = (int)Models.ErrorCodes.UnknownException,
-                    type = (int)Models.ErrorCodes.UnknownException
+                    errorCode = (int)Models.ErrorCodes.UnknownException,
+                    severityCode = (int)Models.ErrorCodes.UnknownException
                 });
             }
             finally
@@ -448,8 +448,8 @@ namespace DaltaVik.CustomerUI.Controllers
             {
                 Environment.SuppressError(appEx);
                 return RedirectToAction("Error", "Gateway", new {
-                    id = (int)Models.ErrorCodes.UnknownException,
-                    type = (int)Models.ErrorCodes.UnknownException
+                    errorCode = (int)Models.ErrorCodes.UnknownException,
+                    severityCode = (int)Models.ErrorCodes.UnknownException
                 });
             }
             finally
@@ -599,8 +599,8 @@ namespace DaltaVik.CustomerUI.Controllers
                 {
                     Environment.SuppressError(ex);
                     return RedirectToAction("Error", "Gateway", new {
-                        id = (int)Models.ErrorCodes.UnknownException,
-                        type = (int)Models.ErrorCodes.UnknownException
+                        errorCode = (int)Models.ErrorCodes.UnknownException,
+                        severityCode = (int)Models.ErrorCodes.UnknownException
                     });
                 }
                 finally
@@ -621,8 +621,8 @@ namespace DaltaVik.CustomerUI.Controllers
             {
                 Environment.SuppressError(appEx);
                 return RedirectToAction("Error", "Gateway", new {
-                    id = (int)Models.ErrorCodes.UnknownException,
-                    type = (int)Models.ErrorCodes.UnknownException
+                    errorCode = (int)Models.ErrorCodes.UnknownException,
+                    severityCode = (int)Models.ErrorCodes.UnknownException
                 });
             }
             finally
