@@ -1,17 +1,16 @@
 using System;
-using System.Configuration;
 using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Web;
-using DaltaVik.CustomerUI.Domain;
+using System.Web.Mvc;
+using DaltaVik.CustomerUI.Controllers;
 using DaltaVik.CustomerUI.HtmlHelpers;
 using DaltaVik.CustomerUI.Models;
 using DaltaVik.CustomerUI.Resources;
 using DG.DB;
 using einfo;
-using einfoAPP.Common;
 using Xunit;
 using Rights = Globals.Environment.Constants.enmRightsFeatures;
 using Session = Globals.Environment.Session;
@@ -144,14 +143,8 @@ namespace Enterprise.Tests
             eqList.Load(EquipmentListMode.MAIN, "", true, Rights.EQUIPMENT_RIGHTS);
             eqList.Equipments.ForEach(eq => eq.PrintQRCode = true);
 
-            // As ServiceController's Equipments (POST) makes each label.
-            QRCodeEquipmentList qrList = new QRCodeEquipmentList();
-            foreach (Equipment eq in eqList.Equipments.Where(eq => eq.PrintQRCode))
-            {
-                string sKey = HttpUtility.UrlEncode(new DGUtils().Encrypt(ConfigurationManager.AppSettings["MobileAccessToken"] + ':' + eq.CalcLocationID, "QRCodeAccess"));
-                string sURL = "http://localhost" + "/Mobile/Equipment/" + eq.EquipmentID + "?key=" + sKey + "&hValue=" + UIHash.CreateSha256Hash(eq.EquipmentID, sKey);
-                qrList.Equipments.Add(eq.GetQRCodeModel(sURL));
-            }
+            // ServiceController's Equipments (POST) makes a label of each piece marked.
+            QRCodeEquipmentList qrList = (QRCodeEquipmentList)((ViewResult)PortalRequest.Controller(new ServiceController()).Equipments(eqList)).Model;
             Assert.Equal(new[] { "E42301", "E42302" }, qrList.Equipments.Select(q => q.EquipmentNumber));
 
             foreach (QRCodeEquipment label in qrList.Equipments)
@@ -162,10 +155,11 @@ namespace Enterprise.Tests
                 {
                     Assert.Equal(label.QRCodeURL, new ZXing.BarcodeReader().Decode(bmp).Text);
                 }
-                // As MobileController.Equipment checks the scanned address.
+                // MobileController.Equipment opens the scanned address.
                 System.Collections.Specialized.NameValueCollection query = HttpUtility.ParseQueryString(new Uri(label.QRCodeURL).Query);
-                Assert.True(UIHash.ValidateSha256Hash(query["hValue"], label.EquipmentID, HttpUtility.UrlEncode(query["key"])));
-                Assert.EndsWith(":42301", new DGUtils().Decrypt(query["key"], "QRCodeAccess"));
+                Assert.StartsWith("http://localhost/Mobile/Equipment/" + label.EquipmentID + "?", label.QRCodeURL);
+                ViewResult page = (ViewResult)PortalRequest.Controller(new MobileController()).Equipment(query["key"], label.EquipmentID, query["hValue"]);
+                Assert.Equal(label.EquipmentNumber, ((Equipment)page.Model).EquipmentNumber);
             }
         }
 

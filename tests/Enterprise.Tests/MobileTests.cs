@@ -2,6 +2,9 @@ using System;
 using System.Configuration;
 using System.Linq;
 using System.Web;
+using System.Web.Mvc;
+using System.Web.Routing;
+using DaltaVik.CustomerUI.Controllers;
 using DaltaVik.CustomerUI.Domain;
 using DaltaVik.CustomerUI.Models;
 using DG.DB;
@@ -33,55 +36,41 @@ namespace Enterprise.Tests
             TestDb.Exec($"INSERT INTO MTMeters (MeterID, EquipmentID, MeterType, LastDisplay, LastActual, LastReadingDate) VALUES ({b + 1}, {b + 1}, 'Black', 100, 100, DATE_ADD(NOW(), INTERVAL -5 DAY))");
         }
 
-        // As MobileController's CheckEncryption reads a key: "token:customerID", encrypted.
-        private static bool CheckEncryption(string key, out int customerID)
-        {
-            customerID = 0;
-            try
-            {
-                string[] keyParts = new DGUtils().Decrypt(HttpUtility.UrlDecode(key).Replace(" ", "+"), "QRCodeAccess").Split(':');
-                customerID = keyParts.Length == 2 ? Convert.ToInt32(keyParts[1]) : 0;
-                return keyParts.Length == 2 && ConfigurationManager.AppSettings["MobileAccessToken"].Equals(keyParts[0]);
-            }
-            catch (Exception)
-            {
-                return false;
-            }
-        }
-
-        // QRScan's lookup of the scanned equipment number.
-        private static int EquipmentIDOf(string sNumber)
-        {
-            SQLString fetchString = new SQLString("SELECT EquipmentID FROM SCEquipments WHERE EquipmentNumber = [@Key]");
-            fetchString.addString("@Key", sNumber);
-            return Connection.ExecuteSQLStringWithRs(fetchString, out Results r) ? r.NZFieldValueInt("EquipmentID") : 0;
-        }
-
         [Fact]
         public void AScannedLabelsKeyOpensTheEquipmentAndAnAlteredOneIsRefused()
         {
             Seed(43500, 1);
+            MobileController mobile = PortalRequest.Controller(new MobileController());
+            Func<ActionResult, RouteValueDictionary> to = r => ((RedirectToRouteResult)r).RouteValues;
 
             // QRScan: the key (no customer) and the hash of the equipment found by its number.
-            string encrypted = HttpUtility.UrlEncode(new DGUtils().Encrypt(ConfigurationManager.AppSettings["MobileAccessToken"] + ":0", "QRCodeAccess"));
-            Assert.Equal(new[] { 43501, 0 }, new[] { EquipmentIDOf("E43501"), EquipmentIDOf("E43599") });
-            string hValue = UIHash.CreateSha256Hash(43501, encrypted), key = HttpUtility.UrlDecode(encrypted);
+            RouteValueDictionary scan = to(mobile.QRScan("E43501"));
+            Assert.Equal(new object[] { "Equipment", 43501, 9 }, new[] { scan["action"], scan["id"], to(mobile.QRScan("E43599"))["errorCode"] });
+            string key = (string)scan["key"], hValue = (string)scan["hValue"];
 
-            // Equipment: the hash and the key are checked.
-            Assert.True(UIHash.ValidateSha256Hash(hValue, 43501, HttpUtility.UrlEncode(key)));
-            Assert.True(CheckEncryption(key, out int customerID));
-            Assert.Equal(0, customerID);
-            Assert.False(UIHash.ValidateSha256Hash(hValue, 43502, HttpUtility.UrlEncode(key)));
+            // Equipment: the hash and the key are checked (CheckEncryption); a key with no customer
+            // sends a visitor to sign in.
+            Assert.Equal("Login", to(mobile.Equipment(key, 43501, hValue))["action"]);
+            Assert.IsType<ViewResult>(mobile.Login(null, key));
             string altered = (key[0] == 'A' ? "B" : "A") + key.Substring(1);
-            Assert.False(UIHash.ValidateSha256Hash(hValue, 43501, HttpUtility.UrlEncode(altered)));
-            Assert.False(CheckEncryption(altered, out customerID));
-            Assert.False(CheckEncryption(key.Substring(1), out customerID));
-            Assert.False(CheckEncryption(new DGUtils().Encrypt("Other:0", "QRCodeAccess"), out customerID));
+            Assert.All(new[] { mobile.Equipment(key, 43502, hValue), mobile.Equipment(altered, 43501, hValue), mobile.Login(null, altered), mobile.Login(null, key.Substring(1)),
+                mobile.Login(null, new DGUtils().Encrypt("Other:0", "QRCodeAccess")) }, r => Assert.Equal(1, to(r)["errorCode"]));
+
+            // A label's key carries its customer: the page opens without signing in.
+            string label = HttpUtility.UrlEncode(new DGUtils().Encrypt(ConfigurationManager.AppSettings["MobileAccessToken"] + ":43501", "QRCodeAccess"));
+            Equipment shown = (Equipment)((ViewResult)mobile.Equipment(HttpUtility.UrlDecode(label), 43501, UIHash.CreateSha256Hash(43501, label))).Model;
+            Assert.Equal("E43501 Mobile 43501", shown.EquipmentNumber + " " + shown.CustomerName);
+
+            // Equipment with no meters to read says so, and an order placed goes back to the equipment list: both keep the key.
+            string other = new DGUtils().Encrypt(ConfigurationManager.AppSettings["MobileAccessToken"] + ":43502", "QRCodeAccess");
+            RouteValueDictionary error = to(mobile.Meters(other, 43502, "E43502")), back = to(mobile.SupplyOrder(other));
+            Assert.Equal(new object[] { 7, other, 43502, "Equipments", "Mobile", other }, new[] { error["errorCode"], error["key"], error["id"], back["action"], back["controller"], back["key"] });
+            TestDb.OpenCompany();
 
             // A key with no customer opens the equipment for a signed-in contact of its customer only.
             Contact.CreateLoginSession(43510, 43501);
             Equipment e = new Equipment();
-            Assert.False(e.ContactEquipmentMatch(43502, Session.ContactID, out customerID));
+            Assert.False(e.ContactEquipmentMatch(43502, Session.ContactID, out int customerID));
             Assert.True(e.ContactEquipmentMatch(43501, Session.ContactID, out customerID));
             Contact.CreateLoginSession(Session.ContactID, customerID);
             DBSession.Set("Features", (Session.FeatureMask | (int)Rights.ServiceContract).ToString());

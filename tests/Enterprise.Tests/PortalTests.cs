@@ -2,8 +2,12 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Web.Mvc;
+using System.Web.Routing;
+using DaltaVik.CustomerUI.Controllers;
 using DaltaVik.CustomerUI.Domain;
 using DaltaVik.CustomerUI.HtmlHelpers;
+using DaltaVik.CustomerUI.Models;
 using DG.DB;
 using DG.Exceptions;
 using einfo;
@@ -123,21 +127,31 @@ namespace Enterprise.Tests
             Contact.Login("c52410@portal.test", PWD);
             Assert.True(Contact.CanManageContact(52411));
             Assert.False(Contact.CanManageContact(52410));
-            Results users = Contact.GetManageableContacts(false);
-            Assert.Equal(new[] { 1, 52411 }, new[] { users.RecordCount(), users.FieldValueInt("ContactID") });
-            Assert.True(Contact.GetManagedContactLinkedCustomers(52410, 52411, Contact.enmCustomerContactQueryType.Normal).FieldValueBool("Linked"));
 
+            // UserManagement Users and UserProfile (of a managed contact), as the actions load them.
+            UserList users = new UserList();
+            users.Load(false);
+            Assert.Equal("52411 c52411@portal.test", $"{users.Users.Single().UserID} {users.Users[0].Email}");
             Contact.UpdateContactRight(52411, 52401, "SalesOrders", true);
             Contact.UpdateContactRight(52411, 52401, "Equipment", false);
-            Results access = Contact.GetManagedContactLinkedCustomersAccess(52410, 52411);
-            Assert.Equal(new[] { 0, 1 }, new[] { access.NZFieldValueInt("Equipment"), access.NZFieldValueInt("SalesOrders") });
-            Assert.True(access.FieldValueIsNull("PropagateToLocations"));
+            User user = new User();
+            user.Load(52411);
+            UserCustomer customer = user.Customers.Single();
+            Assert.Equal(new object[] { 52401, true, false, true, null }, new object[] { customer.CustomerID, customer.Linked, customer.EquipmentRight, customer.SalesOrdersRight, customer.PropagateToLocationsRight });
+            // The headers: the manager's own rights there (LoadCustomerAccess's pivot of the customer's features).
+            Assert.Equal(new[] { true, true, true, false }, new[] { user.ShowEquip, user.ShowOrderByCat, user.ShowManagement, user.ShowPropagation });
 
             Contact.Data data = Contact.GetContactData(52411);
             data.Active = false;
             Contact.DataSave(data, "52401");
-            Assert.Equal(0, Contact.GetManageableContacts(false).RecordCount());
-            Assert.Equal(1, Contact.GetManageableContacts(true).RecordCount());
+            users = new UserList();
+            users.Load(false);
+            Assert.Empty(users.Users);
+            users.Load(true);
+            Assert.Single(users.Users);
+            user = new User();
+            user.Load(52410);
+            Assert.Equal("Portal 52401 Dayton", user.Customer + " " + user.LocationCity);
         }
 
         [Fact]
@@ -187,6 +201,15 @@ namespace Enterprise.Tests
             rs = Rows("EXEC einfo_Service_FindLocationBySerialNumber 52610, 'SN5260'");
             Assert.Equal(new[] { 52601, 52602, 3 }, new[] { rs.FieldValueInt("EquipmentID"), rs.FieldValueInt("CustomerID"), rs.NZFieldValueInt("WebFeatures") });
             Assert.True(rs.NZFieldValueBool("IsMetered"));
+
+            // LocationSearchAction's jumps: to the found equipment's location, and on to each page
+            // with the equipment under the name that page reads.
+            GatewayController gateway = PortalRequest.Controller(new GatewayController());
+            RouteValueDictionary meter = ((RedirectToRouteResult)gateway.LocationSearchAction(52601, "EQ52601", 52602, "meter")).RouteValues;
+            RouteValueDictionary call = ((RedirectToRouteResult)gateway.LocationSearchAction(52601, "EQ52601", 52602, "service")).RouteValues;
+            Assert.Equal(new object[] { "Meters", "EQ52601", "ServiceCallAdd", 52601 }, new[] { meter["action"], meter["Text"], call["action"], call["eqID"] });
+            TestDb.OpenCompany();
+            Assert.Equal(52602, Session.CustomerID);
         }
 
         [Fact]

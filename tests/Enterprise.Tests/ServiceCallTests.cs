@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using DaltaVik.CustomerUI.Controllers;
 using DaltaVik.CustomerUI.Models;
 using DG.DB;
 using einfo;
@@ -66,9 +67,16 @@ namespace Enterprise.Tests
             Connection.ExecuteSQLStringWithRs("EXEC Web_CustomerServiceDetail_Paging 43001, 0, '''C'',''CMP'',''OKB''', '',1, 10", out Results rs);
             Assert.Equal("C43007,C43006,C43005", Numbers(rs));
 
-            // The history as SetFilterString builds it: with no SC_Calls*Show option, and with them all.
-            Assert.Equal("C43003,C43002,C43001", Numbers(Page("'P','S','D'")));
-            rs = Page("'P','S','D','H','CMP','C','OKB','I'", 2, 3);
+            // The history as ServiceController.SetFilterString builds it: with no SC_Calls*Show option, and
+            // with them all; past the history right (which the licence refuses) only when checked before.
+            ServiceController service = new ServiceController();
+            service.SetNormalState();
+            Assert.Equal("C43003,C43002,C43001", Numbers(Page(service.SetFilterString(true))));
+            Array.ForEach(new[] { "SC_CallsOnHoldShow", "SC_CallsClearedShow", "SC_CallsInvoicedShow" }, o => Globals.Configuration.SetOption(o, "1", false));
+            Assert.Equal("'P','S','D','H'", service.SetFilterString(false));
+            Assert.Equal("'P','S','D','H','X','CMP','C','OKB','I'", service.SetCanceledState(true, true));
+            service.SetNormalState();
+            rs = Page(service.SetFilterString(true), 2, 3);
             Assert.Equal("C43005,C43004,C43003", Numbers(rs));
             Assert.Equal("8", rs._InternalRs.Tables[1].Rows[0]["TotalCount"].ToString());
 
