@@ -132,6 +132,20 @@ BEGIN
     END IF;
 END //
 
+-- A pick (PickMode) or put-away scan added to a queue; NewID is the scan's ID.
+CREATE PROCEDURE WS_BCTOAddScan(IN vQ INT, IN PickMode TINYINT(1), IN vItemID INT, IN WarehouseID INT, IN BinID INT,
+                                IN SerialNumber VARCHAR(64), IN Quantity INT, OUT NewID INT)
+BEGIN
+    IF PickMode THEN
+        INSERT INTO ICQTransferSources (QTransferID, ItemID, WarehouseID, BinID, SerialNumber, Quantity)
+        VALUES (vQ, vItemID, WarehouseID, BinID, IFNULL(SerialNumber, ''), Quantity);
+    ELSE
+        INSERT INTO ICQTransferDestinations (QTransferID, ItemID, WarehouseID, BinID, SerialNumber, Quantity)
+        VALUES (vQ, vItemID, WarehouseID, BinID, IFNULL(SerialNumber, ''), Quantity);
+    END IF;
+    SET NewID = LAST_INSERT_ID();
+END //
+
 -- ResultID: the new scan's ID, or -1 when the item is not on the order, -3 when the quantity
 -- is more than is left to pick (or, putting away, more than was picked and not put away).
 -- GoBack 1 when the item is then fully picked (put away); DoNext tells the handheld.
@@ -164,14 +178,7 @@ BEGIN
             INSERT INTO ICQTransfers (TOID, AdHocID) VALUES (TOID, 0);
             SET vQ = LAST_INSERT_ID();
         END IF;
-        IF PickMode THEN
-            INSERT INTO ICQTransferSources (QTransferID, ItemID, WarehouseID, BinID, SerialNumber, Quantity)
-            VALUES (vQ, vItemID, WarehouseID, BinID, IFNULL(SerialNumber, ''), Quantity);
-        ELSE
-            INSERT INTO ICQTransferDestinations (QTransferID, ItemID, WarehouseID, BinID, SerialNumber, Quantity)
-            VALUES (vQ, vItemID, WarehouseID, BinID, IFNULL(SerialNumber, ''), Quantity);
-        END IF;
-        SET ResultID = LAST_INSERT_ID();
+        CALL WS_BCTOAddScan(vQ, PickMode, vItemID, WarehouseID, BinID, SerialNumber, Quantity, ResultID);
         IF Quantity = vLeft THEN
             SET GoBack = 1;
             SET DoNext = CONCAT('Item ', Item, IF(PickMode, ' is picked.', ' is put away.'));
@@ -202,14 +209,7 @@ BEGIN
             INSERT INTO ICQTransfers (AdHocID, UserID) VALUES (1, UserID);
             SET vQ = LAST_INSERT_ID();
         END IF;
-        IF PickMode THEN
-            INSERT INTO ICQTransferSources (QTransferID, ItemID, WarehouseID, BinID, SerialNumber, Quantity)
-            VALUES (vQ, vItemID, WarehouseID, BinID, IFNULL(SerialNumber, ''), Quantity);
-        ELSE
-            INSERT INTO ICQTransferDestinations (QTransferID, ItemID, WarehouseID, BinID, SerialNumber, Quantity)
-            VALUES (vQ, vItemID, WarehouseID, BinID, IFNULL(SerialNumber, ''), Quantity);
-        END IF;
-        SET ResultID = LAST_INSERT_ID();
+        CALL WS_BCTOAddScan(vQ, PickMode, vItemID, WarehouseID, BinID, SerialNumber, Quantity, ResultID);
     END IF;
 END //
 
