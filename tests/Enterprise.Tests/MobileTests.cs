@@ -123,9 +123,8 @@ namespace Enterprise.Tests
             Assert.Equal("TN-43602", itemList.Items.Single().ItemNumber);
             itemList.Items[0].Quantity = 2;
             order.Items = itemList.Items;
-            order.Save();
+            Assert.Equal("true", PortalRequest.Controller(new MobileController()).SalesOrderSave(order));
             Assert.Equal(new object[] { 43601, "TN-43602 2 43601", 20.0 }, new object[] { order.ShipToID, $"{order.Items.Single().ItemNumber} {order.Items[0].Quantity} {order.Items[0].EquipmentID}", order.SalesOrderTotal });
-            Assert.Equal("", new LastSalesServiceInvoiceInformation(order.CustomerID ?? order.ShipToID, order.ShipToID, DateTime.Now, order.Items[0].ItemID, order.Items[0].EquipmentID).WarningMessage);
         }
     }
 }

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Web.Mvc;
+using DaltaVik.CustomerUI.Controllers;
 using DaltaVik.CustomerUI.Domain;
 using DaltaVik.CustomerUI.Models;
 using DG.DB;
@@ -245,6 +247,11 @@ namespace Enterprise.Tests
             Assert.Equal("USD", DGUtils.GetBillToCurrency(41602).Currency);
             Assert.Equal("E", DGUtils.GetCurrencyData(41601).Symbol);
 
+            // The new-order page (SalesOrder with no id) opens in the bill-to's currency.
+            ViewResult page = (ViewResult)PortalRequest.Controller(new SalesController()).SalesOrder();
+            Assert.Equal(new object[] { "SalesOrderAdd", 41601, "E", 3, true },
+                new object[] { page.ViewName, page.ViewBag.InitialCurrencyID, page.ViewBag.InitialSymbol, page.ViewBag.InitialMinorUnits, page.ViewBag.DisplayDisclaimer });
+
             SalesOrder order = new SalesOrder { Items = new List<SalesOrderItem> { new SalesOrderItem { ItemID = 41601, Quantity = 2 } } };
             order.Save();
             Assert.Equal(new object[] { 41601, 5.0, 10.0 }, new object[] { order.CurrencyID, order.Items[0].DisplayPrice, order.SalesOrderTotal });
@@ -263,6 +270,12 @@ namespace Enterprise.Tests
             Assert.Equal("", new LastSalesServiceInvoiceInformation(41701, 41701, DateTime.Now, 41701, 0).WarningMessage);
             Assert.Equal("", new LastSalesServiceInvoiceInformation(41701, 41701, DateTime.Now, 41702, 0).WarningMessage);
             Assert.Contains("I41702", new LastSalesServiceInvoiceInformation(41701, 41701, DateTime.Now.AddDays(-20), 41702, 0).WarningMessage);
+
+            // With the SaleOrdersAllowWarnings option the phone's order is stored and is to be reviewed.
+            Globals.Configuration.SetOption("SaleOrdersAllowWarnings", "1", false);
+            SalesOrder order = new SalesOrder { Items = new List<SalesOrderItem> { new SalesOrderItem { ItemID = 41701, Quantity = 1, EquipmentID = 41701 } } };
+            Assert.Equal("review_required", PortalRequest.Controller(new MobileController()).SalesOrderSave(order));
+            Assert.True(order.SalesOrderID > 0);
         }
     }
 }

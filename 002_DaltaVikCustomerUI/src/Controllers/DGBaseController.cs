@@ -68,11 +68,21 @@ namespace DaltaVik.CustomerUI.Controllers
         }
 
         /// <summary>
-        /// Closes the action's connection.
+        /// Ends the action's own use of the connection. The connection itself stays open: the code
+        /// after the action's finally and the view it renders read through it; it is closed once
+        /// the request's result has been written (OnResultExecuted).
         /// </summary>
         protected void ClearLegacyEInfoState()
         {
-            Connection.CloseConnection();
+        }
+
+        protected override void OnResultExecuted(ResultExecutedContext filterContext)
+        {
+            base.OnResultExecuted(filterContext);
+            if (!filterContext.IsChildAction)
+            {
+                Connection.CloseConnection();
+            }
         }
 
         protected bool IsKeyInSession(string sKey)
