@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Web;
 using System.Web.SessionState;
+using DaltaVik.CustomerUI.Controllers;
 using DaltaVik.CustomerUI.Models;
 using DG.CCP;
 using DG.DB;
@@ -297,7 +298,8 @@ namespace Enterprise.Tests
             Processor.enmVaultSystems vault = (Processor.enmVaultSystems)Settings.CCVaultProviderID;
             Assert.True(Settings.CCVaultProviderIsEnabled(Settings.CCVaultProviderID));
 
-            new Processor(card, vault, Globals.Environment.Company).RedirectToVault(sReturn, true);
+            // MethodCCAdd, in a session that never showed the sign-in page (no language chosen).
+            Assert.Equal("True", PortalRequest.Controller(new AccountController()).MethodCCAdd(new PaymentMethod { AccountTypeID = 1, Nickname = "Visa", NameOnAccount = "Pat", Zip = "45402" }));
             Assert.StartsWith(ConfigurationManager.AppSettings["CCVaultURL"] + "?vault=1", HttpContext.Current.Response.RedirectLocation);
             AnswerFromVault();
             Assert.Equal("", HttpContext.Current.Request.QueryString["inv"]);

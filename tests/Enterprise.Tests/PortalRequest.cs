@@ -54,6 +54,14 @@ namespace Enterprise.Tests
         {
             public Http() : base(System.Web.HttpContext.Current) { }
             public override HttpResponseBase Response => new PathResponse(System.Web.HttpContext.Current.Response);
+            public override HttpRequestBase Request => new PageRequest(System.Web.HttpContext.Current.Request);
+        }
+
+        // A form is posted from the portal's own page.
+        private class PageRequest : HttpRequestWrapper
+        {
+            public PageRequest(HttpRequest request) : base(request) { }
+            public override Uri UrlReferrer => Url;
         }
 
         private class PathResponse : HttpResponseWrapper

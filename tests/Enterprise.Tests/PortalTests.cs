@@ -169,6 +169,11 @@ namespace Enterprise.Tests
             Assert.False(Contact.ChangePassword(52510, "N3w!Password", PWD, false, out sError));
             Assert.Equal(LR.Active, Contact.Login("c52510@portal.test", "N3w!Password"));
 
+            // UserProfileSave with the phone left empty (bound as null): the form's own rule answers.
+            User profile = new User { UserID = 52510, FirstName = "F", LastName = "L", Phone = null, Address = "1 Main Street", City = "Dayton", State = "OH", Zip = "45402" };
+            JsonResult saved = (JsonResult)PortalRequest.Controller(new UserManagementController()).UserProfileSave(profile);
+            Assert.Equal("Please enter valid  phone ", ((DGAjaxResponse)saved.Data).ResponseMessage);
+
             Contact.Data data = Contact.GetContactData(52510);
             foreach (string[] c in new[] { new[] { "", "52501", "EMAIL_ADDRESS_CANNOT_BE_EMPTY" }, new[] { "c52511@portal.test", "52501", "EMAIL_ADDRESS_IS_ALREADY_BEING_USED" },
                 new[] { "c52510@portal.test", "", "USER_NOT_LINKED_SAVE_NOT_VALID" } })

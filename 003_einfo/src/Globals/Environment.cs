@@ -81,11 +81,16 @@ namespace Globals
             public static bool IsMasterMode => IntValue("IsMasterMode") == 1;
 
             /// <summary>
-            /// Kept in the ASP.NET session, so it is there before sign-in.
+            /// Kept in the ASP.NET session, so it is there before sign-in. A session that never
+            /// showed the sign-in page has the site's default language, else en-US.
             /// </summary>
             public static string UserLanguage
             {
-                get { return HttpContext.Current.Session["UserLanguage"] as string; }
+                get
+                {
+                    string sLang = HttpContext.Current.Session["UserLanguage"] as string ?? Configuration.Settings.DefaultLanguage;
+                    return string.IsNullOrEmpty(sLang) ? "en-US" : sLang;
+                }
                 set { HttpContext.Current.Session["UserLanguage"] = value; }
             }
 
