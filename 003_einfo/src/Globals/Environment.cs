@@ -82,14 +82,15 @@ namespace Globals
 
             /// <summary>
             /// Kept in the ASP.NET session, so it is there before sign-in. A session that never
-            /// showed the sign-in page has the site's default language, else en-US.
+            /// showed the sign-in page has what that page sets: the culture code the DefaultLanguage
+            /// option names, as in "English (en-US)", else en-US.
             /// </summary>
             public static string UserLanguage
             {
                 get
                 {
-                    string sLang = HttpContext.Current.Session["UserLanguage"] as string ?? Configuration.Settings.DefaultLanguage;
-                    return string.IsNullOrEmpty(sLang) ? "en-US" : sLang;
+                    return HttpContext.Current.Session["UserLanguage"] as string
+                        ?? (Configuration.GetOption("DefaultLanguage").Contains("(") ? Configuration.Settings.DefaultLanguage : "en-US");
                 }
                 set { HttpContext.Current.Session["UserLanguage"] = value; }
             }
