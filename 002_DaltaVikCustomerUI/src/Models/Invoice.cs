@@ -16,17 +16,8 @@ namespace DaltaVik.CustomerUI.Models
     /// <summary>
     /// One of the session customer's invoices with its lines.
     /// </summary>
-    public class Invoice
+    public class Invoice : InvoiceItem
     {
-        public int InvoiceID = 0;
-        public string InvoiceNumber = "";
-        public string InvoiceType = "";
-        public int DocQInvoiceType = 0;
-        public string PONumber = "";
-        public DateTime InvoiceDate = DateTime.MinValue;
-        public DateTime DueDate = DateTime.MinValue;
-        public double InvoiceTotal = 0;
-        public double InvoiceDue = 0;
         public List<InvoiceLine> Lines = new List<InvoiceLine>();
 
         /// <summary>
@@ -49,7 +40,7 @@ namespace DaltaVik.CustomerUI.Models
             DocQInvoiceType = res.NZFieldValueInt("DocQInvoiceType");
             PONumber = res.NZFieldValueString("PONumber");
             InvoiceDate = res.NZFieldValueDateTime("InvoiceDate");
-            DueDate = res.NZFieldValueDateTime("DueDate");
+            InvoiceDueDate = res.NZFieldValueDateTime("DueDate");
             InvoiceTotal = res.NZFieldValueDouble("InvoiceTotal");
             InvoiceDue = res.NZFieldValueDouble("Balance");
             Connection.CloseResults(res);
