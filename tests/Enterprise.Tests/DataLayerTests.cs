@@ -53,12 +53,14 @@ namespace Enterprise.Tests
             cmd.AddZNBool("@b", false);
             cmd.AddZNInt("@j", 7);
             cmd.AddInt("@k", 0);
+            cmd.AddZNDate("@d", DateTime.MinValue);
             Assert.True(cmd.ParameterIsNull("@i"));
             Assert.True(cmd.ParameterIsNull("@s"));
             Assert.True(cmd.ParameterIsNull("@b"));
             Assert.False(cmd.ParameterIsNull("@j"));
             Assert.False(cmd.ParameterIsNull("@k"));
             Assert.Equal(0, cmd.NZParameterInt("@i"));
+            Assert.Equal("EXECUTE p @i=Null, @s='', @b=NULL, @j=7, @k=0, @d=NULL", cmd.getSQLString());
         }
 
         [Fact]

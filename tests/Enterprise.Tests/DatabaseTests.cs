@@ -38,6 +38,13 @@ namespace Enterprise.Tests
             Assert.Equal(3, rs.FieldValueInt("Total"));
             Assert.Equal(2, cmd.ParameterInt("@TotalCount"));
             Connection.CloseResults(rs);
+
+            Command third = new Command();
+            third.SetProcedure("DbTest_Third");
+            third.AddDecimal("@Amount", 10m, Command.ParameterDirection.IN);
+            third.AddDecimal("@Third", 0m, 4, 19, Command.ParameterDirection.OUT);
+            Connection.ExecuteCommand(third);
+            Assert.Equal(3.3333m, third.ParameterDecimal("@Third"));
         }
 
         [Fact]

@@ -697,7 +697,7 @@ namespace DaltaVik.CustomerUI.Controllers
                         cmdInsertMG.AddInt("@vi_MeterReadingID", 8, DG.DB.Command.ParameterDirection.OUTPUT); // output var
                         cmdInsertMG.AddInt("@vi_MeterReadingGroupID", iMeterReadingGroupID);
                         cmdInsertMG.AddInt("@vi_MeterID", meterR.MeterID);
-                        cmdInsertMG.AddDecimal("@vd_Display", (decimal)meterR.DisplayReading, 18, 6, DG.DB.Command.ParameterDirection.INPUT);
+                        cmdInsertMG.AddDecimal("@vd_Display", (decimal)meterR.DisplayReading, 6, 18, DG.DB.Command.ParameterDirection.INPUT);
 
                         if (meterR.ActualReading == -1)
                         {
@@ -705,7 +705,7 @@ namespace DaltaVik.CustomerUI.Controllers
                         }
                         else
                         {
-                            cmdInsertMG.AddDecimal("@vd_Actual", (decimal)meterR.ActualReading, 18, 6, DG.DB.Command.ParameterDirection.INPUT);
+                            cmdInsertMG.AddDecimal("@vd_Actual", (decimal)meterR.ActualReading, 6, 18, DG.DB.Command.ParameterDirection.INPUT);
                         }
 
                         cmdInsertMG.AddZNInt("@vd_Credits", 0);

@@ -233,7 +233,7 @@ public class Equipment
             cmd.AddInt("@vi_MeterReadingID", 0, Command.ParameterDirection.OUTPUT);
             cmd.AddInt("@vi_MeterReadingGroupID", iGroupID);
             cmd.AddInt("@vi_MeterID", m.MeterID);
-            cmd.AddDecimal("@vd_Display", (decimal)m.DisplayReading, 18, 6, Command.ParameterDirection.INPUT);
+            cmd.AddDecimal("@vd_Display", (decimal)m.DisplayReading, 6, 18, Command.ParameterDirection.INPUT);
             cmd.AddZNDouble("@vd_Actual", m.SeverityType > 0 ? 0 : m.ActualReading);
             cmd.AddBool("@vb_IsValidForBilling", m.SeverityType == 0);
             cmd.AddBool("@vb_IsRollOver", m.IsRollover);

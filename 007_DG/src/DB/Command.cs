@@ -278,10 +278,8 @@ namespace DG.DB
         /// <returns>Processed native .NET object</returns>
         private object NZ(SqlParameter o)
         {
-            // The string check also treats a value whose text is "Null" as missing, for example
-            // SqlString.Null and the other SqlTypes nulls. o.Value must not be C# null, or
-            // ToString throws.
-            if (DBNull.Value != o.Value && o.Value.ToString() != "Null")
+            // SqlString.Null and the other SqlTypes nulls count as missing too.
+            if (DBNull.Value != o.Value && !(o.Value is INullable n && n.IsNull))
             {
                 return o.Value;
             }
@@ -447,10 +445,13 @@ namespace DG.DB
                             sb.Append(this._InternalCmd.Parameters[iPos].ParameterName + "=" + 
                                 DG.DB.Utils.Basic.SQLQuotedDateString((DateTime)this._InternalCmd.Parameters[iPos].Value) + ", ");
                         }
+                        else if (DBNull.Value == this._InternalCmd.Parameters[iPos].Value)
+                        {
+                            // An unset ZN date is sent as NULL.
+                            sb.Append(this._InternalCmd.Parameters[iPos].ParameterName + "=NULL, ");
+                        }
                         else
                         {
-                            // Convert.ToDateTime on DBNull throws InvalidCastException, so a NULL
-                            // date parameter makes this text fail.
                             sb.Append(this._InternalCmd.Parameters[iPos].ParameterName + "=" +
                                 DG.DB.Utils.Basic.SQLQuotedDateString(Convert.ToDateTime(this._InternalCmd.Parameters[iPos].Value)) + ", ");
                         }
@@ -464,8 +465,10 @@ namespace DG.DB
                             DG.DB.Utils.Basic.SQLQuotedString(this._InternalCmd.Parameters[iPos].Value.ToString()) + ", ");
                         break;
                     case System.Data.DbType.Boolean:
+                        // A ZN false is sent as NULL.
                         sb.Append(this._InternalCmd.Parameters[iPos].ParameterName + "=" +
-                            (Convert.ToBoolean(this._InternalCmd.Parameters[iPos].Value) ? "1" : "0") + ", ");
+                            (DBNull.Value == this._InternalCmd.Parameters[iPos].Value ? "NULL"
+                                : Convert.ToBoolean(this._InternalCmd.Parameters[iPos].Value) ? "1" : "0") + ", ");
                         break;
                     default:
                         sb.Append(this._InternalCmd.Parameters[iPos].ParameterName + "=" + 
@@ -548,9 +551,9 @@ namespace DG.DB
         /// <param name="direction">Direction of parameter.</param>
         public void AddDecimal(string sName, decimal dcValue, int iScale, int iPrecision, DG.DB.Command.ParameterDirection direction)
         {
-            // Scale and precision are accepted but never set on the parameter, so the provider
-            // works them out from the value.
             this.Add(sName, dcValue, direction);            
+            this._InternalCmd.Parameters[sName].Scale = (byte)iScale;
+            this._InternalCmd.Parameters[sName].Precision = (byte)iPrecision;
         }
 
         /// <summary>

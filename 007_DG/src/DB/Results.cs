@@ -1062,7 +1062,7 @@ namespace DG.DB
                     return 0.0;
                 case "System.Double":
                     return 0.0;
-                case "System.Float":
+                case "System.Single":
                     return 0.0F;
                 case "System.Boolean":
                     return false;

@@ -9,4 +9,10 @@ BEGIN
     SELECT CAST(COUNT(*) AS INT) AS Total FROM DbTestRows;
     SELECT COUNT(*) INTO TotalCount FROM DbTestRows WHERE Name LIKE CONCAT(Prefix, '%');
 END //
+
+-- An output decimal with four places.
+CREATE PROCEDURE DbTest_Third(IN Amount DECIMAL(19,4), OUT Third DECIMAL(19,4))
+BEGIN
+    SET Third = Amount / 3;
+END //
 DELIMITER ;
