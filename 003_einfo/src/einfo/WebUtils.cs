@@ -167,6 +167,10 @@ namespace einfo
             Address = Address.Replace("SUITE", "");
             Address = Address.Replace("STE", "");
             
+            // Before ST is taken out of them.
+            Address = Address.Replace("EAST", "E");
+            Address = Address.Replace("WEST", "W");
+
             Address = Address.Replace("STREET", "");
             Address = Address.Replace("ST", "");
             
@@ -206,9 +210,6 @@ namespace einfo
 
             Address = Address.Replace("SOUTH", "S");
             Address = Address.Replace("SO", "S");
-
-            Address = Address.Replace("EAST", "E");
-            Address = Address.Replace("WEST", "W");
 
             // Punctuation
             Address = Address.Replace(".", "");

@@ -82,7 +82,11 @@ WHERE ScriptName = 'einfoSync'
 
         private static string GetCompatibleDBRevision()
         {
-            string sRet = GetScriptRevision(new StreamReader(Assembly.GetExecutingAssembly().GetManifestResourceStream(EINFO_DB_SCRIPT)));
+            string sRet;
+            using (StreamReader rd = new StreamReader(Assembly.GetExecutingAssembly().GetManifestResourceStream(EINFO_DB_SCRIPT)))
+            {
+                sRet = GetScriptRevision(rd);
+            }
             
             if (string.IsNullOrEmpty(sRet))
             {
