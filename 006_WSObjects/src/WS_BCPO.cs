@@ -230,7 +230,7 @@ namespace WSObjects
             po.Description = "Received from Digital Barcode";
             po.Remarks = "";
             po.POBranchID = rs.FieldValueInt("BranchID");
-            rs = null;
+            Connection.CloseResults(rs);
             SetScannedQuantites(ref po);
 
             if (po.Validate(ref retmsg, ref tempstr))

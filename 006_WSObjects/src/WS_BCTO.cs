@@ -632,16 +632,17 @@ WHERE t.AdHocID = 1 AND t.UserID = [@UserID];");
         }
 
         /// <summary>
-        /// Puts everything picked on the order into one warehouse and bin. Existing destination
-        /// rows are first set to the picked totals of non-serialized stock, then rows are inserted
-        /// for picked amounts that have no destination yet.
+        /// Puts everything picked on the order into one warehouse and bin. For non-serialized
+        /// stock already partly put away, the first destination row of the item in its transfer
+        /// first takes what is picked and not yet put away, then rows are inserted for picked
+        /// amounts that have no destination yet.
         /// </summary>
         public void PutAllPickedAway(Int_ex TOID, Int_ex WarehouseID, Int_ex BinID)
         {
             SQLString sql = new SQLString();
 
             // update destinations
-            sql.Append("UPDATE td SET td.Quantity = ts.QtyPickedUp "
+            sql.Append("UPDATE td SET td.Quantity = td.Quantity + ts.QtyPickedUp - tp.QtyPutAway "
             +"FROM ICQTransferDestinations td "
             +"INNER JOIN ICQTransfers qt ON qt.QTransferID = td.QTransferID "
             +"INNER JOIN ( "
@@ -650,7 +651,12 @@ WHERE t.AdHocID = 1 AND t.UserID = [@UserID];");
             +"    INNER JOIN ICQTransferSources ts ON qt.QTransferID = ts.QTransferID "
             +"    WHERE qt.TOID = [@TOID] AND ts.SerialNumber = '' "
             +"    GROUP BY ts.ItemID, ts.QTransferID "
-            +") ts ON ts.ItemID = td.ItemID "
+            +") ts ON ts.ItemID = td.ItemID AND ts.QTransferID = td.QTransferID "
+            +"INNER JOIN ( "
+            +"    SELECT MIN(ICQTransferDestinationID) [FirstID], SUM(Quantity) [QtyPutAway] "
+            +"    FROM ICQTransferDestinations WHERE SerialNumber = '' "
+            +"    GROUP BY ItemID, QTransferID "
+            +") tp ON tp.FirstID = td.ICQTransferDestinationID "
             +"WHERE qt.TOID = [@TOID] "
             );
             // create new destinations

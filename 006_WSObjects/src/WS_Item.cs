@@ -724,10 +724,12 @@ namespace WSObjects {
                         summaryResult.Details = detailResults.ToArray();
                         summaryResults.Add(summaryResult);
                     }
+                    Connection.CloseResults(sqlDetail);
 
                     DTSummary.MoveNext();
                 } while (DTSummary.HasMoreRecords());
 		    }
+		    Connection.CloseResults(DTSummary);
 
 		    return summaryResults.ToArray();
 		}

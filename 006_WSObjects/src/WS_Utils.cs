@@ -194,7 +194,7 @@ namespace WSObjects
 
         public static void ensureContractLeaseID(ref WSTypes.eaCodeType ContractLease)
         {
-            ensureID(ref ContractLease, "ContractLease", "SCContractsLeases", "ContractLeaseID", "LeaseNumber");
+            ensureID(ref ContractLease, "ContractLease", "SCContractLeases", "ContractLeaseID", "LeaseNumber");
         }
 
         public static void ensureContractLease(ref WSTypes.eaCodeType LeaseNumber)
@@ -447,13 +447,12 @@ namespace WSObjects
 
         /// <summary>
         /// Table and column names are placed in the statement through addPreparedString and the
-        /// value through addString. The value is compared with LIKE, so wildcard characters in it
-        /// take part in the match. Any exception gives 0, which callers read as not found.
+        /// value through addString. Any exception gives 0, which callers read as not found.
         /// </summary>
         private static int getIDFromNumber(string EntityTable, string EntityID, string EntityCode, string EntityCodeValue)
         {
             SQLString q = new SQLString();
-            q.Append("SELECT [@EntityID] FROM [@EntityTable] WHERE [@EntityCode] LIKE [@EntityCodeValue]");
+            q.Append("SELECT [@EntityID] FROM [@EntityTable] WHERE [@EntityCode] = [@EntityCodeValue]");
             q.addPreparedString("@EntityID", EntityID);
             q.addPreparedString("@EntityTable", EntityTable);
             q.addPreparedString("@EntityCode", EntityCode);
@@ -1159,16 +1158,16 @@ namespace WSObjects
             q.addInt("@Module", oLockInfo.Module);
             q.addInt("@RecordID", oLockInfo.RecordID);
             q.addString("@CompanyID", oLockInfo.CompanyID);
-            // The results are left open on both paths; on a lock the method returns right after
-            // reading them.
             if (Connection.ExecuteSQLStringWithRs(q, out rs))
             {
                 oLockInfo.UserName = rs.FieldValueString("UserName");
                 oLockInfo.CheckOutDate = rs.FieldValueDateTime("CreateDate");
                 oLockInfo.iLocked = 1;
                 oLockInfo.UpdateLockMessage();
+                Connection.CloseResults(rs);
                 return;
             }
+            Connection.CloseResults(rs);
 
             oLockInfo.iLocked = 0;
         }
@@ -1241,6 +1240,7 @@ namespace WSObjects
                     rs.MoveNext();
                 }
             }
+            Connection.CloseResults(rs);
 
             return l;
         }

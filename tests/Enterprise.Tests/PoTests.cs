@@ -94,6 +94,11 @@ namespace Enterprise.Tests
             POLineItemData li = Assert.Single(d.Details);
             Assert.Equal((30201, "I30201", 4, 0), ((int)li.Item.ID, (string)li.Item.Code, (int)li.QtyRemaining, (int)li.QtyScanned));
 
+            // an underscore in a number is no wildcard
+            TestDb.Exec("INSERT INTO POOrders (POID, PONumber, VendorID, BranchID, [Date]) VALUES (30210, 'PO-30220', 30200, 30200, '2026-03-04'), (30220, 'PO_30220', 30200, 30200, '2026-03-04')");
+            TestDb.Exec("INSERT INTO POOrderDetails (DetailID, POID, ItemID, Quantity, WarehouseID, BinID) VALUES (30221, 30220, 30201, 1, 30200, 30200)");
+            Assert.Equal(30220, (int)Api("POOrders", 30220).getPOData(new WSTypes.eaCodeType { Code = "PO_30220" }).PO.ID);
+
             POLineItemsDataDetailed dd = Api("POOrders", 30200).getPOItemDetails(po, Item(30201));
             Assert.Equal("I30201", dd.Item);
             POLineItemDataDetailed line = Assert.Single(dd.Details);

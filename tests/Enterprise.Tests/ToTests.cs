@@ -145,6 +145,18 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void PutAllPickedAwayPutsTheRestOfAPartlyPutAwayItemAndNoMore()
+        {
+            PickAll();
+            to.SaveTOScan(32001, 32002, 32002, "TO32-TONER", 2, "", false);
+            to.SaveTOScan(32001, 32002, 32003, "TO32-TONER", 1, "", false);
+            to.PutAllPickedAway(32001, 32002, 32003);
+            Assert.Equal(6, to.getTOScannedItems(C("TO32001"), C("TO32-TONER"), false).TotalScanned.Value);
+            Assert.Equal("", to.PostTransferOrder(32001, "to32001").Value);
+            Assert.Equal(new[] { 4, 5, 1, 4 }, new[] { Stock(32001, 32001), Stock(32001, 32002), Stock(32001, 32003), Stock(32002, 32003) });
+        }
+
+        [Fact]
         public void AnAdHocPickAndPutAwayAreScannedListedClearedAndPosted()
         {
             int pick = to.SaveAdHocTransferScan("to32001", 32001, 32001, "TO32-TONER", 3, "", true);
