@@ -328,7 +328,7 @@ namespace DG.EA.BL
 		/// </summary>
 		public void SetNewChargeAccountDest(int iNewDest, bool bPreserveRef)
 		{
-			_bPreserveRef = true;
+			_bPreserveRef = bPreserveRef;
 			_nChargeAccountDestType = (enumChargeAccountDestType)iNewDest;
 		}
 

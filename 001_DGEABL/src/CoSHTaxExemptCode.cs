@@ -145,13 +145,13 @@ namespace DG.EA.BL
         public void Delete(int DistributionCodeID)
         {
             SQLStatement oStatement = null;
-            // Nothing to delete for an unsaved or non-positive ID.
-            if (TaxExemptCodeID <= 0) return;
+            // Nothing to delete for a non-positive ID.
+            if (DistributionCodeID <= 0) return;
 
             oStatement = new SQLStatement();
             oStatement.Reset("SHTaxExemptCodes");
             oStatement.Where.Append("TaxExemptCodeID = [@TaxExemptCodeID]");
-            oStatement.Where.addInt("@TaxExemptCodeID", TaxExemptCodeID);
+            oStatement.Where.addInt("@TaxExemptCodeID", DistributionCodeID);
             Connection.ExecuteStatement(oStatement, SQLStatement.StatementType.Delete, false);
             oStatement = null;
         } // Delete()
