@@ -117,16 +117,16 @@ namespace Enterprise.Tests
         {
             Seed(42200, 1);
             TestDb.Exec("UPDATE ARCustomers SET IsCompanyCustomer = 1 WHERE CustomerID = 42201");
-            TestDb.Exec("INSERT INTO SCEquipments (EquipmentID, EquipmentNumber, CustomerID) VALUES (42201, 'E42201', 42201)");
+            TestDb.Exec("INSERT INTO ARCustomers (CustomerID, CustomerNumber, CustomerName) VALUES (42202, 'Q42202', 'Other')");
+            TestDb.Exec("INSERT INTO SCEquipments (EquipmentID, EquipmentNumber, CustomerID) VALUES (42201, 'E42201', 42201), (42202, 'E42202', 42202)");
+            ServiceController service = PortalRequest.Controller(new ServiceController());
             foreach (string sNote in new[] { "Keep dry", "Keep dry\nNo stacking" })
             {
-                SQLString sql = new SQLString("EXEC einfo_AssetMngmt_SetPrimaryNote [@equipmentNumber], [@primaryNote], [@creatorId], [@updatorId]");
-                sql.addString("@equipmentNumber", "E42201");
-                sql.addString("@primaryNote", sNote.Replace("\n", System.Environment.NewLine));
-                sql.addString("@creatorId", "admin");
-                sql.addString("@updatorId", "admin");
-                Connection.ExecuteSQLStringWithRs(sql, out Results rs);
+                service.SavePrimaryNote("E42201", sNote);
             }
+            // Another customer's equipment keeps its note.
+            Assert.Equal(ResErrors.EQUIPMENT_PRIMARY_NOTE_ERROR_MSG, service.SavePrimaryNote("E42202", "Mine").Data);
+            Assert.Equal(0, Connection.GetSingleDBValueNZInt("COUNT(*)", "SCEquipmentNotes", "EquipmentID = 42202"));
             Equipment e = new Equipment();
             e.Load(42201, -100);
             Assert.Equal("Keep dry" + System.Environment.NewLine + "No stacking", e.PrimaryNote);

@@ -83,6 +83,25 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void AProfileIsSavedByItsSignedInUserAndNotForAnotherContact()
+        {
+            Seed(43700, 1);
+            TestDb.Exec("INSERT INTO CMContacts (ContactID, FirstName, LastName, Email, Active) VALUES (43711, 'Bo', 'Other', 'b43711@mobile.test', 1)");
+            TestDb.Exec("INSERT INTO ARCustomerContact (CustomerID, ContactID, WebFeatures) VALUES (43702, 43711, 1)");
+            Assert.True(Contact.ChangePassword(43710, "", "Str0ng!Passw0rd", true, out string sError));
+            Assert.True(Contact.ChangePassword(43711, "", "Str0ng!Passw0rd", true, out sError));
+            Assert.Equal(Contact.LoginResult.Active, Contact.Login("a43710@mobile.test", "Str0ng!Passw0rd"));
+            MobileController mobile = PortalRequest.Controller(new MobileController());
+            HttpContext.Current.User = new System.Security.Principal.GenericPrincipal(new System.Security.Principal.GenericIdentity("a43710@mobile.test"), new string[0]);
+
+            Func<int, bool> save = id => ((DGAjaxResponse)((JsonResult)mobile.UserProfileSave(new User { UserID = id, ChangePassword = true,
+                CurrentPassword = "Str0ng!Passw0rd", NewPassword = "N3w!Password" })).Data).IsSuccess;
+            Assert.Equal(new[] { false, true }, new[] { save(43711), save(43710) });
+            Assert.Equal(Contact.LoginResult.Active, Contact.Login("b43711@mobile.test", "Str0ng!Passw0rd"));
+            Assert.Equal(Contact.LoginResult.Active, Contact.Login("a43710@mobile.test", "N3w!Password"));
+        }
+
+        [Fact]
         public void MetersACallAndASupplyOrderArePlacedFromAnEquipmentsPages()
         {
             Seed(43600, 1);

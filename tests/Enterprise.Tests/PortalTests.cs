@@ -106,14 +106,18 @@ namespace Enterprise.Tests
             Assert.Equal(LR.NotVerifiedPassword, Contact.Login("P52301", "Old1"));
             string sPassword = "Old1";
             Assert.True(Contact.ValidateLoginCredentialLegacy("P52301", ref sPassword, out int iCustomerID));
-            Results rs = Contact.UpgradeLegacyLogin(iCustomerID, sPassword);
-            Assert.Equal(new object[] { "old52301@portal.test", "1 Main Street", 5 }, new object[] { rs.FieldValueString("Email"), rs.FieldValueString("Address"), rs.FieldValueInt("Features") });
 
-            // As UserProfileUpgrade saves it.
-            Contact.Data data = new Contact.Data { Email = "old52301@portal.test", FirstName = "Old", LastName = "User", IsSignupContact = true };
-            Contact.DataSave(data, iCustomerID.ToString());
-            Contact.UpdateContactCustomerFeatures(data.ContactID, iCustomerID, 5);
-            Assert.True(Contact.ChangePassword(data.ContactID, sPassword, "Old1", true, out string sError));
+            // As Login hands the legacy login on to UpgradeTo80, whose form is posted with the password fields left empty.
+            DBSession.CleanSessions();
+            DBSession.Establish("127.0.0.1", iCustomerID.ToString());
+            DBSession.Set("CustomerID", iCustomerID.ToString());
+            DBSession.Set("LEGACYPWDENC", sPassword);
+            DBSession.Set("LEGACYPWD", "Old1");
+            UserManagementController users = PortalRequest.Controller(new UserManagementController());
+            User form = (User)((ViewResult)users.UpgradeTo80()).Model;
+            Assert.Equal(new object[] { "old52301@portal.test", "1 Main Street", 5 }, new object[] { form.Email, form.Address, Session.FeatureMask });
+            // (The sign-in cookie it sets last needs the hosted site.)
+            users.UserProfileUpgrade("", form.FirstName, form.LastName, form.Email, form.Phone, form.Address, form.City, form.State, form.Zip, null, null);
             Assert.Equal(LR.Active, Contact.Login("old52301@portal.test", "Old1"));
             Assert.Equal(5, Session.FeatureMask);
         }
@@ -168,6 +172,10 @@ namespace Enterprise.Tests
             Assert.True(Contact.ChangePassword(52510, PWD, "N3w!Password", false, out sError));
             Assert.False(Contact.ChangePassword(52510, "N3w!Password", PWD, false, out sError));
             Assert.Equal(LR.Active, Contact.Login("c52510@portal.test", "N3w!Password"));
+            // ValidateCurrentPassword: the signed-in user's own password, and no one else's.
+            UserManagementController users = PortalRequest.Controller(new UserManagementController());
+            Assert.Equal(new[] { true, false }, new[] { (bool)((JsonResult)users.ValidateCurrentPassword("c52510@portal.test", "N3w!Password")).Data,
+                (bool)((JsonResult)users.ValidateCurrentPassword("c52511@portal.test", PWD)).Data });
 
             // UserProfileSave with the phone left empty (bound as null): the form's own rule answers.
             User profile = new User { UserID = 52510, FirstName = "F", LastName = "L", Phone = null, Address = "1 Main Street", City = "Dayton", State = "OH", Zip = "45402" };
@@ -232,6 +240,12 @@ namespace Enterprise.Tests
             Assert.Equal(LR.Active, Contact.Login("new52700@portal.test", PWD));
             Assert.Equal(127, Session.FeatureMask);
             Assert.Throws<InformationalException>(() => Contact.EmailUniqueCheck("new52700@portal.test", "New", "Person", ref iContactID));
+
+            // SignupProcessing with the address left empty (bound as null): no login is made.
+            string[] answer = (string[])((JsonResult)PortalRequest.Controller(new GatewayController()).SignupProcessing("new52701@portal.test", "New", "Person", "",
+                2, null, "Portal 52701", null, "Dayton", "OH", "45402", PWD)).Data;
+            Assert.Equal(new[] { "False", null }, new[] { answer[2], answer[4] });
+            Assert.Equal(LR.NotVerifiedPassword, Contact.Login("new52701@portal.test", PWD));
         }
 
         [Fact]

@@ -92,7 +92,11 @@ namespace Enterprise.Tests
             added.Load(0, false);
             Assert.Equal(new object[] { "BPO41100", 41101, "Sales 41101" }, new object[] { added.PONumber, added.ShipToID, added.ShipToName });
             added.Items = new List<SalesOrderItem> { new SalesOrderItem { ItemID = 41101, Quantity = 2, DisplayPrice = 1 }, new SalesOrderItem { ItemID = 41102, Quantity = 3, EquipmentID = 41101 } };
-            string sNumber = added.Save();
+            SalesOrder elsewhere = new SalesOrder { ShipToID = 41102, Items = new List<SalesOrderItem>() };
+            List<DGSalesOrderResponse> saved = (List<DGSalesOrderResponse>)((JsonResult)PortalRequest.Controller(new SalesController())
+                .SalesOrderSaveMultiple(new List<SalesOrder> { elsewhere, added })).Data;
+            Assert.Equal(new[] { "False 0", "True 1" }, saved.Select(r => $"{r.IsSuccess} {r.Index}"));
+            string sNumber = saved[1].OrderNumber;
 
             SalesOrder read = new SalesOrder();
             Assert.True(read.CanAccessQuote(added.SalesOrderID, SalesOrderListMode.QuotesNew));
@@ -246,6 +250,9 @@ namespace Enterprise.Tests
             Assert.Equal(new object[] { 41601, "E41", "E", 0.5, 3, false }, new object[] { data.CurrencyID, data.Currency, data.Symbol, data.ExchangeRate, data.MinorUnits, data.IsHomeCurrency });
             Assert.Equal("USD", DGUtils.GetBillToCurrency(41602).Currency);
             Assert.Equal("E", DGUtils.GetCurrencyData(41601).Symbol);
+            System.Globalization.CultureInfo ci = System.Threading.Thread.CurrentThread.CurrentCulture;
+            Assert.Equal("E12.500", DGUtils.FormatValue(12.5, "c", 41601));
+            System.Threading.Thread.CurrentThread.CurrentCulture = ci;
 
             // The new-order page (SalesOrder with no id) opens in the bill-to's currency.
             ViewResult page = (ViewResult)PortalRequest.Controller(new SalesController()).SalesOrder();

@@ -82,6 +82,11 @@ namespace Enterprise.Tests
 
             Customer.ChangeLocation(43001, true);
             Assert.Equal("C43001,C43010", Numbers(Page("'P'")));
+
+            // Another visitor's lists are not shown what this user's mix shows.
+            service.SetCanceledState(true, true);
+            new PortalRequest();
+            Assert.DoesNotContain("'X'", new ServiceController().SetFilterString(true));
         }
 
         [Fact]

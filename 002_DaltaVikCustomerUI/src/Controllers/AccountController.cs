@@ -830,7 +830,7 @@
 						if (Request.Form["OneTimePaymentAmount"] != null) 
 							obj.Amount = double.Parse(Request.Form["OneTimePaymentAmount"]); 
 					} 
-					Session.Add("UrlReferrer", Request.UrlReferrer.PathAndQuery); 
+					Session.Add("UrlReferrer", Request.UrlReferrer?.PathAndQuery); 
 					string PaymentInvoiceIDs = ""; 
 					if (Request.Form["PaymentInvoiceIDs"] != null) 
 						PaymentInvoiceIDs = Request.Form["PaymentInvoiceIDs"]; 

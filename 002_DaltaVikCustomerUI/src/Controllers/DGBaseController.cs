@@ -90,7 +90,7 @@ namespace DaltaVik.CustomerUI.Controllers
             return System.Web.HttpContext.Current.Session[sKey] != null;
         }
 
-        protected void PutKeyInSession(string sKey, object oValue)
+        protected static void PutKeyInSession(string sKey, object oValue)
         {
             System.Web.HttpContext.Current.Session[sKey] = oValue;
         }
@@ -98,7 +98,7 @@ namespace DaltaVik.CustomerUI.Controllers
         /// <summary>
         /// Null when the key is not in the session.
         /// </summary>
-        protected object GetKeyFromSession(string sKey)
+        protected static object GetKeyFromSession(string sKey)
         {
             return System.Web.HttpContext.Current.Session[sKey];
         }

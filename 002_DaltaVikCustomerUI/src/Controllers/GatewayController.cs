@@ -76,7 +76,7 @@ namespace DaltaVik.CustomerUI.Controllers
                 {
                     browserLang = browswerLangs[i];
                     currentUserLanguage = (browserLang.Contains(";")) ? browserLang.Substring(0, browserLang.IndexOf(";", StringComparison.InvariantCultureIgnoreCase)) : browserLang;
-                    tempLang = currentUserLanguage.Substring(0, 2);
+                    tempLang = currentUserLanguage.Length > 2 ? currentUserLanguage.Substring(0, 2) : currentUserLanguage;
 
                     bool generalLanguageIsAvail = Globals.Environment.Session._EInfoSpecificAvailableCultures.ContainsKey(tempLang);
                     supportedLanuguageIsAvail = Globals.Environment.Session._EInfoSpecificAvailableCultures.ContainsKey(currentUserLanguage);
@@ -182,11 +182,11 @@ namespace DaltaVik.CustomerUI.Controllers
                             loginResult = einfo.Contact.LoginResult.PendingApproval;
                             accesslevel = returnUrl.Substring(returnUrl.IndexOf("=")+1);
                         }
+                        TempData["password"] = model.Password;
                         return RedirectToAction("UserProfile", "UserManagement", new
                         {
                             id = int.Parse(einfo.DBSession.Get("ContactID")),
                             IsPasswordExpired = loginResult == einfo.Contact.LoginResult.PasswordExpired,
-                            password = model.Password,
                             InboxComp = accesslevel
                         });
                     default:
@@ -203,6 +203,7 @@ namespace DaltaVik.CustomerUI.Controllers
             }
             catch (Exception)
             {
+                ModelState.AddModelError("", ResErrors.UNKNOWN_ERROR_MSG);
             }
 
             ViewBag.ReturnUrl = returnUrl;
@@ -325,6 +326,7 @@ namespace DaltaVik.CustomerUI.Controllers
             modelValue.AccountStatus = rs.NZFieldValueBool("AccountStat") ? ResStrings.HOLD : ResStrings.ACTIVE;
             modelValue.Invoices = rs.NZFieldValueInt("Invoices30").ToString("N0");
             modelValue.InvoiceHistory = rs.NZFieldValueInt("InvoiceHistory").ToString("N0");
+            DG.DB.Connection.CloseResults(rs);
             Command unschCommand = new Command();
             unschCommand.SetProcedure("Web_ARUnscheduledInvoiceExists");
             unschCommand.AddInt("@CustomerID", Globals.Environment.Session.CustomerID);
@@ -374,6 +376,7 @@ namespace DaltaVik.CustomerUI.Controllers
             DG.DB.Connection.ExecuteSQLStringWithRs(sql, out rs);
             modelValue.MetersDue = rs.NZFieldValueInt("MetersDue").ToString("N0");
             modelValue.MetersAll = rs.NZFieldValueInt("MetersAll").ToString("N0");
+            DG.DB.Connection.CloseResults(rs);
             return modelValue;
         }
 
@@ -415,6 +418,7 @@ namespace DaltaVik.CustomerUI.Controllers
             modelValue.OnRecord = rs.NZFieldValueInt("Total").ToString("N0");
             modelValue.OnContract = rs.NZFieldValueInt("OnContract").ToString("N0");
             modelValue.OffContract = rs.NZFieldValueInt("OffContract").ToString("N0");
+            DG.DB.Connection.CloseResults(rs);
             modelValue.ShowEquipmentMove = Globals.Configuration.GetOptionBool("EQ_ShowEquipmentMove");
             return modelValue;
         }
@@ -464,6 +468,7 @@ namespace DaltaVik.CustomerUI.Controllers
             modelValue.NewlySubmittedOrders = rs.NZFieldValueInt("NewOrders").ToString("N0");
             modelValue.RecentOrders = rs.NZFieldValueInt("OrdersLast30").ToString("N0");
             modelValue.AllOrders = rs.NZFieldValueInt("OrdersHistory").ToString("N0");
+            DG.DB.Connection.CloseResults(rs);
             return modelValue;
         }
 
@@ -516,6 +521,7 @@ namespace DaltaVik.CustomerUI.Controllers
             modelValue.ClearedCalls = rs.NZFieldValueInt("Cleared").ToString("N0");
             modelValue.InvoicedCalls = rs.NZFieldValueInt("Invoiced").ToString("N0");
             modelValue.CallHistory = rs.NZFieldValueInt("TotalCalls").ToString("N0");
+            DG.DB.Connection.CloseResults(rs);
             modelValue.ShowClearedCalls = showClearedCalls;
             modelValue.ShowInvoicedCalls = showInvoicedCalls;
             modelValue.ShowOnHoldCalls = showOnHoldCalls;
@@ -559,6 +565,7 @@ namespace DaltaVik.CustomerUI.Controllers
             Results rs;
             DG.DB.Connection.ExecuteSQLStringWithRs(sql, out rs);
             modelValue.OpenMoves = rs.NZFieldValueInt("Rows").ToString("N0");
+            DG.DB.Connection.CloseResults(rs);
             return modelValue;
         }
 
@@ -602,6 +609,7 @@ namespace DaltaVik.CustomerUI.Controllers
             Results rs;
             DG.DB.Connection.ExecuteSQLStringWithRs(sql, out rs);
             notification.UnreadMessages = rs.NZFieldValueInt("UnreadMessages").ToString("N0");
+            DG.DB.Connection.CloseResults(rs);
             return notification;
         }
 
@@ -646,6 +654,7 @@ namespace DaltaVik.CustomerUI.Controllers
                 sql.addInt("@CustomerID", Globals.Environment.Session.CustomerID);
                 DG.DB.Connection.ExecuteSQLStringWithRs(sql, out rs);
                 paymentUsers.PaymentMethods = rs.NZFieldValueInt("Count").ToString("N0");
+                DG.DB.Connection.CloseResults(rs);
                 sql.Reset();
                 sql.ResetParams();
             }
@@ -656,6 +665,7 @@ namespace DaltaVik.CustomerUI.Controllers
                 sql.addInt("@ContactIdToVerify", 0);
                 DG.DB.Connection.ExecuteSQLStringWithRs(sql, out rs);
                 paymentUsers.Users = rs.NZFieldValueInt("Count").ToString("N0");
+                DG.DB.Connection.CloseResults(rs);
             }
             return paymentUsers;
         }
@@ -724,6 +734,9 @@ namespace DaltaVik.CustomerUI.Controllers
             }
             catch (Exception)
             {
+                returnData[2] = false.ToString();
+                returnData[3] = ResErrors.UNKNOWN_ERROR_MSG;
+                thereArePreviousErrors = true;
             }
 
             // Verify the password entered meets the password strenght rules.  If it doesn't add error to the return data
@@ -755,6 +768,8 @@ namespace DaltaVik.CustomerUI.Controllers
                 }
                 catch (Exception)
                 {
+                    returnData[4] = false.ToString();
+                    returnData[5] = ResErrors.UNKNOWN_ERROR_MSG;
                 }
             }
             return Json(returnData, JsonRequestBehavior.AllowGet);
@@ -984,6 +999,8 @@ namespace DaltaVik.CustomerUI.Controllers
             catch (System.Exception exc)
             {
                 Globals.Environment.MsgBox(exc.Message);
+                returnData[0] = true.ToString();
+                returnData[1] = ResStrings.RESTORE_PASSWORD_FAILURE_MSG;
             }
 
             return Json(returnData, JsonRequestBehavior.AllowGet);

@@ -626,7 +626,7 @@ namespace DaltaVik.CustomerUI.Controllers
                         //If more URL parameters show up, will need to be addedd
                         if (!string.IsNullOrEmpty(returnUrl) && IsApplicationUrl(returnUrl))
                         {
-                            Uri temp = new Uri(returnUrl);
+                            Uri temp = new Uri(Request.Url, returnUrl);
                             if (!string.IsNullOrEmpty(returnUrl))
                             {
                                 mobileKey = Uri.EscapeDataString(HttpUtility.ParseQueryString(temp.Query.ToString()).Get("Key"));
@@ -666,6 +666,7 @@ namespace DaltaVik.CustomerUI.Controllers
             }
             catch (Exception e)
             {
+                ModelState.AddModelError("", ResErrors.UNKNOWN_ERROR_MSG);
             }
 
             ViewBag.ReturnUrl = returnUrl;
@@ -734,6 +735,8 @@ namespace DaltaVik.CustomerUI.Controllers
             catch (Exception e)
             {
                 Globals.Environment.MsgBox(e.Message);
+                sendActivationStatus[0] = true.ToString();
+                sendActivationStatus[1] = Resources.ResStrings.RESTORE_PASSWORD_FAILURE_MSG;
             }
 
             return Json(sendActivationStatus, JsonRequestBehavior.AllowGet);
@@ -908,6 +911,14 @@ namespace DaltaVik.CustomerUI.Controllers
                 response.ResponseMessage = string.Empty;
 
                 InitLegacyEInfoState();
+
+                // Only a signed-in user's own profile, or one of a contact the user manages.
+                if (!User.Identity.IsAuthenticated || (user.UserID != Globals.Environment.Session.ContactID && !einfo.Contact.CanManageContact(user.UserID)))
+                {
+                    response.IsSuccess = false;
+                    response.ResponseMessage = "Insufficient rights. You do not have sufficient rights to perform this action.";
+                    return Json(response);
+                }
 
                 einfo.Contact.Data contactData = einfo.Contact.GetContactData(user.UserID);
 

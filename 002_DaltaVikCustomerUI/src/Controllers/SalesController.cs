@@ -13,10 +13,11 @@ namespace DaltaVik.CustomerUI.Controllers
 {
     public class SalesController : DGBaseController
     {
-        private static int _sessionBillToID = 0;
-        private static bool _bIsSalesOrder = false;
-        private static int _curListMode = 0;
-        private static int _curItemsMode = 0;
+        // The lists' state of the user, kept in the user's session.
+        private static int _sessionBillToID { get { return (int)(GetKeyFromSession("SalesBillToID") ?? 0); } set { PutKeyInSession("SalesBillToID", value); } }
+        private static bool _bIsSalesOrder { get { return (bool)(GetKeyFromSession("SalesIsSalesOrder") ?? false); } set { PutKeyInSession("SalesIsSalesOrder", value); } }
+        private static int _curListMode { get { return (int)(GetKeyFromSession("SalesListMode") ?? 0); } set { PutKeyInSession("SalesListMode", value); } }
+        private static int _curItemsMode { get { return (int)(GetKeyFromSession("SalesItemsMode") ?? 0); } set { PutKeyInSession("SalesItemsMode", value); } }
 
         public static int SessionBillToID
         {
@@ -105,9 +106,16 @@ namespace DaltaVik.CustomerUI.Controllers
                 foreach (SalesOrder order in allOrders)
                 {
                     Domain.DGSalesOrderResponse response = new Domain.DGSalesOrderResponse();
-                    response.OrderNumber = order.Save();
+                    try
+                    {
+                        response.OrderNumber = order.Save();
+                        response.IsSuccess = true;
+                    }
+                    catch (ApplicationException)
+                    {
+                        // This order is answered as not saved; the others are still saved.
+                    }
                     response.Index = counter++;
-                    response.IsSuccess = true;
                     response.ShipToName = order.ShipToName;
                     response.ShipToNumber = order.ShipToCustomerNumber;
                     Responses.Add(response);

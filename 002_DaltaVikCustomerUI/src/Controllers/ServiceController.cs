@@ -19,12 +19,13 @@ namespace DaltaVik.CustomerUI.Controllers
     {
         private const string _primaryNoteKey = "ShowPrimaryNote";
 
-        private static bool _bIncludeCanceled = false;
-        private static bool _bAccessIsFromMix = false;
-        private static string _sKeepServiceFilter = null;
-        private static int _iKeepServiceMode = 0;
-        private static string _sServiceFilter = "'P'";
-        private static int _iLastServiceMode = (int)(ServiceCallSearchMode.PENDING_CALLS);
+        // The lists' state of the user, kept in the user's session.
+        private static bool _bIncludeCanceled { get { return (bool)(GetKeyFromSession("ServiceIncludeCanceled") ?? false); } set { PutKeyInSession("ServiceIncludeCanceled", value); } }
+        private static bool _bAccessIsFromMix { get { return (bool)(GetKeyFromSession("ServiceAccessIsFromMix") ?? false); } set { PutKeyInSession("ServiceAccessIsFromMix", value); } }
+        private static string _sKeepServiceFilter { get { return (string)GetKeyFromSession("ServiceKeepFilter"); } set { PutKeyInSession("ServiceKeepFilter", value); } }
+        private static int _iKeepServiceMode { get { return (int)(GetKeyFromSession("ServiceKeepMode") ?? 0); } set { PutKeyInSession("ServiceKeepMode", value); } }
+        private static string _sServiceFilter { get { return (string)GetKeyFromSession("ServiceFilter") ?? "'P'"; } set { PutKeyInSession("ServiceFilter", value); } }
+        private static int _iLastServiceMode { get { return (int)(GetKeyFromSession("ServiceLastMode") ?? (int)(ServiceCallSearchMode.PENDING_CALLS)); } set { PutKeyInSession("ServiceLastMode", value); } }
 
         //Enhanced Equipment search
         public ActionResult EquipmentSearch(string Text, bool IncludeItems = true)
@@ -674,6 +675,7 @@ namespace DaltaVik.CustomerUI.Controllers
                     {
                         string s = exp.Message;
                         oMResponse.IsSuccess = false;
+                        return oMResponse;
                     }
 
 
@@ -802,6 +804,11 @@ namespace DaltaVik.CustomerUI.Controllers
             catch (ApplicationException aex)
             {
                 string strError = aex.Message;
+                oMResponse.IsSuccess = false;
+                return oMResponse;
+            }
+            catch (FormatException)
+            {
                 oMResponse.IsSuccess = false;
                 return oMResponse;
             }
@@ -1499,6 +1506,11 @@ namespace DaltaVik.CustomerUI.Controllers
             try
             {
                 InitLegacyEInfoState();
+                // Only a note of the session's customer's equipment.
+                SQLString find = new SQLString("EquipmentNumber = [@EquipmentNumber]");
+                find.addString("@EquipmentNumber", equipmentNumber);
+                if (!new Equipment().CanAccessEquipment(DG.DB.Connection.GetSingleDBValueNZInt("EquipmentID", "SCEquipments", find.getSQLString())))
+                    throw new ApplicationException(DaltaVik.CustomerUI.Resources.ResErrors.NO_RIGHTS_FOR_THIS_LOCATION);
                 SQLString sql = new DG.DB.SQLString();
                 DG.DB.Results rs;
                 string update = note.Replace("\n", System.Environment.NewLine);
@@ -1517,6 +1529,10 @@ namespace DaltaVik.CustomerUI.Controllers
                 var strError = e.Message;
                 Response.StatusCode = 500;
                 return Json(DaltaVik.CustomerUI.Resources.ResErrors.EQUIPMENT_PRIMARY_NOTE_ERROR_MSG, JsonRequestBehavior.AllowGet);
+            }
+            finally
+            {
+                ClearLegacyEInfoState();
             }
         }
 

@@ -68,6 +68,7 @@ namespace DaltaVik.CustomerUI.Controllers
         public ActionResult UserProfile(int? id, Boolean isMultipleCustomers = false, string password = null, string InboxComp="")
         {
             User viewModel = new User();
+            password = password ?? (string)TempData["password"];
 
             try
             {
@@ -230,10 +231,11 @@ namespace DaltaVik.CustomerUI.Controllers
 
                         resultsLinkedCompany.MoveNext();
                     }
+                    Connection.CloseResults(resultsLinkedCompany);
                 }
 
                 // Trim "," on end if it exists
-                if (user.LinkedCustomers.EndsWith(","))
+                if (!String.IsNullOrEmpty(user.LinkedCustomers) && user.LinkedCustomers.EndsWith(","))
                 {
                     user.LinkedCustomers = user.LinkedCustomers.Substring(0, user.LinkedCustomers.Length - 1);
                 }
@@ -439,6 +441,7 @@ namespace DaltaVik.CustomerUI.Controllers
                 {
                     // go back to login screen
                     // A valid legacy user was not found
+                    Connection.CloseResults(resultsUpgrade);
                     return RedirectToAction("Index", "Gateway");
                 }
 
@@ -466,6 +469,9 @@ namespace DaltaVik.CustomerUI.Controllers
             Boolean boolresult = false;
 
             User upgradeUser = new User();
+            // Empty fields are bound as null: the legacy password is kept.
+            Password = Password ?? "";
+            PasswordConfirm = PasswordConfirm ?? "";
 
             // Server side check to make sure the two password values entered match
             if ((Password.Length > 0) || (PasswordConfirm.Length > 0))
@@ -643,7 +649,9 @@ namespace DaltaVik.CustomerUI.Controllers
             {
                 InitLegacyEInfoState();
 
-                boolValid = Contact.LoginResultIsValid(Contact.ValidateLoginCredential(sWebLogin, sCurrentPassword, false));
+                // The signed-in user's own password only.
+                boolValid = string.Equals(sWebLogin, DBSession.Get("ContactLoginEmail"), StringComparison.OrdinalIgnoreCase)
+                    && Contact.LoginResultIsValid(Contact.ValidateLoginCredential(sWebLogin, sCurrentPassword, false));
             }
             catch (ApplicationException)
             {

@@ -60,12 +60,14 @@ namespace DaltaVik.CustomerUI.Domain
         {
             string language = "";
 
-            if (HttpContext.Current.Request.UserLanguages != null)
-                language = HttpContext.Current.Request.UserLanguages[0];
+            if (HttpContext.Current.Request.UserLanguages != null && HttpContext.Current.Request.UserLanguages.Length > 0)
+                language = HttpContext.Current.Request.UserLanguages[0].Split(';')[0];
             else
                 language = System.Globalization.CultureInfo.CurrentCulture.ToString();
 
-            System.Globalization.CultureInfo newCulture = new System.Globalization.CultureInfo(language);
+            System.Globalization.CultureInfo newCulture;
+            try { newCulture = new System.Globalization.CultureInfo(language); }
+            catch (System.Globalization.CultureNotFoundException) { newCulture = System.Globalization.CultureInfo.CurrentCulture; }
             System.Globalization.DateTimeFormatInfo dateTimeInfo = newCulture.DateTimeFormat;
             if (includeTime)
             {
@@ -86,7 +88,7 @@ namespace DaltaVik.CustomerUI.Domain
         private static string FormatValueExceptCurrency(double value, string format)
         {
             if (format.ToLower() == "c")
-                return value.ToString();     // Defaults to current culture currency information
+                return value.ToString("C");     // Defaults to current culture currency information
             else
                 return value.ToString(format);
         }

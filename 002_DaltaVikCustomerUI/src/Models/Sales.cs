@@ -60,6 +60,7 @@ namespace DaltaVik.CustomerUI.Models
                     rs.MoveNext();
                 }
             }
+            rs.Dispose();
         }
 
         public void Load(int mode, string text="")
@@ -133,6 +134,7 @@ namespace DaltaVik.CustomerUI.Models
                     rs.MoveNext();
                 }
             }
+            rs.Dispose();
         }
     }
 
@@ -269,6 +271,7 @@ namespace DaltaVik.CustomerUI.Models
                     rs.MoveNext();
                 }
             }
+            rs.Dispose();
         }
     }
 
@@ -399,6 +402,7 @@ namespace DaltaVik.CustomerUI.Models
                     Packages.Add(ssObj);
                     rs.MoveNext();
                 }
+                rs.Dispose();
             }
         }
     }
@@ -499,6 +503,7 @@ namespace DaltaVik.CustomerUI.Models
                 Categories.Add(catObj);
                 rs.MoveNext();
             }
+            rs.Dispose();
         }
     }
 

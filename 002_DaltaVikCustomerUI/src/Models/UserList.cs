@@ -64,6 +64,7 @@ public class UserList
                 oResults.MoveNext();
             }
         }
+        DG.DB.Connection.CloseResults(oResults);
         return ret;
     }
 
@@ -101,6 +102,7 @@ public class UserList
                 oResults.MoveNext();
             }
         }
+        DG.DB.Connection.CloseResults(oResults);
     }
 
     // Load the YOU user
