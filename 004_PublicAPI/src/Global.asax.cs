@@ -10,7 +10,7 @@ namespace PublicAPI
 	public class Global : System.Web.HttpApplication
 	{
         private System.ComponentModel.IContainer components;
-        private object rslv = null;
+        private object _oAssemblyResolver = null;
 
 		public Global()
 		{
@@ -19,18 +19,18 @@ namespace PublicAPI
 		
 		protected void Application_Start(Object sender, EventArgs e)
 		{
-            Stage1();
+            HookAssemblyResolver();
 		}
 
-        private object Stage1()
+        private object HookAssemblyResolver()
         {
-            if (rslv == null)
+            if (_oAssemblyResolver == null)
             {
                 AsMgr o = new AsMgr();
-                rslv = o;
+                _oAssemblyResolver = o;
                 o.Hook(AppDomain.CurrentDomain);
             }
-            return rslv;
+            return _oAssemblyResolver;
         }
 
 		protected void Session_Start(Object sender, EventArgs e)
@@ -40,7 +40,7 @@ namespace PublicAPI
 
 		protected void Application_BeginRequest(Object sender, EventArgs e)
 		{
-            Stage1();
+            HookAssemblyResolver();
 		}
 
 		protected void Application_EndRequest(Object sender, EventArgs e)
