@@ -619,8 +619,6 @@ namespace PublicAPI
 
                 WS_Utils.CheckRights("ICTransfers", WS_Utils.CO_RIGHTS_ENUM.Edit, Auth);
 
-                WS_Utils oUtil = new WS_Utils();
-
                 WS_BCTO oTO = new WS_BCTO();
                 return oTO.SaveAdHocTransferScan(Auth.User, WarehouseID, BinID, Item, Quantity, SerialNumber, bPickMode);
             }
@@ -710,8 +708,6 @@ namespace PublicAPI
                 WS_Utils.CreateConnection(Auth.CompanyID);
                 WS_Utils.Authorize(Auth, Features.EnputaPRO);
                 WS_Utils.CheckRights("ICTransfers", WS_Utils.CO_RIGHTS_ENUM.Edit, Auth);
-
-                WS_Utils oUtils = new WS_Utils();
 
                 WS_BCTO oTO = new WS_BCTO();
                 return oTO.PostAdHocTransfer(Auth.User, Description, ref Results);
