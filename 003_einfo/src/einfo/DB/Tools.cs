@@ -41,19 +41,19 @@ namespace einfo.DB
 
                 if (sFoundRev != sExpectedRev)
                 {
-                    string sErrTemplateErrorCount = @"<span class='error'>
+                    string sErrTemplate = @"<span class='error'>
 Database revision issue detected...<br/>
 Expected database revision:  [@Expected]<br/>
 Found [@CompanyDB] at revision:  [@Found]<br/></span>
 [@More]<br/>
 ";
-                    string sMaintenaceErr = "";
+                    string sMaintenanceErr = "";
 
-                    return sErrTemplateErrorCount
+                    return sErrTemplate
                         .Replace("[@Expected]", sExpectedRev)
                         .Replace("[@Found]", sFoundRev)
                         .Replace("[@CompanyDB]", Globals.Environment.dbDatabase)
-                        .Replace("[@More]", sMaintenaceErr);                    
+                        .Replace("[@More]", sMaintenanceErr);                    
                 }
             }
             catch (Exception ex) 
