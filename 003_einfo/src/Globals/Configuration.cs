@@ -90,7 +90,7 @@ namespace Globals
                 /// </summary>
                 public static void PushSettingsToEmailer(ref Emailer oEmailer)
                 {
-                    oEmailer.SMTPSever = GetOption("SMTPServer");
+                    oEmailer.SMTPServer = GetOption("SMTPServer");
                     if (int.TryParse(GetOption("SMTPPort"), out int iPort))
                     {
                         oEmailer.SMTPPort = iPort;

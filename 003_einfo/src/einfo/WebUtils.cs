@@ -30,7 +30,7 @@ namespace einfo
 				oEmailer.ToAddress = sEmailTo;
 				oEmailer.IsHTML = false;
 
-				Trace.WriteLine("From: " + oEmailer.SenderAddress + ", To: " + oEmailer.ToAddress + ", Server: " + oEmailer.SMTPSever);
+				Trace.WriteLine("From: " + oEmailer.SenderAddress + ", To: " + oEmailer.ToAddress + ", Server: " + oEmailer.SMTPServer);
 
 				oEmailer.SendEmail();
 			}

@@ -14,7 +14,7 @@ namespace DG.Utils
         }
 
         public enmEmailerType EmailerType { get; private set; }
-        public string SMTPSever { get; set; }
+        public string SMTPServer { get; set; }
         public int SMTPPort { get; set; } = 25;
         public string SMTPUser { get; set; }
         public string SMTPPassword { get; set; }
@@ -36,7 +36,7 @@ namespace DG.Utils
         public void SendEmail()
         {
             using (MailMessage msg = new MailMessage(SenderAddress, ToAddress, Subject, Body) { IsBodyHtml = IsHTML })
-            using (SmtpClient smtp = new SmtpClient(SMTPSever, SMTPPort) { EnableSsl = EnableSSL })
+            using (SmtpClient smtp = new SmtpClient(SMTPServer, SMTPPort) { EnableSsl = EnableSSL })
             {
                 if (!string.IsNullOrEmpty(SMTPUser))
                 {
