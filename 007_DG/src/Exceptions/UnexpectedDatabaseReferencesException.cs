@@ -1,6 +1,6 @@
 using System;
 
-namespace DG.exceptions
+namespace DG.Exceptions
 {
     public class UnexpectedDatabaseReferencesException : ApplicationException
     {
