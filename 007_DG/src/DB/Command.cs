@@ -622,7 +622,7 @@ namespace DG.DB
         public void AddCurrency(string sName, currency curValue)
         {
             // Sent as a double, so the SQL type is inferred as float and not as money or decimal.
-            this.Add(sName, (double)(currency)curValue, DG.DB.Command.ParameterDirection.IN);
+            this.Add(sName, (double)curValue, DG.DB.Command.ParameterDirection.IN);
         }
 
         /// <summary>
@@ -633,7 +633,7 @@ namespace DG.DB
         /// <param name="direction">Direction of the parameter.</param>
         public void AddCurrency(string sName, currency curValue, DG.DB.Command.ParameterDirection direction)
         {
-            this.Add(sName, (double)(currency)curValue, direction);
+            this.Add(sName, (double)curValue, direction);
         }
         #endregion
 
