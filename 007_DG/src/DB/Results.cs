@@ -878,8 +878,7 @@ namespace DG.DB
             {
                 return "";
             }
-            byte[] arry = (byte[])this.FieldValue(sField);
-            return "0x" + BitConverter.ToString(arry).Replace("-", "");
+            return "0x" + BitConverter.ToString((byte[])this.FieldValue(sField)).Replace("-", "");
         }
 
 
@@ -894,8 +893,7 @@ namespace DG.DB
             {
                 return "";
             }
-            byte[] arry = (byte[])this.FieldValue(iField);
-            return "0x" + BitConverter.ToString(arry).Replace("-", "");
+            return "0x" + BitConverter.ToString((byte[])this.FieldValue(iField)).Replace("-", "");
         }
 
         /// <summary>
