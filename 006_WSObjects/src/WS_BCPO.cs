@@ -231,7 +231,7 @@ namespace WSObjects
             po.Remarks = "";
             po.POBranchID = rs.FieldValueInt("BranchID");
             Connection.CloseResults(rs);
-            SetScannedQuantites(ref po);
+            SetScannedQuantities(ref po);
 
             if (po.Validate(ref retmsg, ref tempstr))
             {
@@ -263,7 +263,7 @@ namespace WSObjects
             Connection.ExecuteStatement(apSt, SQLStatement.StatementType.Delete);
         }
 
-        private void SetScannedQuantites(ref CoPOReceipt r)
+        private void SetScannedQuantities(ref CoPOReceipt r)
         {
             List<int> kits = null;
             int i = 0;
