@@ -23,14 +23,14 @@ namespace WSObjects
         {
             SONumberList so = new SONumberList();
 
-            DG.DB.SQLString ss_po = new DG.DB.SQLString();
+            DG.DB.SQLString ss_so = new DG.DB.SQLString();
             // DISTINCT keeps an order that matches on both number and name from appearing twice.
-            ss_po.Append("SELECT DISTINCT s.SOID, s.SONumber FROM SOOrders s INNER JOIN ARCustomers c ON s.CustomerID = c.CustomerID WHERE s.StatusID NOT IN (2,3) AND ((c.CustomerNumber like '%[@Customer]%') OR (c.CustomerName like '%[@Customer]%')) ORDER BY s.SONumber ");
+            ss_so.Append("SELECT DISTINCT s.SOID, s.SONumber FROM SOOrders s INNER JOIN ARCustomers c ON s.CustomerID = c.CustomerID WHERE s.StatusID NOT IN (2,3) AND ((c.CustomerNumber like '%[@Customer]%') OR (c.CustomerName like '%[@Customer]%')) ORDER BY s.SONumber ");
             // Single quotes are doubled because the value is placed inside a quoted LIKE pattern;
             // sCustomer must not be null or Replace throws.
-            ss_po.addPreparedString("@Customer", sCustomer.Replace("'", "''"));
+            ss_so.addPreparedString("@Customer", sCustomer.Replace("'", "''"));
             DG.DB.Results rs;
-            if (DG.DB.Connection.ExecuteSQLStringWithRs(ss_po, out rs))
+            if (DG.DB.Connection.ExecuteSQLStringWithRs(ss_so, out rs))
             {
                 while (rs.HasMoreRecords())
                 {
@@ -59,12 +59,12 @@ namespace WSObjects
 
             ecSOID.Code.Value = SONumber;
 
-            DG.DB.SQLString ss_ecWarehouse = new DG.DB.SQLString();
-            ss_ecWarehouse.Append("SELECT SOID FROM SOOrders WHERE SONumber = [@SONumber] AND StatusID NOT IN (2,3) ");
+            DG.DB.SQLString ss_so = new DG.DB.SQLString();
+            ss_so.Append("SELECT SOID FROM SOOrders WHERE SONumber = [@SONumber] AND StatusID NOT IN (2,3) ");
 
-            ss_ecWarehouse.addString("@SONumber", SONumber);
+            ss_so.addString("@SONumber", SONumber);
             DG.DB.Results ecr;
-            if (DG.DB.Connection.ExecuteSQLStringWithRs(ss_ecWarehouse, out ecr))
+            if (DG.DB.Connection.ExecuteSQLStringWithRs(ss_so, out ecr))
             {
                 // Only the first row is read; when no order matches, ID is marked invalid instead
                 // of set.
@@ -182,7 +182,7 @@ namespace WSObjects
             WS_Utils.ensureSOID(ref SOID);
             WS_Utils.ensureItemID(ref Item);
 
-            SOLineItemsDetailData soid = new SOLineItemsDetailData();
+            SOLineItemsDetailData solidd = new SOLineItemsDetailData();
 
             DG.DB.SQLString ss_so = new DG.DB.SQLString();
             // The LEFT JOIN keeps one row with SOQID -1 when the item has no scans, so header
@@ -197,9 +197,9 @@ namespace WSObjects
             DG.DB.Results rs;
             if (DG.DB.Connection.ExecuteSQLStringWithRs(ss_so, out rs))
             {
-                soid.sItem = rs.FieldValueString("Item");
-                soid.sDescription = rs.FieldValueString("Description");
-                soid.Qty = rs.FieldValueInt("Qty");
+                solidd.sItem = rs.FieldValueString("Item");
+                solidd.sDescription = rs.FieldValueString("Description");
+                solidd.Qty = rs.FieldValueInt("Qty");
                 int iScannedTotal = 0;
                 while (rs.HasMoreRecords())
                 {
@@ -216,17 +216,17 @@ namespace WSObjects
                         d.Warehouse.Value = rs.FieldValueString("Warehouse");
                         d.Bin.Value = rs.FieldValueString("Bin");
                         d.SerialNumber.Value = rs.FieldValueString("SerialNumber");
-                        soid.addDetail(d);
+                        solidd.addDetail(d);
 
                         iScannedTotal = iScannedTotal + d.QtyScanned.Value;
                     }
                     rs.MoveNext();
                 }
                 // Scanned is the sum of the listed scans, e.g. scans of 2 and 3 give 5.
-                soid.Scanned = iScannedTotal;
+                solidd.Scanned = iScannedTotal;
             }
             DG.DB.Connection.CloseResults(rs);
-            return soid;
+            return solidd;
         }
 
 
