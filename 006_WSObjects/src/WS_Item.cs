@@ -700,31 +700,31 @@ namespace WSObjects {
                     // SQL; the trailing empty string fills the procedure's second argument.
                     sqlSummaryString.Append("EXEC IC_GetPhysicalInventory " + physicalInventoryListID.ToString() + ",''");
 
-                    Results sqlDetail;
+                    Results rsDetail;
 
-                    if (Connection.ExecuteSQLStringWithRs(sqlSummaryString, out sqlDetail))
+                    if (Connection.ExecuteSQLStringWithRs(sqlSummaryString, out rsDetail))
                     {
                         do
                         {
                             PhysicalInventoryDetail detail = new PhysicalInventoryDetail();
-                            detail.Warehouse = sqlDetail.FieldValueString("WarehouseNumber");
-                            detail.Bin = sqlDetail.FieldValueString("BinNumber");
-                            detail.Item = sqlDetail.FieldValueString("Item");
-                            detail.Serialized = sqlDetail.FieldValueBool("Serialized");
-                            detail.SerialNumber = sqlDetail.FieldValueString("SerialNumber");
-                            detail.Unit = sqlDetail.FieldValueString("UnitTextID");
+                            detail.Warehouse = rsDetail.FieldValueString("WarehouseNumber");
+                            detail.Bin = rsDetail.FieldValueString("BinNumber");
+                            detail.Item = rsDetail.FieldValueString("Item");
+                            detail.Serialized = rsDetail.FieldValueBool("Serialized");
+                            detail.SerialNumber = rsDetail.FieldValueString("SerialNumber");
+                            detail.Unit = rsDetail.FieldValueString("UnitTextID");
 
                             detailResults.Add(detail);                        
-                            sqlDetail.MoveNext();
+                            rsDetail.MoveNext();
                         }
-                        while (sqlDetail.HasMoreRecords());
+                        while (rsDetail.HasMoreRecords());
 						
                         // A summary is added only when its detail call returned rows, so a list
                         // with no detail lines is left out of the result entirely.
                         summaryResult.Details = detailResults.ToArray();
                         summaryResults.Add(summaryResult);
                     }
-                    Connection.CloseResults(sqlDetail);
+                    Connection.CloseResults(rsDetail);
 
                     DTSummary.MoveNext();
                 } while (DTSummary.HasMoreRecords());
@@ -803,16 +803,16 @@ namespace WSObjects {
         /// missing item.
         /// </summary>
         public Boolean ItemExists(WSTypes.eaCodeType Item) {
-            Boolean iTemResult = false;
+            Boolean bItemExists = false;
             try {
                 WS_Utils.ensureItemID(ref Item);
-                iTemResult = true;
+                bItemExists = true;
             }
             catch (Exception) {
-                iTemResult = false;
+                bItemExists = false;
             }
 
-            return iTemResult;
+            return bItemExists;
         }
 
         /// <summary>
