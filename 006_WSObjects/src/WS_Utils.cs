@@ -681,9 +681,9 @@ namespace WSObjects
                 cmd.CommandText = "SELECT GETDATE()";
                 cmd.CommandType = System.Data.CommandType.Text;
                 cmd.Connection = conn;
-                DateTime i = (DateTime)cmd.ExecuteScalar();
+                DateTime dtServerTime = (DateTime)cmd.ExecuteScalar();
                 cmd.Dispose();
-                return i;
+                return dtServerTime;
             }
             finally
             {
