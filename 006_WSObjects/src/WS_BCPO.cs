@@ -238,7 +238,7 @@ namespace WSObjects
                 try
                 {
                     po.Save();
-                    ClearAllPOReceiptScans((int)POID.Value);
+                    ClearAllPOReceiptScans(POID.Value);
                 }
                 catch (Exception e)
                 {

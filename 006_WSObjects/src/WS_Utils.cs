@@ -1230,10 +1230,10 @@ namespace WSObjects
                 while (rs.HasMoreRecords())
                 {
                     ItemDup i = new ItemDup();
-                    i.Item.Code.Value = (string)rs.FieldValueString("Item");
-                    i.Item.ID.Value = (int)rs.FieldValueInt("ItemID");
-                    i.Description = (string)rs.FieldValueString("Description");
-                    i.PrefMfgNumber = (string)rs.FieldValueString("PrefMfgNumber");
+                    i.Item.Code.Value = rs.FieldValueString("Item");
+                    i.Item.ID.Value = rs.FieldValueInt("ItemID");
+                    i.Description = rs.FieldValueString("Description");
+                    i.PrefMfgNumber = rs.FieldValueString("PrefMfgNumber");
 
                     l.Add(i);
 
