@@ -522,8 +522,7 @@ namespace WSObjects
             // so a stamp made under one culture may not parse under another.
             if (timeStamp == "")
             {
-                System.Data.SqlTypes.SqlDateTime mindate = System.Data.SqlTypes.SqlDateTime.MinValue;
-                timeStamp = mindate.Value.ToString();                
+                timeStamp = System.Data.SqlTypes.SqlDateTime.MinValue.Value.ToString();
             }
 
             return DateTime.Parse(timeStamp);
