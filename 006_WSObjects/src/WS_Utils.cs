@@ -522,8 +522,7 @@ namespace WSObjects
             // so a stamp made under one culture may not parse under another.
             if (timeStamp == "")
             {
-                System.Data.SqlTypes.SqlDateTime mindate = System.Data.SqlTypes.SqlDateTime.MinValue;
-                timeStamp = mindate.Value.ToString();                
+                timeStamp = System.Data.SqlTypes.SqlDateTime.MinValue.Value.ToString();
             }
 
             return DateTime.Parse(timeStamp);
@@ -681,9 +680,9 @@ namespace WSObjects
                 cmd.CommandText = "SELECT GETDATE()";
                 cmd.CommandType = System.Data.CommandType.Text;
                 cmd.Connection = conn;
-                DateTime i = (DateTime)cmd.ExecuteScalar();
+                DateTime dtServerTime = (DateTime)cmd.ExecuteScalar();
                 cmd.Dispose();
-                return i;
+                return dtServerTime;
             }
             finally
             {
@@ -1230,10 +1229,10 @@ namespace WSObjects
                 while (rs.HasMoreRecords())
                 {
                     ItemDup i = new ItemDup();
-                    i.Item.Code.Value = (string)rs.FieldValueString("Item");
-                    i.Item.ID.Value = (int)rs.FieldValueInt("ItemID");
-                    i.Description = (string)rs.FieldValueString("Description");
-                    i.PrefMfgNumber = (string)rs.FieldValueString("PrefMfgNumber");
+                    i.Item.Code.Value = rs.FieldValueString("Item");
+                    i.Item.ID.Value = rs.FieldValueInt("ItemID");
+                    i.Description = rs.FieldValueString("Description");
+                    i.PrefMfgNumber = rs.FieldValueString("PrefMfgNumber");
 
                     l.Add(i);
 
