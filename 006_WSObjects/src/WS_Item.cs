@@ -655,8 +655,7 @@ namespace WSObjects {
 		}
 
 		/// <summary>
-		/// Returns each physical inventory list with its detail lines; the result sets here are
-		/// never passed to CloseResults.
+		/// Returns each physical inventory list with its detail lines.
 		/// </summary>
 		public PhysicalInventorySummary[] getPhysicalInventorySummary(PhysicalInventorySummaryFilter Filter)
 		{
