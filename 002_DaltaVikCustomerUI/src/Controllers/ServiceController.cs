@@ -115,7 +115,7 @@ namespace DaltaVik.CustomerUI.Controllers
                     {
                         if (!Globals.Environment.Session.IsMasterMode || IDList.Contains(Eq.CalcLocationID))
                         {
-                            customerID = BuidToken(Eq.CalcLocationID);
+                            customerID = BuildToken(Eq.CalcLocationID);
                             strHValue = UIHash.CreateSha256Hash(Eq.EquipmentID, customerID);
                             QRcodeURL = Request.Url.ToString();
                             QRcodeURL = QRcodeURL.Substring(0, QRcodeURL.Length - Request.Url.PathAndQuery.Length);
@@ -145,7 +145,7 @@ namespace DaltaVik.CustomerUI.Controllers
             return View("QRCodesPrint", qrList);
         }
 
-        private string BuidToken(int LocationID )
+        private string BuildToken(int LocationID )
         {
             string tokenValue = ConfigurationManager.AppSettings["MobileAccessToken"];
             tokenValue += ':' + LocationID.ToString();
