@@ -26,15 +26,15 @@
 				try 
 				{ 
 					this.InitLegacyEInfoState(); 
-					int CustomerCode = 0; 
-					int OperatorCode = 0; 
-					int AccessTypeGroupCode = 0; 
-					if (!DGUtils.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.RENTAL_DOCS_FIND, out CustomerCode, out OperatorCode, out AccessTypeGroupCode)) 
+					int iCustomerID = 0; 
+					int iMasterCustomerID = 0; 
+					int iFeatures = 0; 
+					if (!DGUtils.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.RENTAL_DOCS_FIND, out iCustomerID, out iMasterCustomerID, out iFeatures)) 
 						return null; 
 					SQLString sqlString = new SQLString(); 
 					Text = string.Format("%{0}%", Text); 
 					sqlString.Append("EXEC einfo_Account_GetInvoiceList_Find [@CustomerID], [@SearchText]"); 
-					sqlString.addInt("@CustomerID", CustomerCode); 
+					sqlString.addInt("@CustomerID", iCustomerID); 
 					sqlString.addString("@SearchText", Environment.TrimStringToLength(Text, 255)); 
 					Results myResults; 
 					if (Connection.ExecuteSQLStringWithRs(sqlString, out myResults)) 
@@ -255,10 +255,10 @@
 				try 
 				{ 
 					this.InitLegacyEInfoState(); 
-					int CustomerCode = 0; 
-					int OperatorCode = 0; 
-					int AccessTypeGroupCode = 0; 
-					if (!DGUtils.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.RENTAL_DOCS_FIND, out CustomerCode, out OperatorCode, out AccessTypeGroupCode)) 
+					int iCustomerID = 0; 
+					int iMasterCustomerID = 0; 
+					int iFeatures = 0; 
+					if (!DGUtils.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.RENTAL_DOCS_FIND, out iCustomerID, out iMasterCustomerID, out iFeatures)) 
 						return 0; 
 					payment.CancelScheduled(payment.PaymentID); 
 					PaymentID = einfo.Customer.SchedulePayment(payment.PaymentMethodID, payment.InvoiceIDs, payment.PaymentDate); 
@@ -285,10 +285,10 @@
 				try 
 				{ 
 					this.InitLegacyEInfoState(); 
-					int CustomerCode = 0; 
-					int OperatorCode = 0; 
-					int AccessTypeGroupCode = 0; 
-					if (!DGUtils.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.RENTAL_DOCS_FIND, out CustomerCode, out OperatorCode, out AccessTypeGroupCode)) 
+					int iCustomerID = 0; 
+					int iMasterCustomerID = 0; 
+					int iFeatures = 0; 
+					if (!DGUtils.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.RENTAL_DOCS_FIND, out iCustomerID, out iMasterCustomerID, out iFeatures)) 
 						return View("PaymentAdd", model); 
 					List<einfo.Customer.CustomerInvoiceData> list; 
 					if(curPage != 0)
@@ -451,15 +451,15 @@
 				try 
 				{ 
 					this.InitLegacyEInfoState(); 
-					int CustomerCode = 0; 
-					int OperatorCode = 0; 
-					int AccessTypeGroupCode = 0; 
-					if (!DGUtils.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.RENTAL_DOCS_FIND, out CustomerCode, out OperatorCode, out AccessTypeGroupCode)) 
+					int iCustomerID = 0; 
+					int iMasterCustomerID = 0; 
+					int iFeatures = 0; 
+					if (!DGUtils.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.RENTAL_DOCS_FIND, out iCustomerID, out iMasterCustomerID, out iFeatures)) 
 						return null; 
 					einfo.Utils util = new einfo.Utils(); 
 					Command cmd = new Command(); 
 					cmd.SetProcedure("Web_AccountHistory"); 
-					cmd.AddInt("@CustomerID", CustomerCode); 
+					cmd.AddInt("@CustomerID", iCustomerID); 
 					Results myResults; 
 					Connection.ExecuteCommandWithRs(cmd, out myResults); 
 					while (myResults.HasMoreRecords()) 
@@ -548,19 +548,19 @@
 				try 
 				{ 
 					this.InitLegacyEInfoState(); 
-					int CustomerCode = 0; 
-					int OperatorCode = 0; 
-					int AccessTypeGroupCode = 0; 
+					int iCustomerID = 0; 
+					int iMasterCustomerID = 0; 
+					int iFeatures = 0; 
 					int nextMonth = month % 12 + 1; 
 					int nextYear = year; 
 					if (month == 12) 
 						nextYear = year + 1; 
 					einfo.Utils util = new einfo.Utils(); 
 					Command cmd = new Command(); 
-					if (!DGUtils.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.RENTAL_DOCS_FIND, out CustomerCode, out OperatorCode, out AccessTypeGroupCode)) 
+					if (!DGUtils.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.RENTAL_DOCS_FIND, out iCustomerID, out iMasterCustomerID, out iFeatures)) 
 						return null; 
 					cmd.SetProcedure("einfo_Account_GetAccountHistoryListPurchase_Paging", 8); 
-					cmd.AddInt("@CustomerID", CustomerCode); 
+					cmd.AddInt("@CustomerID", iCustomerID); 
 					cmd.AddInt("@Year", year); 
 					cmd.AddInt("@Month", month); 
 					cmd.AddInt("@NextYear", nextYear); 
@@ -933,17 +933,17 @@
 				try 
 				{ 
 					this.InitLegacyEInfoState(); 
-					int CustomerCode = 0; 
-					int OperatorCode = 0; 
-					int AccessTypeGroupCode = 0; 
-					if (!DGUtils.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.RENTAL_DOCS_FIND, out CustomerCode, out OperatorCode, out AccessTypeGroupCode) || 
-					    !einfo.Customer.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.RENTAL_DOCS_INVOICE_SEND, out CustomerCode, out OperatorCode, out AccessTypeGroupCode)) 
+					int iCustomerID = 0; 
+					int iMasterCustomerID = 0; 
+					int iFeatures = 0; 
+					if (!DGUtils.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.RENTAL_DOCS_FIND, out iCustomerID, out iMasterCustomerID, out iFeatures) || 
+					    !einfo.Customer.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.RENTAL_DOCS_INVOICE_SEND, out iCustomerID, out iMasterCustomerID, out iFeatures)) 
 						return false.ToString(); 
 					SQLString sqlString = new SQLString(); 
 					sqlString.Append("EXEC einfo_Account_InvoiceSendEmail [@DocQInvoiceTypeID], [@InvoiceID], [@CustomerID], [@InvoiceNumber], [@EmailAddress]"); 
 					sqlString.addInt("@DocQInvoiceTypeID", docType); 
 					sqlString.addInt("@InvoiceID", invoiceID); 
-					sqlString.addInt("@CustomerID", CustomerCode); 
+					sqlString.addInt("@CustomerID", iCustomerID); 
 					sqlString.addString("@InvoiceNumber", Environment.TrimStringToLength(invoiceNumber, 255)); 
 					sqlString.addString("@EmailAddress", Environment.TrimStringToLength(emailAddress, 255)); 
 					Connection.ExecuteSQLString(sqlString); 

@@ -196,11 +196,11 @@ namespace DaltaVik.CustomerUI.Controllers
                         if (showPrimaryNote == "1" || showPrimaryNote.ToLower() == "true" || showPrimaryNote.ToLower() == "yes")
                             ViewBag.HasPrimaryNote = true;
                     }
-                    int customerID, locationID, custNoteID;
-                    ViewBag.HasSalesRights = Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SALES_RIGHTS, out customerID, out locationID, out custNoteID);
-                    ViewBag.HasServiceRights = Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SERVICE_RIGHTS, out customerID, out locationID,out custNoteID);
-                    ViewBag.HasMetersRights = Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.METERS_RIGHTS, out customerID, out locationID, out custNoteID) && eq.IsMetered;
-                    ViewBag.HasServiceHistoryRights = Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SERVICE_HISTORY_RIGHTS, out customerID, out locationID, out custNoteID);
+                    int customerID, locationID, features;
+                    ViewBag.HasSalesRights = Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SALES_RIGHTS, out customerID, out locationID, out features);
+                    ViewBag.HasServiceRights = Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SERVICE_RIGHTS, out customerID, out locationID,out features);
+                    ViewBag.HasMetersRights = Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.METERS_RIGHTS, out customerID, out locationID, out features) && eq.IsMetered;
+                    ViewBag.HasServiceHistoryRights = Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SERVICE_HISTORY_RIGHTS, out customerID, out locationID, out features);
                 }
                 else
                 {
@@ -241,11 +241,11 @@ namespace DaltaVik.CustomerUI.Controllers
                 if (eq.CanAccessItem(eq.ItemID))
                 {
                     eq.LoadItem(eq.ItemID, "");
-                    int customerID, locationID, custNoteID;
-                    ViewBag.HasSalesRights = Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SALES_RIGHTS, out customerID, out locationID, out custNoteID);
-                    ViewBag.HasServiceRights = Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SERVICE_RIGHTS, out customerID, out locationID, out custNoteID);
-                    ViewBag.HasMetersRights = Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.METERS_RIGHTS, out customerID, out locationID, out custNoteID);
-                    ViewBag.HasServiceHistoryRights = Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SERVICE_HISTORY_RIGHTS, out customerID, out locationID, out custNoteID);
+                    int customerID, locationID, features;
+                    ViewBag.HasSalesRights = Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SALES_RIGHTS, out customerID, out locationID, out features);
+                    ViewBag.HasServiceRights = Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SERVICE_RIGHTS, out customerID, out locationID, out features);
+                    ViewBag.HasMetersRights = Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.METERS_RIGHTS, out customerID, out locationID, out features);
+                    ViewBag.HasServiceHistoryRights = Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SERVICE_HISTORY_RIGHTS, out customerID, out locationID, out features);
                 }
                 else
                 {
@@ -421,8 +421,8 @@ namespace DaltaVik.CustomerUI.Controllers
                     FormsAuthentication.SignOut();
                 }
 
-                int customerID, locationID, custNoteID;
-                ViewBag.HasEquipmentRights = DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.EQUIPMENT_RIGHTS, out customerID, out locationID, out custNoteID);
+                int customerID, locationID, features;
+                ViewBag.HasEquipmentRights = DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.EQUIPMENT_RIGHTS, out customerID, out locationID, out features);
 
                 eList.LoadForAgentMeters(ac);
             }
@@ -451,8 +451,8 @@ namespace DaltaVik.CustomerUI.Controllers
             try
             {
                 InitLegacyEInfoState();
-                int customerID, locationID, custNoteID;
-                ViewBag.HasEquipmentRights = DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.EQUIPMENT_RIGHTS, out customerID, out locationID, out custNoteID);
+                int customerID, locationID, features;
+                ViewBag.HasEquipmentRights = DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.EQUIPMENT_RIGHTS, out customerID, out locationID, out features);
                 eList.LoadForMeters(Mode, Text);
             }
             catch (ApplicationException aex)
@@ -826,8 +826,8 @@ namespace DaltaVik.CustomerUI.Controllers
             {
                 InitLegacyEInfoState();
 
-                int customerID, locationID, custNoteID;
-                if (!Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SERVICE_RIGHTS, out customerID, out locationID, out custNoteID)) return null;
+                int customerID, locationID, features;
+                if (!Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SERVICE_RIGHTS, out customerID, out locationID, out features)) return null;
 
                 SQLString sql = new DG.DB.SQLString();
                 _sServiceFilter = SetCanceledState(false,false);
@@ -964,8 +964,8 @@ namespace DaltaVik.CustomerUI.Controllers
             try
             {
                 InitLegacyEInfoState();
-                int customerID, locationID, custNoteID;
-                if (!Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SERVICE_RIGHTS, out customerID, out locationID, out custNoteID)) return null;
+                int customerID, locationID, features;
+                if (!Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SERVICE_RIGHTS, out customerID, out locationID, out features)) return null;
 
 
                 SQLString sql = new DG.DB.SQLString();
