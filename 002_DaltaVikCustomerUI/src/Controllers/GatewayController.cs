@@ -300,7 +300,7 @@ namespace DaltaVik.CustomerUI.Controllers
             catch (System.ApplicationException exc)
             {
                 Globals.Environment.SuppressError(exc);
-                return RedirectToAction("Error", "Gateway", new { errorCode = 2, severityCode = 2 });
+                return RedirectToAction("Error", "Gateway", new { errorCode = ErrorCodes.UnknownException, severityCode = SeverityCodes.Warning });
             }
             finally
             {
@@ -353,7 +353,7 @@ namespace DaltaVik.CustomerUI.Controllers
             catch (System.ApplicationException exc)
             {
                 Globals.Environment.SuppressError(exc);
-                return RedirectToAction("Error", "Gateway", new { errorCode = 2, severityCode = 2 });
+                return RedirectToAction("Error", "Gateway", new { errorCode = ErrorCodes.UnknownException, severityCode = SeverityCodes.Warning });
             }
             finally
             {
@@ -394,7 +394,7 @@ namespace DaltaVik.CustomerUI.Controllers
             catch (System.ApplicationException exc)
             {
                 Globals.Environment.SuppressError(exc);
-                return RedirectToAction("Error", "Gateway", new { errorCode = 2, severityCode = 2 });
+                return RedirectToAction("Error", "Gateway", new { errorCode = ErrorCodes.UnknownException, severityCode = SeverityCodes.Warning });
             }
             finally
             {
@@ -439,7 +439,7 @@ namespace DaltaVik.CustomerUI.Controllers
             catch (System.ApplicationException exc)
             {
                 Globals.Environment.SuppressError(exc);
-                return RedirectToAction("Error", "Gateway", new { errorCode = 2, severityCode = 2 });
+                return RedirectToAction("Error", "Gateway", new { errorCode = ErrorCodes.UnknownException, severityCode = SeverityCodes.Warning });
             }
             finally
             {
@@ -487,7 +487,7 @@ namespace DaltaVik.CustomerUI.Controllers
             catch (System.ApplicationException exc)
             {
                 Globals.Environment.SuppressError(exc);
-                return RedirectToAction("Error", "Gateway", new { errorCode = 2, severityCode = 2 });
+                return RedirectToAction("Error", "Gateway", new { errorCode = ErrorCodes.UnknownException, severityCode = SeverityCodes.Warning });
             }
             finally
             {
@@ -545,7 +545,7 @@ namespace DaltaVik.CustomerUI.Controllers
             catch (System.ApplicationException exc)
             {
                 Globals.Environment.SuppressError(exc);
-                return RedirectToAction("Error", "Gateway", new { errorCode = 2, severityCode = 2 });
+                return RedirectToAction("Error", "Gateway", new { errorCode = ErrorCodes.UnknownException, severityCode = SeverityCodes.Warning });
             }
             finally
             {
@@ -586,7 +586,7 @@ namespace DaltaVik.CustomerUI.Controllers
             catch (System.ApplicationException exc)
             {
                 Globals.Environment.SuppressError(exc);
-                return RedirectToAction("Error", "Gateway", new { errorCode = 2, severityCode = 2 });
+                return RedirectToAction("Error", "Gateway", new { errorCode = ErrorCodes.UnknownException, severityCode = SeverityCodes.Warning });
             }
             finally
             {
@@ -835,7 +835,7 @@ namespace DaltaVik.CustomerUI.Controllers
             catch (System.ApplicationException exc)
             {
                 Globals.Environment.SuppressError(exc);
-                return RedirectToAction("Error", "Gateway", new { errorCode = 2, severityCode = 2 });
+                return RedirectToAction("Error", "Gateway", new { errorCode = ErrorCodes.UnknownException, severityCode = SeverityCodes.Warning });
             }
             finally
             {

@@ -37,7 +37,7 @@ namespace DaltaVik.CustomerUI.Controllers
 
             if (!CheckEncryption(key, out customerID))
             {
-                return RedirectToAction("Error", "Mobile", new { errorCode = 1, severityCode = 3 });
+                return RedirectToAction("Error", "Mobile", new { errorCode = ErrorCodes.UnauthorizedAccess, severityCode = SeverityCodes.Critical });
             }
 
             var e = new DaltaVik.CustomerUI.Models.EquipmentList();
@@ -76,12 +76,12 @@ namespace DaltaVik.CustomerUI.Controllers
 
             if (!UIHash.ValidateSha256Hash(hValue, id.GetValueOrDefault(), HttpUtility.UrlEncode(key)))
             {
-                return RedirectToAction("Error", "Mobile", new { errorCode = 1, severityCode = 3 });
+                return RedirectToAction("Error", "Mobile", new { errorCode = ErrorCodes.UnauthorizedAccess, severityCode = SeverityCodes.Critical });
             }
 
             if (!CheckEncryption(key, out customerID))
             {
-                return RedirectToAction("Error", "Mobile", new { errorCode = 1, severityCode = 3 });
+                return RedirectToAction("Error", "Mobile", new { errorCode = ErrorCodes.UnauthorizedAccess, severityCode = SeverityCodes.Critical });
             }
 
             if (customerID == 0 && !User.Identity.IsAuthenticated)
@@ -114,7 +114,7 @@ namespace DaltaVik.CustomerUI.Controllers
                     if (!e.ContactEquipmentMatch(e.EquipmentID, contactID, out customerID))
                     {
                         //This contact doesn't have rights to view the Equipment
-                        return RedirectToAction("Error", "Mobile", new { errorCode = 8, severityCode = 3 });
+                        return RedirectToAction("Error", "Mobile", new { errorCode = ErrorCodes.EquipNotMatchedWithCustomer, severityCode = SeverityCodes.Critical });
                     }
 
                     if (customerID != Globals.Environment.Session.CustomerID)
@@ -141,7 +141,7 @@ namespace DaltaVik.CustomerUI.Controllers
                 if (e.EquipmentNumber == "")
                 {
                     //---Looking for an Equipment ID that doesn't exist
-                    return RedirectToAction("Error", "Mobile", new { errorCode = 13, severityCode = 2 });
+                    return RedirectToAction("Error", "Mobile", new { errorCode = ErrorCodes.TheInformationReferencedInTheScannedDodeDoesNotMatch, severityCode = SeverityCodes.Warning });
                 }
 
                 e.AllowMobileMeters = Globals.Configuration.GetOptionBool("EnableMobileMeterReads");
@@ -204,7 +204,7 @@ namespace DaltaVik.CustomerUI.Controllers
             if(equipmentID == 0)
             {
                 //Equipment Not Found
-                return RedirectToAction("Error", "Mobile", new { errorCode = 9, severityCode = 3 });
+                return RedirectToAction("Error", "Mobile", new { errorCode = ErrorCodes.EquipmentRequestNotFound, severityCode = SeverityCodes.Critical });
             }
 
             //Generate the hash
@@ -227,7 +227,7 @@ namespace DaltaVik.CustomerUI.Controllers
 
             if (!CheckEncryption(key, out customerID))
             {
-                return RedirectToAction("Error", "Mobile", new { errorCode = 1, severityCode = 3 });
+                return RedirectToAction("Error", "Mobile", new { errorCode = ErrorCodes.UnauthorizedAccess, severityCode = SeverityCodes.Critical });
             }
 
             InitConnection();
@@ -255,7 +255,7 @@ namespace DaltaVik.CustomerUI.Controllers
                 int reserved1, reserved2, reserved3;
                 if (User.Identity.IsAuthenticated && !DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.Meters, out reserved1, out reserved2, out reserved3))
                 {
-                    return RedirectToAction("Error", "Mobile", new { errorCode = 3, severityCode = 3 });
+                    return RedirectToAction("Error", "Mobile", new { errorCode = ErrorCodes.InsufficientRights, severityCode = SeverityCodes.Critical });
                 }
 
                 DBSession.Set("Features", (Globals.Environment.Session.FeatureMask | (int)Globals.Environment.Constants.enmRightsFeatures.Meters).ToString());
@@ -272,7 +272,7 @@ namespace DaltaVik.CustomerUI.Controllers
                     ViewBag.EquipmentID = id;
 
                     //---If there are no "meterable" equipments, let the user know
-                    return RedirectToAction("Error", "Mobile", new { errorCode = 7, severityCode = 0, key = key, id = id });
+                    return RedirectToAction("Error", "Mobile", new { errorCode = ErrorCodes.NotSetUpForMeterReads, severityCode = SeverityCodes.Info, key = key, id = id });
                 }
 
                 //---Read the equipment for the top name
@@ -310,7 +310,7 @@ namespace DaltaVik.CustomerUI.Controllers
 
             if (!CheckEncryption(key, out customerID))
             {
-                return RedirectToAction("Error", "Mobile", new { errorCode = 1, severityCode = 3 });
+                return RedirectToAction("Error", "Mobile", new { errorCode = ErrorCodes.UnauthorizedAccess, severityCode = SeverityCodes.Critical });
             }
 
             InitConnection();
@@ -350,7 +350,7 @@ namespace DaltaVik.CustomerUI.Controllers
                 int reserved1, reserved2, reserved3;
                 if (User.Identity.IsAuthenticated && !DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.ServiceContract, out reserved1, out reserved2, out reserved3))
                 {
-                    return RedirectToAction("Error", "Mobile", new { errorCode = 3, severityCode = 3 });
+                    return RedirectToAction("Error", "Mobile", new { errorCode = ErrorCodes.InsufficientRights, severityCode = SeverityCodes.Critical });
                 }
 
                 DBSession.Set("Features", (Globals.Environment.Session.FeatureMask | (int)Globals.Environment.Constants.enmRightsFeatures.ServiceContract).ToString());
@@ -425,7 +425,7 @@ namespace DaltaVik.CustomerUI.Controllers
                 ClearLegacyEInfoState();
             }
 
-            return RedirectToAction("Error", "Mobile", new { errorCode = 4, severityCode = 1, id = serviceCall.EquipmentID, key = key });
+            return RedirectToAction("Error", "Mobile", new { errorCode = ErrorCodes.ServiceCallEntrySuccessful, severityCode = SeverityCodes.OK, id = serviceCall.EquipmentID, key = key });
         }
 
         /// <summary>
@@ -442,7 +442,7 @@ namespace DaltaVik.CustomerUI.Controllers
 
             if (!CheckEncryption(key, out customerID))
             {
-                return RedirectToAction("Error", "Mobile", new { errorCode = 1, severityCode = 3 });
+                return RedirectToAction("Error", "Mobile", new { errorCode = ErrorCodes.UnauthorizedAccess, severityCode = SeverityCodes.Critical });
             }
 
             if (!User.Identity.IsAuthenticated)
@@ -472,13 +472,13 @@ namespace DaltaVik.CustomerUI.Controllers
                 int reserved1, reserved2, reserved3;
                 if (User.Identity.IsAuthenticated && !DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.Order, out reserved1, out reserved2, out reserved3))
                 {
-                    return RedirectToAction("Error", "Mobile", new { errorCode = 3, severityCode = 3 });
+                    return RedirectToAction("Error", "Mobile", new { errorCode = ErrorCodes.InsufficientRights, severityCode = SeverityCodes.Critical });
                 }
 
                 if (id > 0 && !order.CanAccessSalesOrder(id))
                 {
                     //---Security: Make sure the user can view the Sales Order
-                    return RedirectToAction("Error", "Mobile", new { errorCode = 1, severityCode = 3 });
+                    return RedirectToAction("Error", "Mobile", new { errorCode = ErrorCodes.UnauthorizedAccess, severityCode = SeverityCodes.Critical });
                 }
 
                 order.Load(id, true);
@@ -541,7 +541,7 @@ namespace DaltaVik.CustomerUI.Controllers
 
             if (!CheckEncryption(key, out customerID))
             {
-                return RedirectToAction("Error", "Mobile", new { errorCode = 1, severityCode = 3 });
+                return RedirectToAction("Error", "Mobile", new { errorCode = ErrorCodes.UnauthorizedAccess, severityCode = SeverityCodes.Critical });
             }
 
             try
@@ -858,7 +858,7 @@ namespace DaltaVik.CustomerUI.Controllers
 
             if (!CheckEncryption(key, out customerID))
             {
-                return RedirectToAction("Error", "Mobile", new { errorCode = 1, severityCode = 3 });
+                return RedirectToAction("Error", "Mobile", new { errorCode = ErrorCodes.UnauthorizedAccess, severityCode = SeverityCodes.Critical });
             }
 
             InitConnection();
@@ -880,7 +880,7 @@ namespace DaltaVik.CustomerUI.Controllers
             catch (System.ApplicationException ex)
             {
                 Globals.Environment.SuppressError(ex);
-                return RedirectToAction("Error", "Mobile", new { errorCode = 2, severityCode = 2 });
+                return RedirectToAction("Error", "Mobile", new { errorCode = ErrorCodes.UnknownException, severityCode = SeverityCodes.Warning });
             }
             finally
             {
@@ -961,7 +961,7 @@ namespace DaltaVik.CustomerUI.Controllers
             catch (System.ApplicationException ex)
             {
                 Globals.Environment.SuppressError(ex);
-                return RedirectToAction("Error", "Gateway", new { errorCode = 2, severityCode = 2 });
+                return RedirectToAction("Error", "Gateway", new { errorCode = ErrorCodes.UnknownException, severityCode = SeverityCodes.Warning });
             }
             finally
             {

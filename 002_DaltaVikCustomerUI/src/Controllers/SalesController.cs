@@ -447,7 +447,7 @@ namespace DaltaVik.CustomerUI.Controllers
 
                 if (!userList.GetShipToPickList(Globals.Environment.Session.CustomerID).Contains(CustomerID))
                 {
-                    return RedirectToAction("Error", "Gateway", new { errorCode = 3, severityCode = 3 });
+                    return RedirectToAction("Error", "Gateway", new { errorCode = ErrorCodes.InsufficientRights, severityCode = SeverityCodes.Critical });
                 }
                 userList.LoadContactsForCustomer(CustomerID, 0);
             }

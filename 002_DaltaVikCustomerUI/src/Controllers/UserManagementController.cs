@@ -48,8 +48,8 @@ namespace DaltaVik.CustomerUI.Controllers
             {
                 Environment.SuppressError(appEx);
                 return RedirectToAction("Error", "Gateway", new {
-                    errorCode = (int)Models.ErrorCodes.UnknownException,
-                    severityCode = (int)Models.ErrorCodes.UnknownException
+                    errorCode = Models.ErrorCodes.UnknownException,
+                    severityCode = Models.SeverityCodes.Warning
                 });
             }
             finally
@@ -90,8 +90,8 @@ namespace DaltaVik.CustomerUI.Controllers
                             {
                                 return RedirectToAction("Error", "Gateway", new
                                 {
-                                    errorCode = (int)Models.ErrorCodes.InsufficientRights,
-                                    severityCode = (int)Models.ErrorCodes.InsufficientRights
+                                    errorCode = Models.ErrorCodes.InsufficientRights,
+                                    severityCode = Models.SeverityCodes.Critical
                                 });
                             }
                             else
@@ -141,8 +141,8 @@ namespace DaltaVik.CustomerUI.Controllers
             {
                 Environment.SuppressError(appEx);
                 return RedirectToAction("Error", "Gateway", new {
-                    errorCode = (int)Models.ErrorCodes.UnknownException,
-                    severityCode = (int)Models.ErrorCodes.UnknownException
+                    errorCode = Models.ErrorCodes.UnknownException,
+                    severityCode = Models.SeverityCodes.Warning
                 });
             }
             finally
@@ -306,15 +306,15 @@ namespace DaltaVik.CustomerUI.Controllers
 
                 return Json(new { 
                     message = tempMessage, 
-                    errorCode = (int)Models.ErrorCodes.Unknown 
+                    errorCode = Models.ErrorCodes.Unknown 
                 });
             }
             catch (ApplicationException appEx)
             {
                 Environment.SuppressError(appEx);
                 return RedirectToAction("Error", "Gateway", new {
-                    errorCode = (int)Models.ErrorCodes.UnknownException,
-                    severityCode = (int)Models.ErrorCodes.UnknownException
+                    errorCode = Models.ErrorCodes.UnknownException,
+                    severityCode = Models.SeverityCodes.Warning
                 });
             }
             finally
@@ -451,8 +451,8 @@ namespace DaltaVik.CustomerUI.Controllers
             {
                 Environment.SuppressError(appEx);
                 return RedirectToAction("Error", "Gateway", new {
-                    errorCode = (int)Models.ErrorCodes.UnknownException,
-                    severityCode = (int)Models.ErrorCodes.UnknownException
+                    errorCode = Models.ErrorCodes.UnknownException,
+                    severityCode = Models.SeverityCodes.Warning
                 });
             }
             finally
@@ -479,14 +479,14 @@ namespace DaltaVik.CustomerUI.Controllers
                 if(!Password.Equals(PasswordConfirm))
                 {
                     // the passwords do not match, so return about to the user for them to fix
-                    return Json(new { message = DaltaVik.CustomerUI.Resources.ResErrors.PASSWORDS_MUST_MATCH, errorCode = (int)Models.ErrorCodes.Unknown});
+                    return Json(new { message = DaltaVik.CustomerUI.Resources.ResErrors.PASSWORDS_MUST_MATCH, errorCode = Models.ErrorCodes.Unknown});
                 }
             }
 
             if ((Password.Length < 5) && (PasswordConfirm.Length > 0))
             {
                 // New password must be at least 5 characters long
-                return Json(new { message = DaltaVik.CustomerUI.Resources.ResErrors.PASSWORDS_TOO_SHORT, errorCode = (int)Models.ErrorCodes.Unknown});
+                return Json(new { message = DaltaVik.CustomerUI.Resources.ResErrors.PASSWORDS_TOO_SHORT, errorCode = Models.ErrorCodes.Unknown});
             }
 
             try
@@ -551,7 +551,7 @@ namespace DaltaVik.CustomerUI.Controllers
                         if (!resultPassword)
                         {
                             // update not done
-                            return Json(new { message = PasswordError(errorMsg), errorCode = (int)Models.ErrorCodes.Unknown });
+                            return Json(new { message = PasswordError(errorMsg), errorCode = Models.ErrorCodes.Unknown });
                         }
 
                         // Insure that the legacy row is cleared from WebARCustomersUsers, before login
@@ -598,15 +598,15 @@ namespace DaltaVik.CustomerUI.Controllers
                     // Rollback must be done by leaving the methos with a return - don't fall through
                     return Json(new { 
                         message = tempMessage, 
-                        errorCode = (int)Models.ErrorCodes.Unknown 
+                        errorCode = Models.ErrorCodes.Unknown 
                     });
                 }
                 catch (Exception ex)
                 {
                     Environment.SuppressError(ex);
                     return RedirectToAction("Error", "Gateway", new {
-                        errorCode = (int)Models.ErrorCodes.UnknownException,
-                        severityCode = (int)Models.ErrorCodes.UnknownException
+                        errorCode = Models.ErrorCodes.UnknownException,
+                        severityCode = Models.SeverityCodes.Warning
                     });
                 }
                 finally
@@ -621,14 +621,14 @@ namespace DaltaVik.CustomerUI.Controllers
                 // Give user enough extra information pointing to what the real problem is
                 return Json(new { message = string.Format(ResErrors.EMAIL_ADDRESS_IN_USE_WEB_ACCOUNT_NOT_VALID) + "\n\t"
                     + ResErrors.EMAIL_IN_USE_EXTRA_HINT, 
-                    errorCode = (int)Models.ErrorCodes.Unknown });
+                    errorCode = Models.ErrorCodes.Unknown });
             }
             catch (ApplicationException appEx)
             {
                 Environment.SuppressError(appEx);
                 return RedirectToAction("Error", "Gateway", new {
-                    errorCode = (int)Models.ErrorCodes.UnknownException,
-                    severityCode = (int)Models.ErrorCodes.UnknownException
+                    errorCode = Models.ErrorCodes.UnknownException,
+                    severityCode = Models.SeverityCodes.Warning
                 });
             }
             finally
@@ -638,7 +638,7 @@ namespace DaltaVik.CustomerUI.Controllers
 
             if (boolresult == true)
                 return Json(new { message = "success", errorCode = 1 });
-            return Json(new { message = "Unknown Error", errorCode = (int)Models.ErrorCodes.Unknown });
+            return Json(new { message = "Unknown Error", errorCode = Models.ErrorCodes.Unknown });
         }
 
         public ActionResult ValidateCurrentPassword(string sWebLogin, string sCurrentPassword)
