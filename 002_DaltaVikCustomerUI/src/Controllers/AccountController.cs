@@ -100,15 +100,15 @@
 				model.PageInfo.Mode = Mode; 
 				switch (Mode) 
 				{ 
-					case (1): 
+					case InvoiceListMode.All: 
 						model.ListTitle = ResStrings.ALL_INVOICES; 
 						break; 
-					case (2): 
+					case InvoiceListMode.Last30Days: 
 						model.ListTitle = ResStrings.WITHIN_LAST_30_DAYS; 
 						break; 
 					default: 
 						model.ListTitle = ResStrings.ALL_INVOICES; 
-						Mode = 1; 
+						Mode = InvoiceListMode.All; 
 						break; 
 				} 
 				try 
@@ -161,14 +161,14 @@
 			// GET: /Account/PaymentEdit/ 
 			public ActionResult PaymentEditRecentInvoices(int id) 
 			{ 
-				ViewBag.BackURL = Url.Action("Invoices", "Account", new { Mode = 2 }); 
+				ViewBag.BackURL = Url.Action("Invoices", "Account", new { Mode = InvoiceListMode.Last30Days }); 
 				return this.PaymentEdit(id); 
 			} 
 			// 
 			// GET: /Account/PaymentEdit/ 
 			public ActionResult PaymentEditAllInvoices(int id) 
 			{ 
-				ViewBag.BackURL = Url.Action("Invoices", "Account", new { Mode = 1 }); 
+				ViewBag.BackURL = Url.Action("Invoices", "Account", new { Mode = InvoiceListMode.All }); 
 				return this.PaymentEdit(id); 
 			} 
 			// 
@@ -378,7 +378,7 @@
 			{ 
 				string ids = ""; 
 				int accID = 0; 
-				ViewBag.BackURL = Url.Action("Invoices", "Account", new { Mode = 1 }); 
+				ViewBag.BackURL = Url.Action("Invoices", "Account", new { Mode = InvoiceListMode.All }); 
 				if (Session["invRequest"] != null) 
 				{ 
 					InvoiceRequest request = (InvoiceRequest)Session["invRequest"]; 
@@ -396,7 +396,7 @@
 			{ 
 				string ids = ""; 
 				int accID = 0; 
-				ViewBag.BackURL = Url.Action("Invoices", "Account", new { Mode = 2 }); 
+				ViewBag.BackURL = Url.Action("Invoices", "Account", new { Mode = InvoiceListMode.Last30Days }); 
 				if (Session["invRequest"] != null) 
 				{ 
 					InvoiceRequest request = (InvoiceRequest)Session["invRequest"]; 

@@ -45,7 +45,7 @@ namespace DaltaVik.CustomerUI.Controllers
             {
                 InitLegacyEInfoState();
 
-                e.Load(0, "", true);
+                e.Load(EquipmentListMode.All, "", true);
 
                 ViewBag.MobileAccessToken = key;
 
@@ -261,7 +261,7 @@ namespace DaltaVik.CustomerUI.Controllers
                 DBSession.Set("Features", (Globals.Environment.Session.FeatureMask | (int)Globals.Environment.Constants.enmRightsFeatures.Meters).ToString());
 
                 //---Load the list of "meterable" equipments
-                equipments.LoadForMeters(2, eq);
+                equipments.LoadForMeters(EquipmentMeterListMode.Search, eq);
 
                 if (equipments.Equipments.Count == 0)
                 {

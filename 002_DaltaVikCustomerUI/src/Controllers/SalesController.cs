@@ -209,22 +209,22 @@ namespace DaltaVik.CustomerUI.Controllers
             // these 3 things are used to decide what do send back when user click on add new order button
             _bIsSalesOrder = true;
             _curListMode = Mode;
-            _curItemsMode = 1;
+            _curItemsMode = SalesOrderItemListMode.New;
 
             ViewBag.IsQuote = false;
             switch (Mode)
             {
-                case 3:
+                case SalesOrderListMode.All:
                     allOrders.ListTitle = ResStrings.ALL_SALES_ORDERS;
                     break;
-                case 1:
+                case SalesOrderListMode.QuotesNew:
                     allOrders.ListTitle = ResStrings.NEWLY_SUBMITTED;
                     ViewBag.IsQuote = true;
                     break;
-                case 2:
+                case SalesOrderListMode.Recent30:
                 default:
                     allOrders.ListTitle = ResStrings.WITHIN_LAST_30_DAYS;
-                    Mode = 2; // update mode in case it is not valid
+                    Mode = SalesOrderListMode.Recent30; // update mode in case it is not valid
                     break;
             }
             try
@@ -248,7 +248,7 @@ namespace DaltaVik.CustomerUI.Controllers
         {
             // these 3 things are used to decide what do send back when user click on add new order button
             _bIsSalesOrder = false;
-            _curListMode = 3;
+            _curListMode = SalesOrderListMode.All;
             _curItemsMode = Mode;
 
             SalesOrderItemList allItems = new SalesOrderItemList();
@@ -256,22 +256,22 @@ namespace DaltaVik.CustomerUI.Controllers
             allItems.PageInfo.ItemsPerPage = PageSize;
             switch (Mode)
             {
-                case 2:
+                case SalesOrderItemListMode.Picked:
                     allItems.ListTitle = ResStrings.PICKED_ITEMS;
                     break;
-                case 3:
+                case SalesOrderItemListMode.Shipped30:
                     allItems.ListTitle = ResStrings.SHIPPED_ITEMS_LAST_30_DAYS;
                     break;
-                case 4:
+                case SalesOrderItemListMode.BackOrdered:
                     allItems.ListTitle = ResStrings.BACK_ORDERED_ITEMS;
                     break;
-                case 5:
+                case SalesOrderItemListMode.Canceled:
                     allItems.ListTitle = ResStrings.CANCELED_ITEMS;
                     break;
                 default:
-                case 1:
+                case SalesOrderItemListMode.New:
                     allItems.ListTitle = ResStrings.NEW_ITEMS;
-                    Mode = 1; // correct Mode in case we got an incorrect mode
+                    Mode = SalesOrderItemListMode.New; // correct Mode in case we got an incorrect mode
                     break;
             }
             try
@@ -297,7 +297,7 @@ namespace DaltaVik.CustomerUI.Controllers
             try
             {
                 InitLegacyEInfoState();
-                allEquipments.Load(0, text, true, Globals.Environment.Constants.enmRightsFeatures.MyEquipment);
+                allEquipments.Load(EquipmentListMode.All, text, true, Globals.Environment.Constants.enmRightsFeatures.MyEquipment);
             }
             catch (ApplicationException exc)
             {
@@ -338,7 +338,7 @@ namespace DaltaVik.CustomerUI.Controllers
                 InitLegacyEInfoState();
                 if (string.IsNullOrEmpty(text))
                 {
-                    allOrders.Load(4, "");
+                    allOrders.Load(SalesOrderListMode.QuotesAll, "");
                 }
                 else
                 {
@@ -370,7 +370,7 @@ namespace DaltaVik.CustomerUI.Controllers
             try
             {
                 InitLegacyEInfoState();
-                allOrders.Load(5, ""); // last 30 days with accessable items
+                allOrders.Load(SalesOrderListMode.QuotesLast30Days, ""); // last 30 days with accessable items
             }
             catch (ApplicationException exc)
             {
