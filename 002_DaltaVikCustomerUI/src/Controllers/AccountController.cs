@@ -328,8 +328,7 @@
 						model.PaymentDate = DateTime.Today; 
 						ViewBag.MaxDaysForPayment = 0; 
 					} 
-					int lastPaymentMethod = einfo.Customer.GetLastPaymentMethodUsed(); 
-					model.PaymentMethodID = lastPaymentMethod; 
+					model.PaymentMethodID = einfo.Customer.GetLastPaymentMethodUsed(); 
 					model.InvoiceIDs = ids; 
 					ViewBag.AccountID = accID; 
 					// update currency symbols just in case 

@@ -1238,8 +1238,7 @@ namespace DaltaVik.CustomerUI.Controllers
                 if (c.EquipmentID > 0)
                 {
                     Equipment e = new Equipment();
-                    int iEquipmentID = c.EquipmentID;
-                    e.EquipmentID = iEquipmentID;
+                    e.EquipmentID = c.EquipmentID;
                     e.LocationIDOnCall = c.LocationID;  //Since we reached this equipment by call ID, the location could be different
                     e.Load(e.EquipmentID, id);
                     c.EquipmentContact = e.Contact;
@@ -1435,8 +1434,7 @@ namespace DaltaVik.CustomerUI.Controllers
                 if (c.EquipmentID > 0)
                 {
                     Equipment e = new Equipment();
-                    int iEquipmentID = c.EquipmentID;
-                    e.EquipmentID = iEquipmentID;
+                    e.EquipmentID = c.EquipmentID;
                     e.Load(e.EquipmentID, c.CallID);
                     c.Remarks = e.LocationName;
                     c.EquipmentContact = e.Contact;

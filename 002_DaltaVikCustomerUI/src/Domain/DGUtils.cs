@@ -291,8 +291,7 @@ namespace DaltaVik.CustomerUI.Domain
 
         public static string FormatTitle(string title, Boolean LowerCaseFirst = true)
         {
-            string sInput = "&mdash;&nbsp;" + DGUtils.ToTitleCase(title, LowerCaseFirst) + "&nbsp;&mdash;";
-            return sInput;
+            return "&mdash;&nbsp;" + DGUtils.ToTitleCase(title, LowerCaseFirst) + "&nbsp;&mdash;";
         }
 
         public static bool ConvertToBool(string sValue)
