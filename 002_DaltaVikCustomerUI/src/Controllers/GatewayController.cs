@@ -52,7 +52,7 @@ namespace DaltaVik.CustomerUI.Controllers
             string browserLang = string.Empty;
             string currentUserLanguage = string.Empty;
             string tempLang = string.Empty;
-            bool supportedLanuguageIsAvail = false;
+            bool supportedLanguageIsAvail = false;
 
             Globals.Environment.Session.SetEinfoSupportedLanguageCultures();
 
@@ -79,13 +79,13 @@ namespace DaltaVik.CustomerUI.Controllers
                     tempLang = currentUserLanguage.Length > 2 ? currentUserLanguage.Substring(0, 2) : currentUserLanguage;
 
                     bool generalLanguageIsAvail = Globals.Environment.Session._EInfoSpecificAvailableCultures.ContainsKey(tempLang);
-                    supportedLanuguageIsAvail = Globals.Environment.Session._EInfoSpecificAvailableCultures.ContainsKey(currentUserLanguage);
-                    if (generalLanguageIsAvail | supportedLanuguageIsAvail)
+                    supportedLanguageIsAvail = Globals.Environment.Session._EInfoSpecificAvailableCultures.ContainsKey(currentUserLanguage);
+                    if (generalLanguageIsAvail | supportedLanguageIsAvail)
                     {
                         break;
                     }
                 }
-                currentUserLanguage = (supportedLanuguageIsAvail || currentUserLanguage.StartsWith("es")) ? currentUserLanguage : tempLang;
+                currentUserLanguage = (supportedLanguageIsAvail || currentUserLanguage.StartsWith("es")) ? currentUserLanguage : tempLang;
             }
             else
             {
