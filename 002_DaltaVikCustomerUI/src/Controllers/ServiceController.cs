@@ -86,7 +86,7 @@ namespace DaltaVik.CustomerUI.Controllers
         {
             QRCodeEquipmentList qrList = new QRCodeEquipmentList();
             List<int> IDList = new List<int>();
-            string customerID = "";
+            string key = "";
             string strHValue = "";
             string QRcodeURL = "";
 
@@ -115,14 +115,14 @@ namespace DaltaVik.CustomerUI.Controllers
                     {
                         if (!Globals.Environment.Session.IsMasterMode || IDList.Contains(Eq.CalcLocationID))
                         {
-                            customerID = BuildToken(Eq.CalcLocationID);
-                            strHValue = UIHash.CreateSha256Hash(Eq.EquipmentID, customerID);
+                            key = BuildToken(Eq.CalcLocationID);
+                            strHValue = UIHash.CreateSha256Hash(Eq.EquipmentID, key);
                             QRcodeURL = Request.Url.ToString();
                             QRcodeURL = QRcodeURL.Substring(0, QRcodeURL.Length - Request.Url.PathAndQuery.Length);
 
                             QRcodeURL += Url.Action("Equipment", "Mobile", new { id = Eq.EquipmentID });
 
-                            QRcodeURL += "?key=" + customerID;
+                            QRcodeURL += "?key=" + key;
 
                             QRcodeURL += "&hValue=" + strHValue;
 
