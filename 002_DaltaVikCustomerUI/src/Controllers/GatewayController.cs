@@ -176,18 +176,18 @@ namespace DaltaVik.CustomerUI.Controllers
                     case einfo.Contact.LoginResult.PendingApproval:
                         FormsAuthentication.SetAuthCookie(model.UserName, true);
                         einfo.DBSession.Set("Active", "1");
-                        string accesslevel = "";
+                        string inboxComp = "";
                         if (Url.IsLocalUrl(returnUrl) && returnUrl.Contains("InboxDirect?Comp="))
                         {
                             loginResult = einfo.Contact.LoginResult.PendingApproval;
-                            accesslevel = returnUrl.Substring(returnUrl.IndexOf("=")+1);
+                            inboxComp = returnUrl.Substring(returnUrl.IndexOf("=")+1);
                         }
                         TempData["password"] = model.Password;
                         return RedirectToAction("UserProfile", "UserManagement", new
                         {
                             id = int.Parse(einfo.DBSession.Get("ContactID")),
                             IsPasswordExpired = loginResult == einfo.Contact.LoginResult.PasswordExpired,
-                            InboxComp = accesslevel
+                            InboxComp = inboxComp
                         });
                     default:
                         ModelState.AddModelError("", ResErrors.USERNAME_PASSWORD_INCORRECT_MSG);

@@ -626,18 +626,18 @@ namespace DaltaVik.CustomerUI.Controllers
                         //If more URL parameters show up, will need to be addedd
                         if (!string.IsNullOrEmpty(returnUrl) && IsApplicationUrl(returnUrl))
                         {
-                            Uri temp = new Uri(Request.Url, returnUrl);
+                            Uri returnUri = new Uri(Request.Url, returnUrl);
                             if (!string.IsNullOrEmpty(returnUrl))
                             {
-                                mobileKey = Uri.EscapeDataString(HttpUtility.ParseQueryString(temp.Query.ToString()).Get("Key"));
-                                TempData["ReturnUrl"] = temp.AbsoluteUri;
+                                mobileKey = Uri.EscapeDataString(HttpUtility.ParseQueryString(returnUri.Query.ToString()).Get("Key"));
+                                TempData["ReturnUrl"] = returnUri.AbsoluteUri;
                             }
 
                             return RedirectToAction("UserProfile", "Mobile", new
                             {
                                 key = mobileKey,//used to maintain mobile settings set in the mobileaccesstoken
                                 id = int.Parse(DBSession.Get("ContactID")),
-                                returnUrl = temp.AbsoluteUri
+                                returnUrl = returnUri.AbsoluteUri
                             });
                         }
 

@@ -600,7 +600,7 @@ namespace DaltaVik.CustomerUI.Controllers
                 DateTime dReadingDate = DateTime.Parse(ReadingDate, ci);
 
                 Int32 iMeterReadingGroupID = 3;
-                int iVal;
+                int iSeverity;
                 int iMissingReadings = 0;
                 int iTotalReadings = 0;
                 Boolean bIsValid=true;
@@ -614,11 +614,11 @@ namespace DaltaVik.CustomerUI.Controllers
                     m.EquipmentID = EquipmentID;
                     m.ReadingDate = dReadingDate;
                     m.Validate();
-                    iVal = m.Severity;
+                    iSeverity = m.Severity;
                     isMissing = m.IsMissing;
                     SeverityType = m.SeverityType;
 
-                    if (iVal > 0)
+                    if (iSeverity > 0)
                     {
                         iMeterReadingGroupID = 9;
 
