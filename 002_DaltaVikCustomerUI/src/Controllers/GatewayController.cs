@@ -52,7 +52,7 @@ namespace DaltaVik.CustomerUI.Controllers
             string browserLang = string.Empty;
             string currentUserLanguage = string.Empty;
             string tempLang = string.Empty;
-            bool supportedLanuguageIsAvail = false;
+            bool supportedLanguageIsAvail = false;
 
             Globals.Environment.Session.SetEinfoSupportedLanguageCultures();
 
@@ -79,13 +79,13 @@ namespace DaltaVik.CustomerUI.Controllers
                     tempLang = currentUserLanguage.Length > 2 ? currentUserLanguage.Substring(0, 2) : currentUserLanguage;
 
                     bool generalLanguageIsAvail = Globals.Environment.Session._EInfoSpecificAvailableCultures.ContainsKey(tempLang);
-                    supportedLanuguageIsAvail = Globals.Environment.Session._EInfoSpecificAvailableCultures.ContainsKey(currentUserLanguage);
-                    if (generalLanguageIsAvail | supportedLanuguageIsAvail)
+                    supportedLanguageIsAvail = Globals.Environment.Session._EInfoSpecificAvailableCultures.ContainsKey(currentUserLanguage);
+                    if (generalLanguageIsAvail | supportedLanguageIsAvail)
                     {
                         break;
                     }
                 }
-                currentUserLanguage = (supportedLanuguageIsAvail || currentUserLanguage.StartsWith("es")) ? currentUserLanguage : tempLang;
+                currentUserLanguage = (supportedLanguageIsAvail || currentUserLanguage.StartsWith("es")) ? currentUserLanguage : tempLang;
             }
             else
             {
@@ -176,18 +176,18 @@ namespace DaltaVik.CustomerUI.Controllers
                     case einfo.Contact.LoginResult.PendingApproval:
                         FormsAuthentication.SetAuthCookie(model.UserName, true);
                         einfo.DBSession.Set("Active", "1");
-                        string accesslevel = "";
+                        string inboxComp = "";
                         if (Url.IsLocalUrl(returnUrl) && returnUrl.Contains("InboxDirect?Comp="))
                         {
                             loginResult = einfo.Contact.LoginResult.PendingApproval;
-                            accesslevel = returnUrl.Substring(returnUrl.IndexOf("=")+1);
+                            inboxComp = returnUrl.Substring(returnUrl.IndexOf("=")+1);
                         }
                         TempData["password"] = model.Password;
                         return RedirectToAction("UserProfile", "UserManagement", new
                         {
                             id = int.Parse(einfo.DBSession.Get("ContactID")),
                             IsPasswordExpired = loginResult == einfo.Contact.LoginResult.PasswordExpired,
-                            InboxComp = accesslevel
+                            InboxComp = inboxComp
                         });
                     default:
                         ModelState.AddModelError("", ResErrors.USERNAME_PASSWORD_INCORRECT_MSG);
@@ -300,7 +300,7 @@ namespace DaltaVik.CustomerUI.Controllers
             catch (System.ApplicationException exc)
             {
                 Globals.Environment.SuppressError(exc);
-                return RedirectToAction("Error", "Gateway", new { errorCode = 2, severityCode = 2 });
+                return RedirectToAction("Error", "Gateway", new { errorCode = ErrorCodes.UnknownException, severityCode = SeverityCodes.Warning });
             }
             finally
             {
@@ -353,7 +353,7 @@ namespace DaltaVik.CustomerUI.Controllers
             catch (System.ApplicationException exc)
             {
                 Globals.Environment.SuppressError(exc);
-                return RedirectToAction("Error", "Gateway", new { errorCode = 2, severityCode = 2 });
+                return RedirectToAction("Error", "Gateway", new { errorCode = ErrorCodes.UnknownException, severityCode = SeverityCodes.Warning });
             }
             finally
             {
@@ -394,7 +394,7 @@ namespace DaltaVik.CustomerUI.Controllers
             catch (System.ApplicationException exc)
             {
                 Globals.Environment.SuppressError(exc);
-                return RedirectToAction("Error", "Gateway", new { errorCode = 2, severityCode = 2 });
+                return RedirectToAction("Error", "Gateway", new { errorCode = ErrorCodes.UnknownException, severityCode = SeverityCodes.Warning });
             }
             finally
             {
@@ -439,7 +439,7 @@ namespace DaltaVik.CustomerUI.Controllers
             catch (System.ApplicationException exc)
             {
                 Globals.Environment.SuppressError(exc);
-                return RedirectToAction("Error", "Gateway", new { errorCode = 2, severityCode = 2 });
+                return RedirectToAction("Error", "Gateway", new { errorCode = ErrorCodes.UnknownException, severityCode = SeverityCodes.Warning });
             }
             finally
             {
@@ -487,7 +487,7 @@ namespace DaltaVik.CustomerUI.Controllers
             catch (System.ApplicationException exc)
             {
                 Globals.Environment.SuppressError(exc);
-                return RedirectToAction("Error", "Gateway", new { errorCode = 2, severityCode = 2 });
+                return RedirectToAction("Error", "Gateway", new { errorCode = ErrorCodes.UnknownException, severityCode = SeverityCodes.Warning });
             }
             finally
             {
@@ -545,7 +545,7 @@ namespace DaltaVik.CustomerUI.Controllers
             catch (System.ApplicationException exc)
             {
                 Globals.Environment.SuppressError(exc);
-                return RedirectToAction("Error", "Gateway", new { errorCode = 2, severityCode = 2 });
+                return RedirectToAction("Error", "Gateway", new { errorCode = ErrorCodes.UnknownException, severityCode = SeverityCodes.Warning });
             }
             finally
             {
@@ -586,7 +586,7 @@ namespace DaltaVik.CustomerUI.Controllers
             catch (System.ApplicationException exc)
             {
                 Globals.Environment.SuppressError(exc);
-                return RedirectToAction("Error", "Gateway", new { errorCode = 2, severityCode = 2 });
+                return RedirectToAction("Error", "Gateway", new { errorCode = ErrorCodes.UnknownException, severityCode = SeverityCodes.Warning });
             }
             finally
             {
@@ -835,7 +835,7 @@ namespace DaltaVik.CustomerUI.Controllers
             catch (System.ApplicationException exc)
             {
                 Globals.Environment.SuppressError(exc);
-                return RedirectToAction("Error", "Gateway", new { errorCode = 2, severityCode = 2 });
+                return RedirectToAction("Error", "Gateway", new { errorCode = ErrorCodes.UnknownException, severityCode = SeverityCodes.Warning });
             }
             finally
             {

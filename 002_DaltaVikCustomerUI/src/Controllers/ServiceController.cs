@@ -86,7 +86,7 @@ namespace DaltaVik.CustomerUI.Controllers
         {
             QRCodeEquipmentList qrList = new QRCodeEquipmentList();
             List<int> IDList = new List<int>();
-            string customerID = "";
+            string key = "";
             string strHValue = "";
             string QRcodeURL = "";
 
@@ -115,14 +115,14 @@ namespace DaltaVik.CustomerUI.Controllers
                     {
                         if (!Globals.Environment.Session.IsMasterMode || IDList.Contains(Eq.CalcLocationID))
                         {
-                            customerID = BuidToken(Eq.CalcLocationID);
-                            strHValue = UIHash.CreateSha256Hash(Eq.EquipmentID, customerID);
+                            key = BuildToken(Eq.CalcLocationID);
+                            strHValue = UIHash.CreateSha256Hash(Eq.EquipmentID, key);
                             QRcodeURL = Request.Url.ToString();
                             QRcodeURL = QRcodeURL.Substring(0, QRcodeURL.Length - Request.Url.PathAndQuery.Length);
 
                             QRcodeURL += Url.Action("Equipment", "Mobile", new { id = Eq.EquipmentID });
 
-                            QRcodeURL += "?key=" + customerID;
+                            QRcodeURL += "?key=" + key;
 
                             QRcodeURL += "&hValue=" + strHValue;
 
@@ -145,7 +145,7 @@ namespace DaltaVik.CustomerUI.Controllers
             return View("QRCodesPrint", qrList);
         }
 
-        private string BuidToken(int LocationID )
+        private string BuildToken(int LocationID )
         {
             string tokenValue = ConfigurationManager.AppSettings["MobileAccessToken"];
             tokenValue += ':' + LocationID.ToString();
@@ -196,11 +196,11 @@ namespace DaltaVik.CustomerUI.Controllers
                         if (showPrimaryNote == "1" || showPrimaryNote.ToLower() == "true" || showPrimaryNote.ToLower() == "yes")
                             ViewBag.HasPrimaryNote = true;
                     }
-                    int customerID, locationID, custNoteID;
-                    ViewBag.HasSalesRights = Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SALES_RIGHTS, out customerID, out locationID, out custNoteID);
-                    ViewBag.HasServiceRights = Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SERVICE_RIGHTS, out customerID, out locationID,out custNoteID);
-                    ViewBag.HasMetersRights = Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.METERS_RIGHTS, out customerID, out locationID, out custNoteID) && eq.IsMetered;
-                    ViewBag.HasServiceHistoryRights = Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SERVICE_HISTORY_RIGHTS, out customerID, out locationID, out custNoteID);
+                    int customerID, locationID, features;
+                    ViewBag.HasSalesRights = Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SALES_RIGHTS, out customerID, out locationID, out features);
+                    ViewBag.HasServiceRights = Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SERVICE_RIGHTS, out customerID, out locationID,out features);
+                    ViewBag.HasMetersRights = Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.METERS_RIGHTS, out customerID, out locationID, out features) && eq.IsMetered;
+                    ViewBag.HasServiceHistoryRights = Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SERVICE_HISTORY_RIGHTS, out customerID, out locationID, out features);
                 }
                 else
                 {
@@ -241,11 +241,11 @@ namespace DaltaVik.CustomerUI.Controllers
                 if (eq.CanAccessItem(eq.ItemID))
                 {
                     eq.LoadItem(eq.ItemID, "");
-                    int customerID, locationID, custNoteID;
-                    ViewBag.HasSalesRights = Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SALES_RIGHTS, out customerID, out locationID, out custNoteID);
-                    ViewBag.HasServiceRights = Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SERVICE_RIGHTS, out customerID, out locationID, out custNoteID);
-                    ViewBag.HasMetersRights = Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.METERS_RIGHTS, out customerID, out locationID, out custNoteID);
-                    ViewBag.HasServiceHistoryRights = Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SERVICE_HISTORY_RIGHTS, out customerID, out locationID, out custNoteID);
+                    int customerID, locationID, features;
+                    ViewBag.HasSalesRights = Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SALES_RIGHTS, out customerID, out locationID, out features);
+                    ViewBag.HasServiceRights = Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SERVICE_RIGHTS, out customerID, out locationID, out features);
+                    ViewBag.HasMetersRights = Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.METERS_RIGHTS, out customerID, out locationID, out features);
+                    ViewBag.HasServiceHistoryRights = Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SERVICE_HISTORY_RIGHTS, out customerID, out locationID, out features);
                 }
                 else
                 {
@@ -421,8 +421,8 @@ namespace DaltaVik.CustomerUI.Controllers
                     FormsAuthentication.SignOut();
                 }
 
-                int customerID, locationID, custNoteID;
-                ViewBag.HasEquipmentRights = DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.EQUIPMENT_RIGHTS, out customerID, out locationID, out custNoteID);
+                int customerID, locationID, features;
+                ViewBag.HasEquipmentRights = DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.EQUIPMENT_RIGHTS, out customerID, out locationID, out features);
 
                 eList.LoadForAgentMeters(ac);
             }
@@ -451,8 +451,8 @@ namespace DaltaVik.CustomerUI.Controllers
             try
             {
                 InitLegacyEInfoState();
-                int customerID, locationID, custNoteID;
-                ViewBag.HasEquipmentRights = DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.EQUIPMENT_RIGHTS, out customerID, out locationID, out custNoteID);
+                int customerID, locationID, features;
+                ViewBag.HasEquipmentRights = DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.EQUIPMENT_RIGHTS, out customerID, out locationID, out features);
                 eList.LoadForMeters(Mode, Text);
             }
             catch (ApplicationException aex)
@@ -600,7 +600,7 @@ namespace DaltaVik.CustomerUI.Controllers
                 DateTime dReadingDate = DateTime.Parse(ReadingDate, ci);
 
                 Int32 iMeterReadingGroupID = 3;
-                int iVal;
+                int iSeverity;
                 int iMissingReadings = 0;
                 int iTotalReadings = 0;
                 Boolean bIsValid=true;
@@ -614,11 +614,11 @@ namespace DaltaVik.CustomerUI.Controllers
                     m.EquipmentID = EquipmentID;
                     m.ReadingDate = dReadingDate;
                     m.Validate();
-                    iVal = m.Severity;
+                    iSeverity = m.Severity;
                     isMissing = m.IsMissing;
                     SeverityType = m.SeverityType;
 
-                    if (iVal > 0)
+                    if (iSeverity > 0)
                     {
                         iMeterReadingGroupID = 9;
 
@@ -826,8 +826,8 @@ namespace DaltaVik.CustomerUI.Controllers
             {
                 InitLegacyEInfoState();
 
-                int customerID, locationID, custNoteID;
-                if (!Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SERVICE_RIGHTS, out customerID, out locationID, out custNoteID)) return null;
+                int customerID, locationID, features;
+                if (!Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SERVICE_RIGHTS, out customerID, out locationID, out features)) return null;
 
                 SQLString sql = new DG.DB.SQLString();
                 _sServiceFilter = SetCanceledState(false,false);
@@ -964,8 +964,8 @@ namespace DaltaVik.CustomerUI.Controllers
             try
             {
                 InitLegacyEInfoState();
-                int customerID, locationID, custNoteID;
-                if (!Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SERVICE_RIGHTS, out customerID, out locationID, out custNoteID)) return null;
+                int customerID, locationID, features;
+                if (!Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SERVICE_RIGHTS, out customerID, out locationID, out features)) return null;
 
 
                 SQLString sql = new DG.DB.SQLString();
@@ -1238,8 +1238,7 @@ namespace DaltaVik.CustomerUI.Controllers
                 if (c.EquipmentID > 0)
                 {
                     Equipment e = new Equipment();
-                    int iEquipmentID = c.EquipmentID;
-                    e.EquipmentID = iEquipmentID;
+                    e.EquipmentID = c.EquipmentID;
                     e.LocationIDOnCall = c.LocationID;  //Since we reached this equipment by call ID, the location could be different
                     e.Load(e.EquipmentID, id);
                     c.EquipmentContact = e.Contact;
@@ -1435,8 +1434,7 @@ namespace DaltaVik.CustomerUI.Controllers
                 if (c.EquipmentID > 0)
                 {
                     Equipment e = new Equipment();
-                    int iEquipmentID = c.EquipmentID;
-                    e.EquipmentID = iEquipmentID;
+                    e.EquipmentID = c.EquipmentID;
                     e.Load(e.EquipmentID, c.CallID);
                     c.Remarks = e.LocationName;
                     c.EquipmentContact = e.Contact;
