@@ -142,16 +142,16 @@ namespace DG.EA.BL
 
         #region Delete()
 
-        public void Delete(int DistributionCodeID)
+        public void Delete(int iTaxExemptCodeID)
         {
             SQLStatement oStatement = null;
             // Nothing to delete for a non-positive ID.
-            if (DistributionCodeID <= 0) return;
+            if (iTaxExemptCodeID <= 0) return;
 
             oStatement = new SQLStatement();
             oStatement.Reset("SHTaxExemptCodes");
             oStatement.Where.Append("TaxExemptCodeID = [@TaxExemptCodeID]");
-            oStatement.Where.addInt("@TaxExemptCodeID", DistributionCodeID);
+            oStatement.Where.addInt("@TaxExemptCodeID", iTaxExemptCodeID);
             Connection.ExecuteStatement(oStatement, SQLStatement.StatementType.Delete, false);
             oStatement = null;
         } // Delete()
