@@ -27,7 +27,7 @@ namespace DG.EA.BL.Service.adapters.commands
                 // required meter group and charge code.
                 dbStatement.addZNInt("BalanceSheetGroupID", detail.BalanceSheetGroupID);
                 dbStatement.addBool("BillingEnabled", detail.BillingEnabled);
-                dbStatement.addInt("BillWithID", Convert.ToInt32((int)detail.BillWithID));
+                dbStatement.addInt("BillWithID", (int)detail.BillWithID);
                 dbStatement.addZNInt("BranchID", detail.BranchID);
                 dbStatement.addInt("ChargeCodeID", detail.ChargeCodeID);
                 dbStatement.addInt("ContractID", Utils.Basic.IDNull);
