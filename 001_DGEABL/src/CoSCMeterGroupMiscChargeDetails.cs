@@ -131,7 +131,7 @@ namespace DG.EA.BL
 
                     UpdateMeterGroupMiscChargeDetail oUpdate = new UpdateMeterGroupMiscChargeDetail(new UpdateMeterGroupMiscChargeDetailCommand());
                     DeleteMeterGroupMiscChargeDetail oDelete = new DeleteMeterGroupMiscChargeDetail(new DeleteMeterGroupMiscChargeDetailsCommand());
-                    ContractMiscDetailToSCContractMiscDetailMap oMap = new ContractMiscDetailToSCContractMiscDetailMap();
+                    SCContractMiscDetailToContractMiscDetailMap oMap = new SCContractMiscDetailToContractMiscDetailMap();
 
                     for (int i = 0; i < _colMeterGroupMiscCharges.Count; i++)
                     {

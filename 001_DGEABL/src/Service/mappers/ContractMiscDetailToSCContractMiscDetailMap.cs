@@ -1,31 +1,27 @@
 using System;
-using DG.DB.Utils;
-using DG.EA.BL;
 using DG.EA.BL.ports;
 using DG.EA.BL.Service.domain.ports;
-using DG.EA.BL.Service.models;
 
 namespace DG.EA.BL.Service.mappers
 {
     /// <summary>
-    /// Copies every charge field one for one into a new ContractMiscCharge, so the domain layer
-    /// never holds the source record itself. A field added to one side and not listed here will
-    /// silently come through as its default value.
+    /// The reverse of SCContractMiscDetailToContractMiscDetailMap: it builds a new
+    /// CoSCMiscChargeDetail from the domain charge and leaves the input untouched.
     /// </summary>
     internal class ContractMiscDetailToSCContractMiscDetailMap
-        : IMap<CoSCMiscChargeDetail, IContractMiscCharge>
+        : IMap<IContractMiscCharge, CoSCMiscChargeDetail>
     {
-        public IContractMiscCharge Map(CoSCMiscChargeDetail detail)
+        public CoSCMiscChargeDetail Map(IContractMiscCharge detail)
         {
             // A null detail is rejected here, because the initializer below would otherwise fail
-            // partway with a less useful null reference error.
+            // with a null reference.
             if (detail == null)
             {
                 throw new ArgumentNullException(nameof(detail));
             }
-            // This list must match SCContractMiscDetailToContractMiscDetailMap field for field, so
-            // that mapping a charge out and back keeps every value.
-            return new ContractMiscCharge
+            // This field list must stay in step with the forward map; a field left out here comes
+            // back as its default after a round trip.
+            return new CoSCMiscChargeDetail
             {
                 IsRelatedToEquipment = detail.IsRelatedToEquipment,
                 IsRelatedFromMeterGroup = detail.IsRelatedFromMeterGroup,

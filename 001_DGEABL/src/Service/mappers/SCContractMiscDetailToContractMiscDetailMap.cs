@@ -1,27 +1,31 @@
 using System;
+using DG.DB.Utils;
+using DG.EA.BL;
 using DG.EA.BL.ports;
 using DG.EA.BL.Service.domain.ports;
+using DG.EA.BL.Service.models;
 
 namespace DG.EA.BL.Service.mappers
 {
     /// <summary>
-    /// The reverse of ContractMiscDetailToSCContractMiscDetailMap: it builds a new
-    /// CoSCMiscChargeDetail from the domain charge and leaves the input untouched.
+    /// Copies every charge field one for one into a new ContractMiscCharge, so the domain layer
+    /// never holds the source record itself. A field added to one side and not listed here will
+    /// silently come through as its default value.
     /// </summary>
     internal class SCContractMiscDetailToContractMiscDetailMap
-        : IMap<IContractMiscCharge, CoSCMiscChargeDetail>
+        : IMap<CoSCMiscChargeDetail, IContractMiscCharge>
     {
-        public CoSCMiscChargeDetail Map(IContractMiscCharge detail)
+        public IContractMiscCharge Map(CoSCMiscChargeDetail detail)
         {
             // A null detail is rejected here, because the initializer below would otherwise fail
-            // with a null reference.
+            // partway with a less useful null reference error.
             if (detail == null)
             {
                 throw new ArgumentNullException(nameof(detail));
             }
-            // This field list must stay in step with the forward map; a field left out here comes
-            // back as its default after a round trip.
-            return new CoSCMiscChargeDetail
+            // This list must match ContractMiscDetailToSCContractMiscDetailMap field for field, so
+            // that mapping a charge out and back keeps every value.
+            return new ContractMiscCharge
             {
                 IsRelatedToEquipment = detail.IsRelatedToEquipment,
                 IsRelatedFromMeterGroup = detail.IsRelatedFromMeterGroup,
