@@ -15,7 +15,7 @@ namespace DaltaVik.CustomerUI.Models
         public const int FileWasNotFound = 10;
         public const int UserNotConnectedToCompany = 11;
         public const int SalesOrderEntrySuccessfulSomeItemsWillBeReviewed = 12;
-        public const int TheInformationReferencedInTheScannedDodeDoesNotMatch = 13;
+        public const int TheInformationReferencedInTheScannedCodeDoesNotMatch = 13;
         public const int DuplicateScheduledPayment = 14;
     }
 
