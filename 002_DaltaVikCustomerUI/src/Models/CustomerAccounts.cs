@@ -94,7 +94,7 @@ namespace DaltaVik.CustomerUI.Models
             ds.SetProcedure("einfo_Account_GetInvoiceList_Paging", 5);
             ds.AddInt("@CustomerID", custID);
             // Mode 1 asks for all invoices. Any other value sends false.
-            ds.AddBool("@AllInvoices", mode == 1);
+            ds.AddBool("@AllInvoices", mode == InvoiceListMode.All);
             ds.AddInt("@CurPage", PageInfo.CurrentPage);
             ds.AddInt("@PageSize", PageInfo.ItemsPerPage);
             ds.AddInt("@TotalCount", PageInfo.TotalItems, Command.ParameterDirection.Output);

@@ -74,32 +74,32 @@ namespace DaltaVik.CustomerUI.Models
 
             switch (mode)
             {
-                case 2:
+                case SalesOrderListMode.Recent30:
                     sql.Append("EXEC einfo_Sales_GetOrderList_paging [@CustomerID], [@AllOrders], [@OrderTypes], [@IsMasterMode], [@CurPage], [@PageSize]");
                     sql.addBool("@AllOrders", false);
                     sql.addString("@OrderTypes", orderTypes);
                     sql.addInt("@CurPage", PageInfo.CurrentPage);
                     sql.addInt("@PageSize", PageInfo.ItemsPerPage);
                     break;
-                case 3:
+                case SalesOrderListMode.All:
                     sql.Append("EXEC einfo_Sales_GetOrderList_paging [@CustomerID], [@AllOrders], [@OrderTypes], [@IsMasterMode], [@CurPage], [@PageSize]");
                     sql.addBool("@AllOrders", true);
                     sql.addString("@OrderTypes", orderTypes);
                     sql.addInt("@CurPage", PageInfo.CurrentPage);
                     sql.addInt("@PageSize", PageInfo.ItemsPerPage);
                     break;
-                case 1:
+                case SalesOrderListMode.QuotesNew:
                     sql.Append("EXEC einfo_Sales_GetQuoteList_paging [@CustomerID], [@IsMasterMode], [@CurPage], [@PageSize]");
                     sql.addInt("@CurPage", PageInfo.CurrentPage);
                     sql.addInt("@PageSize", PageInfo.ItemsPerPage);
                     break;
-                case 4:
+                case SalesOrderListMode.QuotesAll:
                     sql.Append("EXEC einfo_Sales_GetQuoteList_All [@CustomerID], [@IsMasterMode]");
                     break;
-                case 5:
+                case SalesOrderListMode.QuotesLast30Days:
                     sql.Append("EXEC einfo_Sales_GetQuoteList_Last30 [@CustomerID], [@IsMasterMode]");
                     break;
-                case 6:
+                case SalesOrderListMode.QuotesSearch:
                     sql.Append("EXEC einfo_Sales_GetQuoteList_Find [@CustomerID], [@SearchText], [@IsMasterMode]");
                     sql.addString("@SearchText", String.Format("%{0}%", text));
                     break;
@@ -198,7 +198,7 @@ namespace DaltaVik.CustomerUI.Models
     {
         public PageInfo PageInfo = new PageInfo();
         public string ListTitle = "";
-        public int Mode = 3;
+        public int Mode = SalesOrderItemListMode.Shipped30;
         public List<SalesOrderItem> Items = new List<SalesOrderItem>();
 
         public void Load(int mode)
@@ -213,19 +213,19 @@ namespace DaltaVik.CustomerUI.Models
 
             switch (mode)
             {
-                case 2:
+                case SalesOrderItemListMode.Picked:
                     cmd.SetProcedure("einfo_Sales_GetOrderDetailList_Picked_Paging");
                     break;
-                case 3:
+                case SalesOrderItemListMode.Shipped30:
                     cmd.SetProcedure("einfo_Sales_GetOrderDetailList_Shipped30_Paging");
                     break;
-                case 4:
+                case SalesOrderItemListMode.BackOrdered:
                     cmd.SetProcedure("einfo_Sales_GetOrderDetailList_BackOrdered_Paging");
                     break;
-                case 5:
+                case SalesOrderItemListMode.Canceled:
                     cmd.SetProcedure("einfo_Sales_GetOrderDetailList_Canceled30_Paging");
                     break;
-                case 1:
+                case SalesOrderItemListMode.New:
                     cmd.SetProcedure("einfo_Sales_GetOrderDetailList_All_Paging");
                     break;
             }
@@ -250,20 +250,20 @@ namespace DaltaVik.CustomerUI.Models
                     itemObj.CurrencyID = rs.NZFieldValueInt("CurrencyID");
                     switch (mode)
                     {
-                        case 1:
+                        case SalesOrderItemListMode.New:
                             itemObj.DisplayPrice = rs.NZFieldValueDouble("DisplayPrice");
                             itemObj.DisplayAmount = rs.NZFieldValueDouble("DisplayAmount");
                             break;
-                        case 4:
+                        case SalesOrderItemListMode.BackOrdered:
                             itemObj.BackOrdered = rs.NZFieldValueDouble("Backordered");
                             break;
-                        case 5:
+                        case SalesOrderItemListMode.Canceled:
                             itemObj.Canceled = rs.NZFieldValueDouble("Canceled");
                             break;
-                        case 2:
+                        case SalesOrderItemListMode.Picked:
                             itemObj.Picked = rs.NZFieldValueDouble("Picketed");
                             break;
-                        case 3:
+                        case SalesOrderItemListMode.Shipped30:
                             itemObj.Shipped = rs.NZFieldValueDouble("Shipped");
                             break;
                     }
