@@ -213,7 +213,6 @@ namespace DaltaVik.CustomerUI.Models
                 return;
             }
 
-            Utils utl = new Utils();
             Command cmd1 = new Command();
             cmd1.SetProcedure("Web_ARAging_Paging");
             cmd1.AddInt("@CustomerID",custID);
@@ -366,8 +365,6 @@ namespace DaltaVik.CustomerUI.Models
             int custID, userID, divID;
             if (month == 12)
                 nextYear = year + 1;
-
-            Utils utl = new Utils();
 
             Command cmd1 = new Command();
             // The paging values were already stored above, so a user without the right still gets
