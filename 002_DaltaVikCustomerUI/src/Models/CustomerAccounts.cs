@@ -79,12 +79,12 @@ namespace DaltaVik.CustomerUI.Models
         public void Load(int mode)
         {
 
-            int custID, userID, divID;
+            int custID, masterCustomerID, features;
 
             // Without the accounts right the list is left empty and the page count stays
             // unchanged. The customer ID used in the query comes from this check, never from the
             // caller.
-            if (!DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.CustomerAccounts, out custID, out userID, out divID))
+            if (!DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.CustomerAccounts, out custID, out masterCustomerID, out features))
             {
                 return;
             }
@@ -204,11 +204,11 @@ namespace DaltaVik.CustomerUI.Models
         /// </summary>
         public void Load()
         {
-            int custID, userID, divID;
+            int custID, masterCustomerID, features;
 
             // Without the accounts right no query runs, so the rows and the bucket totals stay at
             // their zero defaults.
-            if (!DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.CustomerAccounts, out custID, out userID, out divID))
+            if (!DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.CustomerAccounts, out custID, out masterCustomerID, out features))
             {
                 return;
             }
@@ -362,14 +362,14 @@ namespace DaltaVik.CustomerUI.Models
             PageInfo.ItemsPerPage = pageSize ;
             PageInfo.CurrentPage = curPage;
 
-            int custID, userID, divID;
+            int custID, masterCustomerID, features;
             if (month == 12)
                 nextYear = year + 1;
 
             Command cmd1 = new Command();
             // The paging values were already stored above, so a user without the right still gets
             // them back but with an empty list.
-            if (!DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.CustomerAccounts, out custID, out userID, out divID))
+            if (!DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.CustomerAccounts, out custID, out masterCustomerID, out features))
             {
                 return;
             }

@@ -19,8 +19,8 @@ namespace DaltaVik.CustomerUI.Models
 
         public void Load(String searchText, bool isQuote)
         {
-            int customerID, rights, permissions;
-            if (!DGUtils.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.feSalesOrders, out customerID, out rights, out permissions)) return;
+            int customerID, masterCustomerID, features;
+            if (!DGUtils.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.feSalesOrders, out customerID, out masterCustomerID, out features)) return;
 
             string orderTypes = Environment.TrimStringToLength(Configuration.GetOption("SaleOrdersAllowedShow"), 255);
 
@@ -66,11 +66,11 @@ namespace DaltaVik.CustomerUI.Models
         public void Load(int mode, string text="")
         {
             PageInfo.Mode = mode;
-            int customerID, rights, permissions;
+            int customerID, masterCustomerID, features;
             string orderTypes = Environment.TrimStringToLength(Configuration.GetOption("SaleOrdersAllowedShow"), 255);
 
             SQLString sql = new SQLString();
-            if (!DGUtils.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.feSalesOrders, out customerID, out rights, out permissions)) return;
+            if (!DGUtils.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.feSalesOrders, out customerID, out masterCustomerID, out features)) return;
 
             switch (mode)
             {
@@ -205,11 +205,11 @@ namespace DaltaVik.CustomerUI.Models
         {
             Mode = mode;
             PageInfo.Mode = mode;
-            int customerID, rights, permissions;
+            int customerID, masterCustomerID, features;
             string orderTypes = Environment.TrimStringToLength(Configuration.GetOption("SaleOrdersAllowedShow"), 255);
 
             Command cmd = new Command();
-            if (!DGUtils.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.feSalesOrders, out customerID, out rights, out permissions)) return;
+            if (!DGUtils.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.feSalesOrders, out customerID, out masterCustomerID, out features)) return;
 
             switch (mode)
             {
@@ -334,13 +334,13 @@ namespace DaltaVik.CustomerUI.Models
         public void Load(int id)
         {
             SQLString sql = new SQLString();
-            int customerID, rights, permissions;
+            int customerID, masterCustomerID, features;
             Results rs;
 
             if (id <= 0) return;
             ShipmentID = id;
 
-            if (!DGUtils.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.feSalesOrders, out customerID, out rights, out permissions)) return;
+            if (!DGUtils.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.feSalesOrders, out customerID, out masterCustomerID, out features)) return;
 
             sql.Append("EXEC einfo_Sales_GetShipmentDetails [@ShipmentID]");
             sql.addInt("@ShipmentID", ShipmentID);
@@ -365,7 +365,7 @@ namespace DaltaVik.CustomerUI.Models
             rs.Dispose();
             sql.Reset();
 
-            if (DGUtils.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.feSalesOrderItems, out customerID, out rights, out permissions))
+            if (DGUtils.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.feSalesOrderItems, out customerID, out masterCustomerID, out features))
             {
                 sql.Append("EXEC einfo_Sales_GetShipmentItems [@ShipmentID]");
                 sql.addInt("@ShipmentID", ShipmentID);
@@ -481,15 +481,15 @@ namespace DaltaVik.CustomerUI.Models
         {
             bool retVal = true;
 
-            int customerID, rights, permissions;
-            if (!DGUtils.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.feSalesOrderItemCategories, out customerID, out rights, out permissions)) return false;
+            int customerID, masterCustomerID, features;
+            if (!DGUtils.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.feSalesOrderItemCategories, out customerID, out masterCustomerID, out features)) return false;
             return retVal;
         }
 
         public void Load()
         {
-            int customerID, rights, permissions;
-            if (!DGUtils.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.feSalesOrderItemCategories, out customerID, out rights, out permissions)) return;
+            int customerID, masterCustomerID, features;
+            if (!DGUtils.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.feSalesOrderItemCategories, out customerID, out masterCustomerID, out features)) return;
 
             SQLString sql = new SQLString();
             sql.Append("EXEC einfo_Sales_GetItemCategories");
