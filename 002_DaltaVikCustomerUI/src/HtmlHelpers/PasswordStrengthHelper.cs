@@ -8,8 +8,7 @@ namespace DaltaVik.CustomerUI.HtmlHelpers
 
         public static bool IsPasswordAbideStrengthRule(string password)
         {
-            var isValid = Regex.Match(password, PasswordStrengthRegex);
-            return isValid.Success;
+            return Regex.Match(password, PasswordStrengthRegex).Success;
         }
     }
 }
