@@ -59,8 +59,7 @@ public class UserList
         {
             while (oResults.HasMoreRecords())
             {
-                int ShipToID = oResults.NZFieldValueID("ShipToID");
-                ret.Add(ShipToID);
+                ret.Add(oResults.NZFieldValueID("ShipToID"));
                 oResults.MoveNext();
             }
         }
