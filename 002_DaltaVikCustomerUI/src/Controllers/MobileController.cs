@@ -141,7 +141,7 @@ namespace DaltaVik.CustomerUI.Controllers
                 if (e.EquipmentNumber == "")
                 {
                     //---Looking for an Equipment ID that doesn't exist
-                    return RedirectToAction("Error", "Mobile", new { errorCode = ErrorCodes.TheInformationReferencedInTheScannedDodeDoesNotMatch, severityCode = SeverityCodes.Warning });
+                    return RedirectToAction("Error", "Mobile", new { errorCode = ErrorCodes.TheInformationReferencedInTheScannedCodeDoesNotMatch, severityCode = SeverityCodes.Warning });
                 }
 
                 e.AllowMobileMeters = Globals.Configuration.GetOptionBool("EnableMobileMeterReads");

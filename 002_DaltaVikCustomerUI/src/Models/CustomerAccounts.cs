@@ -79,12 +79,12 @@ namespace DaltaVik.CustomerUI.Models
         public void Load(int mode)
         {
 
-            int custID, userID, divID;
+            int custID, masterCustomerID, features;
 
             // Without the accounts right the list is left empty and the page count stays
             // unchanged. The customer ID used in the query comes from this check, never from the
             // caller.
-            if (!DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.CustomerAccounts, out custID, out userID, out divID))
+            if (!DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.CustomerAccounts, out custID, out masterCustomerID, out features))
             {
                 return;
             }
@@ -94,7 +94,7 @@ namespace DaltaVik.CustomerUI.Models
             ds.SetProcedure("einfo_Account_GetInvoiceList_Paging", 5);
             ds.AddInt("@CustomerID", custID);
             // Mode 1 asks for all invoices. Any other value sends false.
-            ds.AddBool("@AllInvoices", mode == 1);
+            ds.AddBool("@AllInvoices", mode == InvoiceListMode.All);
             ds.AddInt("@CurPage", PageInfo.CurrentPage);
             ds.AddInt("@PageSize", PageInfo.ItemsPerPage);
             ds.AddInt("@TotalCount", PageInfo.TotalItems, Command.ParameterDirection.Output);
@@ -204,16 +204,15 @@ namespace DaltaVik.CustomerUI.Models
         /// </summary>
         public void Load()
         {
-            int custID, userID, divID;
+            int custID, masterCustomerID, features;
 
             // Without the accounts right no query runs, so the rows and the bucket totals stay at
             // their zero defaults.
-            if (!DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.CustomerAccounts, out custID, out userID, out divID))
+            if (!DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.CustomerAccounts, out custID, out masterCustomerID, out features))
             {
                 return;
             }
 
-            Utils utl = new Utils();
             Command cmd1 = new Command();
             cmd1.SetProcedure("Web_ARAging_Paging");
             cmd1.AddInt("@CustomerID",custID);
@@ -363,16 +362,14 @@ namespace DaltaVik.CustomerUI.Models
             PageInfo.ItemsPerPage = pageSize ;
             PageInfo.CurrentPage = curPage;
 
-            int custID, userID, divID;
+            int custID, masterCustomerID, features;
             if (month == 12)
                 nextYear = year + 1;
-
-            Utils utl = new Utils();
 
             Command cmd1 = new Command();
             // The paging values were already stored above, so a user without the right still gets
             // them back but with an empty list.
-            if (!DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.CustomerAccounts, out custID, out userID, out divID))
+            if (!DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.CustomerAccounts, out custID, out masterCustomerID, out features))
             {
                 return;
             }
