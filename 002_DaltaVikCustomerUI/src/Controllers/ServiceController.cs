@@ -11,7 +11,6 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.Security;
-using ServiceCallSearchMode = DaltaVik.CustomerUI.Models.ServiceCallListMode;
 
 namespace DaltaVik.CustomerUI.Controllers
 {
@@ -25,7 +24,7 @@ namespace DaltaVik.CustomerUI.Controllers
         private static string _sKeepServiceFilter { get { return (string)GetKeyFromSession("ServiceKeepFilter"); } set { PutKeyInSession("ServiceKeepFilter", value); } }
         private static int _iKeepServiceMode { get { return (int)(GetKeyFromSession("ServiceKeepMode") ?? 0); } set { PutKeyInSession("ServiceKeepMode", value); } }
         private static string _sServiceFilter { get { return (string)GetKeyFromSession("ServiceFilter") ?? "'P'"; } set { PutKeyInSession("ServiceFilter", value); } }
-        private static int _iLastServiceMode { get { return (int)(GetKeyFromSession("ServiceLastMode") ?? (int)(ServiceCallSearchMode.PENDING_CALLS)); } set { PutKeyInSession("ServiceLastMode", value); } }
+        private static int _iLastServiceMode { get { return (int)(GetKeyFromSession("ServiceLastMode") ?? ServiceCallListMode.Pending); } set { PutKeyInSession("ServiceLastMode", value); } }
 
         //Enhanced Equipment search
         public ActionResult EquipmentSearch(string Text, bool IncludeItems = true)
@@ -35,7 +34,7 @@ namespace DaltaVik.CustomerUI.Controllers
             {
                 InitLegacyEInfoState(); 
                 _sServiceFilter = SetCanceledState(false, false);
-                eList.Load((int)EquipmentListMode.SEARCH, Text, IncludeItems, Globals.Environment.Constants.enmRightsFeatures.EQUIPMENT_RIGHTS);
+                eList.Load(EquipmentListMode.Search, Text, IncludeItems, Globals.Environment.Constants.enmRightsFeatures.EQUIPMENT_RIGHTS);
             }
             catch (ApplicationException aex)
             {
@@ -223,7 +222,7 @@ namespace DaltaVik.CustomerUI.Controllers
             }
             else
             {
-                if (!_bAccessIsFromMix) return RedirectToAction("Equipments", "Service", new { Mode = (int)(Enums.EquipmentListMode.MAIN) });
+                if (!_bAccessIsFromMix) return RedirectToAction("Equipments", "Service", new { Mode = EquipmentListMode.All });
 
                 return RedirectToAction("EquipmentMix", "Service");
             }
@@ -268,7 +267,7 @@ namespace DaltaVik.CustomerUI.Controllers
             }
             else
             {
-                if (!_bAccessIsFromMix) return RedirectToAction("Equipments", "Service", new { Mode = (int)(Enums.EquipmentListMode.MAIN) });
+                if (!_bAccessIsFromMix) return RedirectToAction("Equipments", "Service", new { Mode = EquipmentListMode.All });
 
                 return RedirectToAction("EquipmentMix", "Service");
             }
@@ -305,8 +304,8 @@ namespace DaltaVik.CustomerUI.Controllers
             {
                 InitLegacyEInfoState(); 
                 _sServiceFilter = SetCanceledState(true,true);
-                _iLastServiceMode = (int)ServiceCallSearchMode.SHOW_ALL_CALLS;
-                eList.Load((int)EquipmentListMode.MIX_SEARCH, Text, true, Globals.Environment.Constants.enmRightsFeatures.EQUIPMENT_RIGHTS);
+                _iLastServiceMode = ServiceCallListMode.History;
+                eList.Load(EquipmentListMode.MixItems, Text, true, Globals.Environment.Constants.enmRightsFeatures.EQUIPMENT_RIGHTS);
             }
             catch (ApplicationException aex)
             {
@@ -330,7 +329,7 @@ namespace DaltaVik.CustomerUI.Controllers
             try
             {
                 InitLegacyEInfoState();
-                mov.Equipment.Load((int)EquipmentListMode.MAIN, "", false, Globals.Environment.Constants.enmRightsFeatures.EQUIPMENT_RIGHTS);
+                mov.Equipment.Load(EquipmentListMode.All, "", false, Globals.Environment.Constants.enmRightsFeatures.EQUIPMENT_RIGHTS);
                 mov.LoadLocations();
                 mov.RequestDate = new Domain.DGUtils.DGDateTime();
                 mov.RequestDate.Date = DateTime.Now;
@@ -373,7 +372,7 @@ namespace DaltaVik.CustomerUI.Controllers
                 ClearLegacyEInfoState();
             }
 
-            return RedirectToAction("EquipmentMoveHistory", "Service", new { Mode = (int)(Enums.MoveListMode.OPEN) });
+            return RedirectToAction("EquipmentMoveHistory", "Service", new { Mode = EquipmentMoveOrderListMode.Open });
         }
 
         public ActionResult EquipmentMoveHistory(int Mode)
@@ -444,7 +443,7 @@ namespace DaltaVik.CustomerUI.Controllers
         /// </summary>
         /// <param name="Text">Equipment Number to search</param>
         /// <param name="Mode">Default or Search</param>
-        public ActionResult Meters(string Text = "", int Mode = (int)EquipmentListMode.MAIN)
+        public ActionResult Meters(string Text = "", int Mode = EquipmentListMode.All)
         {
 	        EquipmentList eList = new EquipmentList();
 
@@ -940,11 +939,11 @@ namespace DaltaVik.CustomerUI.Controllers
             bool bCallsCleared = Globals.Configuration.GetOptionBool("SC_CallsClearedShow");
             bool bCallsInvoiced = Globals.Configuration.GetOptionBool("SC_CallsInvoicedShow");
  
-                iRetSearchMode = HasSCWebUserRights || iModeToCheck != (int)(ServiceCallSearchMode.SHOW_ALL_CALLS) ? iModeToCheck : _iLastServiceMode; 
+                iRetSearchMode = HasSCWebUserRights || iModeToCheck != ServiceCallListMode.History ? iModeToCheck : _iLastServiceMode; 
             
-                if ((iRetSearchMode == (int)(ServiceCallSearchMode.CLEARED_BILLED_CALLS) && !bCallsCleared) ||
-                    (iRetSearchMode == (int)(ServiceCallSearchMode.INVOICED_CALLS) && !bCallsInvoiced) ||
-                    (iRetSearchMode == (int)(ServiceCallSearchMode.ON_HOLD_CALLS) && !bCallsOnHold))
+                if ((iRetSearchMode == ServiceCallListMode.Cleared && !bCallsCleared) ||
+                    (iRetSearchMode == ServiceCallListMode.Invoiced && !bCallsInvoiced) ||
+                    (iRetSearchMode == ServiceCallListMode.OnHold && !bCallsOnHold))
                 {
                     iRetSearchMode = _iLastServiceMode;
                 }        
@@ -973,7 +972,7 @@ namespace DaltaVik.CustomerUI.Controllers
 
                 switch (Mode)
                 {
-                    case (int)ServiceCallSearchMode.CLEARED_BILLED_CALLS:
+                    case ServiceCallListMode.Cleared:
                         sql.Append("EXEC Web_CustomerServiceDetail_Paging [@CustomerID], [@IsMasterMode], '''C'',''CMP'',''OKB''', '',[@CurPage], [@PageSize]");
                         sql.addInt("@CustomerID", customerID);
                         sql.addBool("@IsMasterMode", Globals.Environment.Session.IsMasterMode);
@@ -982,7 +981,7 @@ namespace DaltaVik.CustomerUI.Controllers
                         _sServiceFilter = "'C','CMP','OKB'";
                         sc.ListTitle = DaltaVik.CustomerUI.Resources.ResStrings.SERVICE_CALLS_CLEARED;
                         break;
-                    case (int)ServiceCallSearchMode.INVOICED_CALLS:
+                    case ServiceCallListMode.Invoiced:
                         sql.Append("EXEC Web_CustomerServiceDetail_Paging [@CustomerID], [@IsMasterMode], '''I''', '',[@CurPage], [@PageSize]");
                         sql.addInt("@CustomerID", customerID);
                         sql.addBool("@IsMasterMode", Globals.Environment.Session.IsMasterMode);
@@ -991,7 +990,7 @@ namespace DaltaVik.CustomerUI.Controllers
                         _sServiceFilter = "'I'";
                         sc.ListTitle = DaltaVik.CustomerUI.Resources.ResStrings.SERVICE_CALL_INVOICED;
                         break;
-                    case (int)ServiceCallSearchMode.PENDING_CALLS:
+                    case ServiceCallListMode.Pending:
                         sql.Append("EXEC Web_CustomerServiceDetail_Paging [@CustomerID], [@IsMasterMode], [@StatusFilter], '',[@CurPage], [@PageSize]");
                         sql.addInt("@CustomerID", customerID);
                         sql.addBool("@IsMasterMode", Globals.Environment.Session.IsMasterMode);
@@ -1001,7 +1000,7 @@ namespace DaltaVik.CustomerUI.Controllers
                         _sServiceFilter = "'P'";
                         sc.ListTitle = DaltaVik.CustomerUI.Resources.ResStrings.SERVICE_CALL_PENDING;
                         break;
-                    case (int)ServiceCallSearchMode.DISPATCHED_CALLS:
+                    case ServiceCallListMode.Dispatched:
                         sql.Append("EXEC Web_CustomerServiceDetail_Paging [@CustomerID], [@IsMasterMode], [@StatusFilter], '',[@CurPage], [@PageSize]");
                         sql.addInt("@CustomerID", customerID);
                         sql.addBool("@IsMasterMode", Globals.Environment.Session.IsMasterMode);
@@ -1011,7 +1010,7 @@ namespace DaltaVik.CustomerUI.Controllers
                         _sServiceFilter = "'D'";
                         sc.ListTitle = DaltaVik.CustomerUI.Resources.ResStrings.SERVICE_CALL_DISPATCHED;
                         break;
-                    case (int)ServiceCallSearchMode.SCHEDULED_CALLS:
+                    case ServiceCallListMode.Scheduled:
                         sql.Append("EXEC Web_CustomerServiceDetail_Paging [@CustomerID], [@IsMasterMode], [@StatusFilter], '',[@CurPage], [@PageSize]");
                         sql.addInt("@CustomerID", customerID);
                         sql.addBool("@IsMasterMode", Globals.Environment.Session.IsMasterMode);
@@ -1021,7 +1020,7 @@ namespace DaltaVik.CustomerUI.Controllers
                         _sServiceFilter = "'S'";
                         sc.ListTitle = DaltaVik.CustomerUI.Resources.ResStrings.SERVICE_CALL_SCHEDULED;
                         break;
-                    case (int)ServiceCallSearchMode.ON_HOLD_CALLS:
+                    case ServiceCallListMode.OnHold:
                         sql.Append("EXEC Web_CustomerServiceDetail_Paging [@CustomerID], [@IsMasterMode], [@StatusFilter], '',[@CurPage], [@PageSize]");
                         sql.addInt("@CustomerID", customerID);
                         sql.addBool("@IsMasterMode", Globals.Environment.Session.IsMasterMode);
@@ -1031,7 +1030,7 @@ namespace DaltaVik.CustomerUI.Controllers
                         _sServiceFilter = "'H'";
                         sc.ListTitle = DaltaVik.CustomerUI.Resources.ResStrings.SERVICE_CALL_ON_HOLD;
                         break;
-                    case (int)ServiceCallSearchMode.SHOW_ALL_CALLS:
+                    case ServiceCallListMode.History:
                     default:
 
                         _sServiceFilter = SetFilterString(true);
@@ -1042,7 +1041,7 @@ namespace DaltaVik.CustomerUI.Controllers
                         sql.addInt("@CurPage", sc.PageInfo.CurrentPage);
                         sql.addInt("@PageSize", sc.PageInfo.ItemsPerPage);
                         sc.ListTitle = DaltaVik.CustomerUI.Resources.ResStrings.SERVICE_CALL_HISTORY;
-                        Mode = (int)ServiceCallSearchMode.SHOW_ALL_CALLS;
+                        Mode = ServiceCallListMode.History;
                         break;
                 }
                 _iLastServiceMode = Mode;
@@ -1409,7 +1408,7 @@ namespace DaltaVik.CustomerUI.Controllers
                 ClearLegacyEInfoState();
             }
 
-            return RedirectToAction("ServiceCalls", "Service", new { Mode = (int)(ServiceCallSearchMode.SHOW_ALL_CALLS) });
+            return RedirectToAction("ServiceCalls", "Service", new { Mode = ServiceCallListMode.History });
         }
 
         public ActionResult ServiceCallEdit(int id)

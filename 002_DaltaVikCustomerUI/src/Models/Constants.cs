@@ -34,7 +34,6 @@ namespace DaltaVik.CustomerUI.Models
         public const int OffContract = 2;
         public const int Search = 3;
         public const int MixItems = 4;
-        public const int MAIN = All, SEARCH = Search, MIX_SEARCH = MixItems;
     }
 
     public struct EquipmentMeterListMode
@@ -79,19 +78,11 @@ namespace DaltaVik.CustomerUI.Models
         public const int Cleared = 5;
         public const int Invoiced = 6;
         public const int History = 7;
-        public const int PENDING_CALLS = Pending, SCHEDULED_CALLS = Scheduled, DISPATCHED_CALLS = Dispatched, ON_HOLD_CALLS = OnHold, CLEARED_BILLED_CALLS = Cleared, INVOICED_CALLS = Invoiced, SHOW_ALL_CALLS = History;
     }
 
     public struct EquipmentMoveOrderListMode
     {
         public const int All = 0;
         public const int Open = 1;
-    }
-
-    // The list modes under the names ServiceController gives them.
-    public static class Enums
-    {
-        public struct EquipmentListMode { public const int MAIN = Models.EquipmentListMode.All; }
-        public struct MoveListMode { public const int OPEN = EquipmentMoveOrderListMode.Open; }
     }
 }
