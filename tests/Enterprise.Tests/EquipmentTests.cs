@@ -50,7 +50,7 @@ namespace Enterprise.Tests
             Func<int, string, bool, string> load = (iMode, sText, bItems) =>
             {
                 EquipmentList list = new EquipmentList();
-                list.Load(iMode, sText, bItems, Rights.EQUIPMENT_RIGHTS);
+                list.Load(iMode, sText, bItems, Rights.EQUIPMENT);
                 return Numbers(list);
             };
             Assert.Equal("TN-42002,E42001,E42002", load(EquipmentListMode.All, "", true));
@@ -140,7 +140,7 @@ namespace Enterprise.Tests
             Seed(42300, 1);
             TestDb.Exec("INSERT INTO SCEquipments (EquipmentID, EquipmentNumber, SerialNumber, CustomerID) VALUES (42301, 'E42301', 'SN-1', 42301), (42302, 'E42302', 'SN-2', 42301)");
             EquipmentList eqList = new EquipmentList();
-            eqList.Load(EquipmentListMode.All, "", true, Rights.EQUIPMENT_RIGHTS);
+            eqList.Load(EquipmentListMode.All, "", true, Rights.EQUIPMENT);
             eqList.Equipments.ForEach(eq => eq.PrintQRCode = true);
 
             // ServiceController's Equipments (POST) makes a label of each piece marked.
@@ -172,7 +172,7 @@ namespace Enterprise.Tests
             TestDb.Exec("INSERT INTO SCEquipments (EquipmentID, EquipmentNumber, CustomerID) VALUES (42401, 'E42401', 42401)");
 
             EquipmentMoveOrder mov = new EquipmentMoveOrder();
-            mov.Equipment.Load(EquipmentListMode.All, "", false, Rights.EQUIPMENT_RIGHTS);
+            mov.Equipment.Load(EquipmentListMode.All, "", false, Rights.EQUIPMENT);
             mov.LoadLocations();
             Assert.Equal("E42401", Numbers(mov.Equipment));
             Assert.Equal(new[] { 42401, 42402 }, mov.Locations.Select(l => l.CustomerID).OrderBy(i => i));
@@ -184,16 +184,16 @@ namespace Enterprise.Tests
             mov.Save();
 
             EquipmentMoveOrderList movList = new EquipmentMoveOrderList();
-            movList.Load(EquipmentMoveOrderListMode.Open, Rights.EQUIPMENT_RIGHTS);
+            movList.Load(EquipmentMoveOrderListMode.Open, Rights.EQUIPMENT);
             EquipmentMoveOrder saved = Assert.Single(movList.MoveOrders);
             Assert.Equal(new[] { "E42401", "Warehouse", "Sam Tech", "Dock 2", "O" }, new[] { saved.EquipmentNumber, saved.ToLocation, saved.RequestorName, saved.Remarks, saved.Status });
             Assert.Equal(new DateTime(2030, 1, 2), saved.RequestDate.Date);
 
             TestDb.Exec($"UPDATE SCEquipmentMoveOrders SET Status = 'C' WHERE MoveOrderID = {mov.MoveOrderID}");
             movList = new EquipmentMoveOrderList();
-            movList.Load(EquipmentMoveOrderListMode.Open, Rights.EQUIPMENT_RIGHTS);
+            movList.Load(EquipmentMoveOrderListMode.Open, Rights.EQUIPMENT);
             Assert.Empty(movList.MoveOrders);
-            movList.Load(EquipmentMoveOrderListMode.All, Rights.EQUIPMENT_RIGHTS);
+            movList.Load(EquipmentMoveOrderListMode.All, Rights.EQUIPMENT);
             Assert.Single(movList.MoveOrders);
         }
 

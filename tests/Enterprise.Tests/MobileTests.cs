@@ -73,7 +73,7 @@ namespace Enterprise.Tests
             Assert.False(e.ContactEquipmentMatch(43502, Session.ContactID, out int customerID));
             Assert.True(e.ContactEquipmentMatch(43501, Session.ContactID, out customerID));
             Contact.CreateLoginSession(Session.ContactID, customerID);
-            DBSession.Set("Features", (Session.FeatureMask | (int)Rights.ServiceContract).ToString());
+            DBSession.Set("Features", (Session.FeatureMask | (int)Rights.SERVICE).ToString());
             Assert.Equal(new[] { 43501, 3 }, new[] { Session.CustomerID, Session.FeatureMask });
             e.Load(43501, -100);
             Assert.Equal(new[] { "E43501", "Mobile 43501" }, new[] { e.EquipmentNumber, e.CustomerName });
@@ -112,7 +112,7 @@ namespace Enterprise.Tests
             EquipmentList equipments = new EquipmentList();
             equipments.LoadForMeters(2, "E43601");
             Assert.Empty(equipments.Equipments);
-            DBSession.Set("Features", (Session.FeatureMask | (int)Rights.Meters).ToString());
+            DBSession.Set("Features", (Session.FeatureMask | (int)Rights.METERS).ToString());
             equipments.LoadForMeters(2, "E43601");
             Assert.Equal(43601, equipments.Equipments.Single().Meters.Single().MeterID);
             MeterReading meter = new MeterReading { MeterID = 43601, DisplayReading = 150 };
@@ -120,7 +120,7 @@ namespace Enterprise.Tests
             Assert.Equal(new[] { 0, 150 }, new[] { meter.SeverityType, (int)meter.ActualReading });
 
             // ServiceCall (GET), then the page's post.
-            DBSession.Set("Features", (Session.FeatureMask | (int)Rights.ServiceContract).ToString());
+            DBSession.Set("Features", (Session.FeatureMask | (int)Rights.SERVICE).ToString());
             ServiceCall call = new ServiceCall();
             call.LoadContact();
             Equipment e = new Equipment();

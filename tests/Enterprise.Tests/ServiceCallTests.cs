@@ -137,7 +137,7 @@ namespace Enterprise.Tests
 
             // As the service call list shows each call's unread messages, without reading them.
             ServiceCall line = new ServiceCall();
-            line.CallNotes.LoadUnreadForCall(43201, false, Rights.SERVICE_RIGHTS);
+            line.CallNotes.LoadUnreadForCall(43201, false, Rights.SERVICE);
             Globals.Configuration.SetOption("NotificationMaxAttachSize", "2048", false);
             Assert.Equal(new[] { 2, 2048 }, new[] { line.CallNotes.Notifications.Count, line.CallNotes.GetMaxAttachSize() });
 
@@ -158,7 +158,7 @@ namespace Enterprise.Tests
             TestDb.Exec("UPDATE WebNotifications SET ReadDate = NULL WHERE NotificationID = 43201");
             DBSession.Set("Features", "1");
             line = new ServiceCall();
-            line.CallNotes.LoadUnreadForCall(43201, false, Rights.SERVICE_RIGHTS);
+            line.CallNotes.LoadUnreadForCall(43201, false, Rights.SERVICE);
             Assert.Empty(line.CallNotes.Notifications);
         }
 

@@ -29,7 +29,7 @@
 					int iCustomerID = 0; 
 					int iMasterCustomerID = 0; 
 					int iFeatures = 0; 
-					if (!DGUtils.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.RENTAL_DOCS_FIND, out iCustomerID, out iMasterCustomerID, out iFeatures)) 
+					if (!DGUtils.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.ACCOUNTS, out iCustomerID, out iMasterCustomerID, out iFeatures)) 
 						return null; 
 					SQLString sqlString = new SQLString(); 
 					Text = string.Format("%{0}%", Text); 
@@ -258,7 +258,7 @@
 					int iCustomerID = 0; 
 					int iMasterCustomerID = 0; 
 					int iFeatures = 0; 
-					if (!DGUtils.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.RENTAL_DOCS_FIND, out iCustomerID, out iMasterCustomerID, out iFeatures)) 
+					if (!DGUtils.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.ACCOUNTS, out iCustomerID, out iMasterCustomerID, out iFeatures)) 
 						return 0; 
 					payment.CancelScheduled(payment.PaymentID); 
 					PaymentID = einfo.Customer.SchedulePayment(payment.PaymentMethodID, payment.InvoiceIDs, payment.PaymentDate); 
@@ -288,7 +288,7 @@
 					int iCustomerID = 0; 
 					int iMasterCustomerID = 0; 
 					int iFeatures = 0; 
-					if (!DGUtils.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.RENTAL_DOCS_FIND, out iCustomerID, out iMasterCustomerID, out iFeatures)) 
+					if (!DGUtils.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.ACCOUNTS, out iCustomerID, out iMasterCustomerID, out iFeatures)) 
 						return View("PaymentAdd", model); 
 					List<einfo.Customer.CustomerInvoiceData> list; 
 					if(curPage != 0)
@@ -453,7 +453,7 @@
 					int iCustomerID = 0; 
 					int iMasterCustomerID = 0; 
 					int iFeatures = 0; 
-					if (!DGUtils.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.RENTAL_DOCS_FIND, out iCustomerID, out iMasterCustomerID, out iFeatures)) 
+					if (!DGUtils.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.ACCOUNTS, out iCustomerID, out iMasterCustomerID, out iFeatures)) 
 						return null; 
 					einfo.Utils util = new einfo.Utils(); 
 					Command cmd = new Command(); 
@@ -556,7 +556,7 @@
 						nextYear = year + 1; 
 					einfo.Utils util = new einfo.Utils(); 
 					Command cmd = new Command(); 
-					if (!DGUtils.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.RENTAL_DOCS_FIND, out iCustomerID, out iMasterCustomerID, out iFeatures)) 
+					if (!DGUtils.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.ACCOUNTS, out iCustomerID, out iMasterCustomerID, out iFeatures)) 
 						return null; 
 					cmd.SetProcedure("einfo_Account_GetAccountHistoryListPurchase_Paging", 8); 
 					cmd.AddInt("@CustomerID", iCustomerID); 
@@ -935,8 +935,8 @@
 					int iCustomerID = 0; 
 					int iMasterCustomerID = 0; 
 					int iFeatures = 0; 
-					if (!DGUtils.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.RENTAL_DOCS_FIND, out iCustomerID, out iMasterCustomerID, out iFeatures) || 
-					    !einfo.Customer.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.RENTAL_DOCS_INVOICE_SEND, out iCustomerID, out iMasterCustomerID, out iFeatures)) 
+					if (!DGUtils.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.ACCOUNTS, out iCustomerID, out iMasterCustomerID, out iFeatures) || 
+					    !einfo.Customer.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.ACCOUNTS, out iCustomerID, out iMasterCustomerID, out iFeatures)) 
 						return false.ToString(); 
 					SQLString sqlString = new SQLString(); 
 					sqlString.Append("EXEC einfo_Account_InvoiceSendEmail [@DocQInvoiceTypeID], [@InvoiceID], [@CustomerID], [@InvoiceNumber], [@EmailAddress]"); 

@@ -133,8 +133,8 @@ namespace DaltaVik.CustomerUI.Controllers
                 //---When coming from a QR code, we'll make sure the user is authenticated together with the features they are
                 //   able to see
                 einfo.Contact.CreateLoginSession(contactID, customerID);
-                DBSession.Set("Features", (Globals.Environment.Session.FeatureMask | (int)Globals.Environment.Constants.enmRightsFeatures.Equipment).ToString());
-                DBSession.Set("Features", (Globals.Environment.Session.FeatureMask | (int)Globals.Environment.Constants.enmRightsFeatures.ServiceContract).ToString());
+                DBSession.Set("Features", (Globals.Environment.Session.FeatureMask | (int)Globals.Environment.Constants.enmRightsFeatures.EQUIPMENT).ToString());
+                DBSession.Set("Features", (Globals.Environment.Session.FeatureMask | (int)Globals.Environment.Constants.enmRightsFeatures.SERVICE).ToString());
 
                 e.Load(e.EquipmentID, -100);
 
@@ -253,12 +253,12 @@ namespace DaltaVik.CustomerUI.Controllers
                 einfo.Customer.ChangeLocation(customerID);
                 //---Check permissions if the user is authenticated
                 int reserved1, reserved2, reserved3;
-                if (User.Identity.IsAuthenticated && !DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.Meters, out reserved1, out reserved2, out reserved3))
+                if (User.Identity.IsAuthenticated && !DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.METERS, out reserved1, out reserved2, out reserved3))
                 {
                     return RedirectToAction("Error", "Mobile", new { errorCode = ErrorCodes.InsufficientRights, severityCode = SeverityCodes.Critical });
                 }
 
-                DBSession.Set("Features", (Globals.Environment.Session.FeatureMask | (int)Globals.Environment.Constants.enmRightsFeatures.Meters).ToString());
+                DBSession.Set("Features", (Globals.Environment.Session.FeatureMask | (int)Globals.Environment.Constants.enmRightsFeatures.METERS).ToString());
 
                 //---Load the list of "meterable" equipments
                 equipments.LoadForMeters(EquipmentMeterListMode.Search, eq);
@@ -348,12 +348,12 @@ namespace DaltaVik.CustomerUI.Controllers
                 einfo.Customer.ChangeLocation(customerID);
                 //---Check permissions if the user is authenticated
                 int reserved1, reserved2, reserved3;
-                if (User.Identity.IsAuthenticated && !DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.ServiceContract, out reserved1, out reserved2, out reserved3))
+                if (User.Identity.IsAuthenticated && !DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SERVICE, out reserved1, out reserved2, out reserved3))
                 {
                     return RedirectToAction("Error", "Mobile", new { errorCode = ErrorCodes.InsufficientRights, severityCode = SeverityCodes.Critical });
                 }
 
-                DBSession.Set("Features", (Globals.Environment.Session.FeatureMask | (int)Globals.Environment.Constants.enmRightsFeatures.ServiceContract).ToString());
+                DBSession.Set("Features", (Globals.Environment.Session.FeatureMask | (int)Globals.Environment.Constants.enmRightsFeatures.SERVICE).ToString());
 
                 //Load the contact inforamtion
                 call.LoadContact();
@@ -470,7 +470,7 @@ namespace DaltaVik.CustomerUI.Controllers
                 einfo.Customer.ChangeLocation(customerID);
                 //---Check permissions if the user is authenticated
                 int reserved1, reserved2, reserved3;
-                if (User.Identity.IsAuthenticated && !DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.Order, out reserved1, out reserved2, out reserved3))
+                if (User.Identity.IsAuthenticated && !DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SALES, out reserved1, out reserved2, out reserved3))
                 {
                     return RedirectToAction("Error", "Mobile", new { errorCode = ErrorCodes.InsufficientRights, severityCode = SeverityCodes.Critical });
                 }
@@ -780,7 +780,7 @@ namespace DaltaVik.CustomerUI.Controllers
                 InitLegacyEInfoState();
                 //---Check permissions
                 int reserved1, reserved2, reserved3;
-                if (!DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.Order, out reserved1, out reserved2, out reserved3))
+                if (!DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SALES, out reserved1, out reserved2, out reserved3))
                 {
                     return Json(null, JsonRequestBehavior.AllowGet);
                 }

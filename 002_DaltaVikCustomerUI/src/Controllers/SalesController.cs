@@ -297,7 +297,7 @@ namespace DaltaVik.CustomerUI.Controllers
             try
             {
                 InitLegacyEInfoState();
-                allEquipments.Load(EquipmentListMode.All, text, true, Globals.Environment.Constants.enmRightsFeatures.MyEquipment);
+                allEquipments.Load(EquipmentListMode.All, text, true, Globals.Environment.Constants.enmRightsFeatures.EQUIPMENT);
             }
             catch (ApplicationException exc)
             {
@@ -440,7 +440,7 @@ namespace DaltaVik.CustomerUI.Controllers
             try
             {
                 InitLegacyEInfoState();
-                if (!DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.MyEquipment))
+                if (!DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.EQUIPMENT))
                 {
                     return Json(userList, JsonRequestBehavior.DenyGet);
                 }

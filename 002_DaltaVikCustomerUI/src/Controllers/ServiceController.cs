@@ -34,7 +34,7 @@ namespace DaltaVik.CustomerUI.Controllers
             {
                 InitLegacyEInfoState(); 
                 _sServiceFilter = SetCanceledState(false, false);
-                eList.Load(EquipmentListMode.Search, Text, IncludeItems, Globals.Environment.Constants.enmRightsFeatures.EQUIPMENT_RIGHTS);
+                eList.Load(EquipmentListMode.Search, Text, IncludeItems, Globals.Environment.Constants.enmRightsFeatures.EQUIPMENT);
             }
             catch (ApplicationException aex)
             {
@@ -61,7 +61,7 @@ namespace DaltaVik.CustomerUI.Controllers
             {
                 InitLegacyEInfoState(); 
                 _sServiceFilter = SetCanceledState(false, false);
-                eList.Load(Mode, "", true, Globals.Environment.Constants.enmRightsFeatures.EQUIPMENT_RIGHTS);
+                eList.Load(Mode, "", true, Globals.Environment.Constants.enmRightsFeatures.EQUIPMENT);
             }
             catch (ApplicationException aex)
             {
@@ -158,7 +158,7 @@ namespace DaltaVik.CustomerUI.Controllers
             try
             {
                 InitLegacyEInfoState();
-                eList.Load(Mode, "", IncludeItems, Globals.Environment.Constants.enmRightsFeatures.EQUIPMENT_RIGHTS);
+                eList.Load(Mode, "", IncludeItems, Globals.Environment.Constants.enmRightsFeatures.EQUIPMENT);
             }
             catch (ApplicationException aex)
             {
@@ -196,10 +196,10 @@ namespace DaltaVik.CustomerUI.Controllers
                             ViewBag.HasPrimaryNote = true;
                     }
                     int customerID, locationID, features;
-                    ViewBag.HasSalesRights = Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SALES_RIGHTS, out customerID, out locationID, out features);
-                    ViewBag.HasServiceRights = Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SERVICE_RIGHTS, out customerID, out locationID,out features);
-                    ViewBag.HasMetersRights = Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.METERS_RIGHTS, out customerID, out locationID, out features) && eq.IsMetered;
-                    ViewBag.HasServiceHistoryRights = Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SERVICE_HISTORY_RIGHTS, out customerID, out locationID, out features);
+                    ViewBag.HasSalesRights = Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SALES, out customerID, out locationID, out features);
+                    ViewBag.HasServiceRights = Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SERVICE, out customerID, out locationID,out features);
+                    ViewBag.HasMetersRights = Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.METERS, out customerID, out locationID, out features) && eq.IsMetered;
+                    ViewBag.HasServiceHistoryRights = Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SERVICEHIST, out customerID, out locationID, out features);
                 }
                 else
                 {
@@ -241,10 +241,10 @@ namespace DaltaVik.CustomerUI.Controllers
                 {
                     eq.LoadItem(eq.ItemID, "");
                     int customerID, locationID, features;
-                    ViewBag.HasSalesRights = Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SALES_RIGHTS, out customerID, out locationID, out features);
-                    ViewBag.HasServiceRights = Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SERVICE_RIGHTS, out customerID, out locationID, out features);
-                    ViewBag.HasMetersRights = Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.METERS_RIGHTS, out customerID, out locationID, out features);
-                    ViewBag.HasServiceHistoryRights = Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SERVICE_HISTORY_RIGHTS, out customerID, out locationID, out features);
+                    ViewBag.HasSalesRights = Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SALES, out customerID, out locationID, out features);
+                    ViewBag.HasServiceRights = Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SERVICE, out customerID, out locationID, out features);
+                    ViewBag.HasMetersRights = Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.METERS, out customerID, out locationID, out features);
+                    ViewBag.HasServiceHistoryRights = Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SERVICEHIST, out customerID, out locationID, out features);
                 }
                 else
                 {
@@ -305,7 +305,7 @@ namespace DaltaVik.CustomerUI.Controllers
                 InitLegacyEInfoState(); 
                 _sServiceFilter = SetCanceledState(true,true);
                 _iLastServiceMode = ServiceCallListMode.History;
-                eList.Load(EquipmentListMode.MixItems, Text, true, Globals.Environment.Constants.enmRightsFeatures.EQUIPMENT_RIGHTS);
+                eList.Load(EquipmentListMode.MixItems, Text, true, Globals.Environment.Constants.enmRightsFeatures.EQUIPMENT);
             }
             catch (ApplicationException aex)
             {
@@ -329,7 +329,7 @@ namespace DaltaVik.CustomerUI.Controllers
             try
             {
                 InitLegacyEInfoState();
-                mov.Equipment.Load(EquipmentListMode.All, "", false, Globals.Environment.Constants.enmRightsFeatures.EQUIPMENT_RIGHTS);
+                mov.Equipment.Load(EquipmentListMode.All, "", false, Globals.Environment.Constants.enmRightsFeatures.EQUIPMENT);
                 mov.LoadLocations();
                 mov.RequestDate = new Domain.DGUtils.DGDateTime();
                 mov.RequestDate.Date = DateTime.Now;
@@ -382,7 +382,7 @@ namespace DaltaVik.CustomerUI.Controllers
             {
                 InitLegacyEInfoState();
                 movList.ListMode = Mode;
-                movList.Load(Mode, Globals.Environment.Constants.enmRightsFeatures.EQUIPMENT_RIGHTS);
+                movList.Load(Mode, Globals.Environment.Constants.enmRightsFeatures.EQUIPMENT);
             }
             catch (ApplicationException aex)
             {
@@ -421,7 +421,7 @@ namespace DaltaVik.CustomerUI.Controllers
                 }
 
                 int customerID, locationID, features;
-                ViewBag.HasEquipmentRights = DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.EQUIPMENT_RIGHTS, out customerID, out locationID, out features);
+                ViewBag.HasEquipmentRights = DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.EQUIPMENT, out customerID, out locationID, out features);
 
                 eList.LoadForAgentMeters(ac);
             }
@@ -451,7 +451,7 @@ namespace DaltaVik.CustomerUI.Controllers
             {
                 InitLegacyEInfoState();
                 int customerID, locationID, features;
-                ViewBag.HasEquipmentRights = DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.EQUIPMENT_RIGHTS, out customerID, out locationID, out features);
+                ViewBag.HasEquipmentRights = DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.EQUIPMENT, out customerID, out locationID, out features);
                 eList.LoadForMeters(Mode, Text);
             }
             catch (ApplicationException aex)
@@ -564,7 +564,7 @@ namespace DaltaVik.CustomerUI.Controllers
             try
             {
                 InitLegacyEInfoState();
-                if (!DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.METERS_RIGHTS))
+                if (!DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.METERS))
                 {
                     return Json("", JsonRequestBehavior.AllowGet);
                 }
@@ -826,7 +826,7 @@ namespace DaltaVik.CustomerUI.Controllers
                 InitLegacyEInfoState();
 
                 int customerID, locationID, features;
-                if (!Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SERVICE_RIGHTS, out customerID, out locationID, out features)) return null;
+                if (!Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SERVICE, out customerID, out locationID, out features)) return null;
 
                 SQLString sql = new DG.DB.SQLString();
                 _sServiceFilter = SetCanceledState(false,false);
@@ -882,7 +882,7 @@ namespace DaltaVik.CustomerUI.Controllers
              
                         if ((bool)GetKeyFromSession("DeskTechIsLicensed"))
                         {
-                            callResult.CallNotes.LoadUnreadForCall(callResult.CallID, false, Globals.Environment.Constants.enmRightsFeatures.SERVICE_RIGHTS);
+                            callResult.CallNotes.LoadUnreadForCall(callResult.CallID, false, Globals.Environment.Constants.enmRightsFeatures.SERVICE);
                             if(!fAttach)
                             {
                                 iAttach = callResult.CallNotes.GetMaxAttachSize();
@@ -932,7 +932,7 @@ namespace DaltaVik.CustomerUI.Controllers
         public int AdjustModeBasedOnRights(int iModeToCheck)
         {
             InitLegacyEInfoState();
-            bool HasSCWebUserRights = Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SERVICE_HISTORY_RIGHTS);
+            bool HasSCWebUserRights = Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SERVICEHIST);
             int iRetSearchMode;
 
             bool bCallsOnHold = Globals.Configuration.GetOptionBool("SC_CallsOnHoldShow");
@@ -964,7 +964,7 @@ namespace DaltaVik.CustomerUI.Controllers
             {
                 InitLegacyEInfoState();
                 int customerID, locationID, features;
-                if (!Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SERVICE_RIGHTS, out customerID, out locationID, out features)) return null;
+                if (!Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SERVICE, out customerID, out locationID, out features)) return null;
 
 
                 SQLString sql = new DG.DB.SQLString();
@@ -1118,7 +1118,7 @@ namespace DaltaVik.CustomerUI.Controllers
                         
                         if ((bool)GetKeyFromSession("DeskTechIsLicensed"))
                         {
-                            callResult.CallNotes.LoadUnreadForCall(callResult.CallID, false, Globals.Environment.Constants.enmRightsFeatures.SERVICE_RIGHTS);
+                            callResult.CallNotes.LoadUnreadForCall(callResult.CallID, false, Globals.Environment.Constants.enmRightsFeatures.SERVICE);
                             if (!fAttach)
                             {
                                 iAttach = callResult.CallNotes.GetMaxAttachSize();
@@ -1199,7 +1199,7 @@ namespace DaltaVik.CustomerUI.Controllers
 
             if (bCallsOnHoldShow) sLocalStatusString += ",'H'";
 
-            if (bHistoryCheckDone || Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SERVICE_HISTORY_RIGHTS))
+            if (bHistoryCheckDone || Domain.DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SERVICEHIST))
             {
                 if (_bIncludeCanceled) sLocalStatusString += ",'X'";
                 if (bCallsClearedShow) sLocalStatusString += ",'CMP','C','OKB'";
@@ -1326,8 +1326,8 @@ namespace DaltaVik.CustomerUI.Controllers
             try
             {
                 InitLegacyEInfoState();
-                ViewBag.HasEquipmentRights = DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.EQUIPMENT_RIGHTS);
-                if (!DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SERVICE_RIGHTS))
+                ViewBag.HasEquipmentRights = DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.EQUIPMENT);
+                if (!DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SERVICE))
                 {
                     
                     return View();
@@ -1419,7 +1419,7 @@ namespace DaltaVik.CustomerUI.Controllers
             {
                 InitLegacyEInfoState();
 
-                ViewBag.HasEquipmentRights = DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.EQUIPMENT_RIGHTS);
+                ViewBag.HasEquipmentRights = DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.EQUIPMENT);
 
                 if (!c.CanAccessServiceCall(id, "'P'"))
                 {

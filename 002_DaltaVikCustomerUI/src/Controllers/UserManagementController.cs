@@ -32,7 +32,7 @@ namespace DaltaVik.CustomerUI.Controllers
                 InitLegacyEInfoState();
 
                 // Check if manage users feature exists and admin = true.
-                if (DGUtils.SimpleAccessCheck(enmRightsFeatures.ManageUsers) == false)
+                if (DGUtils.SimpleAccessCheck(enmRightsFeatures.USERMANAGER) == false)
                 {
                     // insufficient rights
                     return RedirectToAction("Index", "Gateway");
@@ -164,7 +164,7 @@ namespace DaltaVik.CustomerUI.Controllers
                 InitLegacyEInfoState();
 
                 // Check if manage users feature exists and admin = true.
-                if (DGUtils.SimpleAccessCheck(enmRightsFeatures.ManageUsers) == false)
+                if (DGUtils.SimpleAccessCheck(enmRightsFeatures.USERMANAGER) == false)
                 {
                     if(user.UserID != Environment.Session.ContactID)
                     {

@@ -84,7 +84,7 @@ namespace DaltaVik.CustomerUI.Models
             // Without the accounts right the list is left empty and the page count stays
             // unchanged. The customer ID used in the query comes from this check, never from the
             // caller.
-            if (!DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.CustomerAccounts, out custID, out masterCustomerID, out features))
+            if (!DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.ACCOUNTS, out custID, out masterCustomerID, out features))
             {
                 return;
             }
@@ -208,7 +208,7 @@ namespace DaltaVik.CustomerUI.Models
 
             // Without the accounts right no query runs, so the rows and the bucket totals stay at
             // their zero defaults.
-            if (!DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.CustomerAccounts, out custID, out masterCustomerID, out features))
+            if (!DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.ACCOUNTS, out custID, out masterCustomerID, out features))
             {
                 return;
             }
@@ -369,7 +369,7 @@ namespace DaltaVik.CustomerUI.Models
             Command cmd1 = new Command();
             // The paging values were already stored above, so a user without the right still gets
             // them back but with an empty list.
-            if (!DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.CustomerAccounts, out custID, out masterCustomerID, out features))
+            if (!DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.ACCOUNTS, out custID, out masterCustomerID, out features))
             {
                 return;
             }

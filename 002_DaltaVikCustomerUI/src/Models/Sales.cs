@@ -20,7 +20,7 @@ namespace DaltaVik.CustomerUI.Models
         public void Load(String searchText, bool isQuote)
         {
             int customerID, masterCustomerID, features;
-            if (!DGUtils.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.feSalesOrders, out customerID, out masterCustomerID, out features)) return;
+            if (!DGUtils.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.SALES, out customerID, out masterCustomerID, out features)) return;
 
             string orderTypes = Environment.TrimStringToLength(Configuration.GetOption("SaleOrdersAllowedShow"), 255);
 
@@ -70,7 +70,7 @@ namespace DaltaVik.CustomerUI.Models
             string orderTypes = Environment.TrimStringToLength(Configuration.GetOption("SaleOrdersAllowedShow"), 255);
 
             SQLString sql = new SQLString();
-            if (!DGUtils.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.feSalesOrders, out customerID, out masterCustomerID, out features)) return;
+            if (!DGUtils.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.SALES, out customerID, out masterCustomerID, out features)) return;
 
             switch (mode)
             {
@@ -209,7 +209,7 @@ namespace DaltaVik.CustomerUI.Models
             string orderTypes = Environment.TrimStringToLength(Configuration.GetOption("SaleOrdersAllowedShow"), 255);
 
             Command cmd = new Command();
-            if (!DGUtils.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.feSalesOrders, out customerID, out masterCustomerID, out features)) return;
+            if (!DGUtils.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.SALES, out customerID, out masterCustomerID, out features)) return;
 
             switch (mode)
             {
@@ -340,7 +340,7 @@ namespace DaltaVik.CustomerUI.Models
             if (id <= 0) return;
             ShipmentID = id;
 
-            if (!DGUtils.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.feSalesOrders, out customerID, out masterCustomerID, out features)) return;
+            if (!DGUtils.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.SALES, out customerID, out masterCustomerID, out features)) return;
 
             sql.Append("EXEC einfo_Sales_GetShipmentDetails [@ShipmentID]");
             sql.addInt("@ShipmentID", ShipmentID);
@@ -365,7 +365,7 @@ namespace DaltaVik.CustomerUI.Models
             rs.Dispose();
             sql.Reset();
 
-            if (DGUtils.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.feSalesOrderItems, out customerID, out masterCustomerID, out features))
+            if (DGUtils.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.SALES, out customerID, out masterCustomerID, out features))
             {
                 sql.Append("EXEC einfo_Sales_GetShipmentItems [@ShipmentID]");
                 sql.addInt("@ShipmentID", ShipmentID);
@@ -482,14 +482,14 @@ namespace DaltaVik.CustomerUI.Models
             bool retVal = true;
 
             int customerID, masterCustomerID, features;
-            if (!DGUtils.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.feSalesOrderItemCategories, out customerID, out masterCustomerID, out features)) return false;
+            if (!DGUtils.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.ORDERBYCATEGORY, out customerID, out masterCustomerID, out features)) return false;
             return retVal;
         }
 
         public void Load()
         {
             int customerID, masterCustomerID, features;
-            if (!DGUtils.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.feSalesOrderItemCategories, out customerID, out masterCustomerID, out features)) return;
+            if (!DGUtils.SimpleAccessCheck(Environment.Constants.enmRightsFeatures.ORDERBYCATEGORY, out customerID, out masterCustomerID, out features)) return;
 
             SQLString sql = new SQLString();
             sql.Append("EXEC einfo_Sales_GetItemCategories");

@@ -153,7 +153,7 @@ public partial class ServiceCall
 
         if (bDeskTechIsLicensed)
         {
-            CallNotes.LoadUnreadForCall(iCallID, true, Rights.SERVICE_RIGHTS);
+            CallNotes.LoadUnreadForCall(iCallID, true, Rights.SERVICE);
         }
     }
 

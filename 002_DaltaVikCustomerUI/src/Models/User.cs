@@ -195,21 +195,21 @@ public class User
         // Each card is fetched only when the session holds its right, and cards left unfetched
         // stay null in Page. Zero counts are shown as "---".
         GatewayController ObjCon = new();
-        if (DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.Ar))
+        if (DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.ACCOUNTS))
         {
             Page.account = ObjCon.GetAccountandInvoiceData();
             Page.account.Invoices = FormatStrValue(Page.account.Invoices);
             Page.account.InvoiceHistory = FormatStrValue(Page.account.InvoiceHistory);
         }
 
-        if (DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.MeterEntry))
+        if (DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.METERS))
         {
             Page.meter = ObjCon.GetMeterData();
             Page.meter.MetersDue = FormatStrValue(Page.meter.MetersDue);
             Page.meter.MetersAll = FormatStrValue(Page.meter.MetersAll);
         }
 
-        if (DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.Equipment))
+        if (DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.EQUIPMENT))
         {
             Page.equip = ObjCon.GetEquipmentData();
             Page.equip.OnRecord = FormatStrValue(Page.equip.OnRecord);
@@ -220,7 +220,7 @@ public class User
             Page.moves.OpenMoves = FormatStrValue(Page.moves.OpenMoves);
         }
 
-        if (DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SalesOrders))
+        if (DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SALES))
         {
             Page.sales = ObjCon.GetSalesOrderData();
             Page.sales.NewItems = FormatStrValue(Page.sales.NewItems);
@@ -233,7 +233,7 @@ public class User
             Page.sales.AllOrders = FormatStrValue(Page.sales.AllOrders);
         }
 
-        if (DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.ServiceCalls))
+        if (DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.SERVICE))
         {
             Page.calls = ObjCon.GetServiceCallsData();
             Page.calls.PendingCalls = FormatStrValue(Page.calls.PendingCalls);
@@ -252,7 +252,7 @@ public class User
         }
 
         // Either the PaymentMethods right or the Ar right is enough for this card.
-        if (DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.PaymentMethods) || DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.Ar))
+        if (DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.USERMANAGER) || DGUtils.SimpleAccessCheck(Globals.Environment.Constants.enmRightsFeatures.ACCOUNTS))
         {
             Page.paymentusers = ObjCon.GetPaymentMethodUsersCount();
             Page.paymentusers.PaymentMethods = FormatStrValue(Page.paymentusers.PaymentMethods);

@@ -37,16 +37,7 @@ namespace Globals
                 SERVICEHIST = 32,
                 ORDERBYCATEGORY = 64,
                 USERMANAGER = 128,
-                PROPAGATE = 256,
-                // Other names callers use for the same rights.
-                EQUIPMENT_RIGHTS = EQUIPMENT, Equipment = EQUIPMENT, MyEquipment = EQUIPMENT,
-                SERVICE_RIGHTS = SERVICE, ServiceCalls = SERVICE, ServiceContract = SERVICE,
-                SALES_RIGHTS = SALES, SalesOrders = SALES, Order = SALES, feSalesOrders = SALES, feSalesOrderItems = SALES,
-                METERS_RIGHTS = METERS, Meters = METERS, MeterEntry = METERS,
-                Ar = ACCOUNTS, CustomerAccounts = ACCOUNTS, RENTAL_DOCS_FIND = ACCOUNTS, RENTAL_DOCS_INVOICE_SEND = ACCOUNTS,
-                SERVICE_HISTORY_RIGHTS = SERVICEHIST,
-                feSalesOrderItemCategories = ORDERBYCATEGORY,
-                ManageUsers = USERMANAGER, PaymentMethods = USERMANAGER
+                PROPAGATE = 256
             }
         }
 
