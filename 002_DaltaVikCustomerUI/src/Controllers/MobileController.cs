@@ -586,7 +586,7 @@ namespace DaltaVik.CustomerUI.Controllers
 
                 switch (loginResult)
                 {
-                    case einfo.Contact.LoginResult.LockoutWarning:
+                    case einfo.Contact.LoginResult.AccountAboutToBeLocked:
                         ModelState.AddModelError("", ResErrors.ACCOUNT_LOCK_WARNING);
                         break;
                     case einfo.Contact.LoginResult.AccountLocked:
@@ -600,11 +600,11 @@ namespace DaltaVik.CustomerUI.Controllers
                             string failureMessage = ResStrings.RESTORE_PASSWORD_FAILURE_MSG;
                         }
                         break;
-                    case einfo.Contact.LoginResult.AccountLockedEverIncrement:
+                    case einfo.Contact.LoginResult.AccountJustUnlocked:
                         ModelState.AddModelError("", ResErrors.ACCOUNT_LOCKED_MESSAGE);
                         break;
                     case einfo.Contact.LoginResult.PasswordExpired:
-                    case einfo.Contact.LoginResult.Success:
+                    case einfo.Contact.LoginResult.Active:
                         FormsAuthentication.SetAuthCookie(model.UserName, true);
                         einfo.DBSession.Set("Active", "1");//Tells the gateway we're logged in
                         //---All good auth is set, redirect the user to Returnurl

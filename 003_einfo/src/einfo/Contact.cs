@@ -31,11 +31,7 @@ namespace einfo
             PasswordExpired,
             PendingApproval,
             ExternalAuthenticationSuccess,
-            ExternalAuthenticationSuccessRequiresAssociation,
-            // Other names callers use for the same results.
-            Success = Active,
-            LockoutWarning = AccountAboutToBeLocked,
-            AccountLockedEverIncrement = AccountJustUnlocked
+            ExternalAuthenticationSuccessRequiresAssociation
         }
 
         public enum enmCustomerContactQueryType
