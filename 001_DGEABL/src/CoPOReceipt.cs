@@ -308,7 +308,7 @@ namespace DG.EA.BL
                     cmd.SetProcedure("Co_GetCounter");
                     cmd.AddString("@vs_TableName", "POReceipts");
                     cmd.AddString("@vs_ColumnName", "ReceiptNumber");
-                    cmd.AddInt("@ri_Counter", 0, Command.ParameterDirection.Output);
+                    cmd.AddInt("@ri_Counter", 0, Command.ParameterDirection.OUT);
                     Connection.ExecuteCommand(cmd);
                     ReceiptNumber = cmd.ParameterInt("@ri_Counter").ToString();
                 }

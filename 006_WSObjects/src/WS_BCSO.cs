@@ -258,10 +258,10 @@ namespace WSObjects
             cmd.AddString("@Item", Item);
             cmd.AddInt("@Quantity", Quantity);
             cmd.AddString("@SerialNumber", SerialNumber);
-            cmd.AddInt("@ResultID", 0, DG.DB.Command.ParameterDirection.Out);
-            cmd.AddInt("@GoBack", 0, DG.DB.Command.ParameterDirection.Out);
+            cmd.AddInt("@ResultID", 0, DG.DB.Command.ParameterDirection.OUT);
+            cmd.AddInt("@GoBack", 0, DG.DB.Command.ParameterDirection.OUT);
             // DoNext holds up to 1024 characters of procedure text.
-            cmd.AddString("@DoNext", "", 1024, DG.DB.Command.ParameterDirection.Out);
+            cmd.AddString("@DoNext", "", 1024, DG.DB.Command.ParameterDirection.OUT);
 
             DG.DB.Connection.ExecuteCommand(cmd);
 
@@ -283,8 +283,8 @@ namespace WSObjects
             DG.DB.Command cmd = new DG.DB.Command();
             cmd.SetProcedure("WS_BCSOSuggestNext");
             cmd.AddInt("@SOID", SOID.ID);
-            cmd.AddBool("@SOComplete", false, DG.DB.Command.ParameterDirection.Out);
-            cmd.AddString("@DoNext", "", 1024, DG.DB.Command.ParameterDirection.Out);
+            cmd.AddBool("@SOComplete", false, DG.DB.Command.ParameterDirection.OUT);
+            cmd.AddString("@DoNext", "", 1024, DG.DB.Command.ParameterDirection.OUT);
             DG.DB.Connection.ExecuteCommand(cmd);
 
             WSTypes.String_ex s = new WSTypes.String_ex();
@@ -305,8 +305,8 @@ namespace WSObjects
             cmd.AddInt("@SOID", SOID.ID);
             cmd.AddInt("@WarehouseID", WarehouseID.ID);
             cmd.AddInt("@BinID", BinID.ID);
-            cmd.AddInt("@Quantity", 0, DG.DB.Command.ParameterDirection.Out);
-            cmd.AddString("@Item", "", 255, DG.DB.Command.ParameterDirection.Out);
+            cmd.AddInt("@Quantity", 0, DG.DB.Command.ParameterDirection.OUT);
+            cmd.AddString("@Item", "", 255, DG.DB.Command.ParameterDirection.OUT);
 
             DG.DB.Connection.ExecuteCommand(cmd);
 

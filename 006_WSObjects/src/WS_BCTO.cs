@@ -422,9 +422,9 @@ WHERE t.AdHocID = 1 AND t.UserID = [@UserID];");
             cm.AddString("@SerialNumber", sSerialNumber);
             // Output parameters must be added before execution so their values can be read back
             // afterwards.
-            cm.AddInt("@ResultID", 0, DG.DB.Command.ParameterDirection.Out);
-            cm.AddInt("@GoBack", 0, Command.ParameterDirection.Out);
-            cm.AddString("@DoNext", "", 1024, Command.ParameterDirection.Out);
+            cm.AddInt("@ResultID", 0, DG.DB.Command.ParameterDirection.OUT);
+            cm.AddInt("@GoBack", 0, Command.ParameterDirection.OUT);
+            cm.AddString("@DoNext", "", 1024, Command.ParameterDirection.OUT);
 
             DG.DB.Connection.ExecuteCommand(cm);
             TOScanResults ret = new TOScanResults();
@@ -446,7 +446,7 @@ WHERE t.AdHocID = 1 AND t.UserID = [@UserID];");
             cm.AddString("@Item", sItem);
             cm.AddInt("@Quantity", iQty);
             cm.AddString("@SerialNumber", sSerialNumber);
-            cm.AddInt("@ResultID", 0, DG.DB.Command.ParameterDirection.Out);
+            cm.AddInt("@ResultID", 0, DG.DB.Command.ParameterDirection.OUT);
             DG.DB.Connection.ExecuteCommand(cm);
             return cm.ParameterInt("@ResultID");
         }
@@ -461,7 +461,7 @@ WHERE t.AdHocID = 1 AND t.UserID = [@UserID];");
             cm.SetProcedure("WS_BCTOClearScan");
             cm.AddInt("@TOQID", TOQID);
             cm.AddBool("@PickMode", bPickMode);
-            cm.AddString("@Result", "", 255, Command.ParameterDirection.Out);
+            cm.AddString("@Result", "", 255, Command.ParameterDirection.OUT);
             DG.DB.Connection.ExecuteCommand(cm);
             String_ex ret = new String_ex();
             ret.Value = cm.ParameterString("@Result");
@@ -520,7 +520,7 @@ WHERE t.AdHocID = 1 AND t.UserID = [@UserID];");
             cm.SetProcedure("WS_BCTOAdHocPost");
             cm.AddString("@UserID", UserID);
             cm.AddString("@Description", Description);
-            cm.AddInt("@ResultID", 0, DG.DB.Command.ParameterDirection.Out);
+            cm.AddInt("@ResultID", 0, DG.DB.Command.ParameterDirection.OUT);
 
             try
             {

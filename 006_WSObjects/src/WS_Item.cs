@@ -88,7 +88,7 @@ namespace WSObjects {
 
                 // Output parameter; the procedure returns the new ItemID here, which is then used
                 // to read the item back.
-                cmd.AddID("@ItemID",DG.DB.Utils.Basic.IDNull,DG.DB.Command.ParameterDirection.Output);
+                cmd.AddID("@ItemID",DG.DB.Utils.Basic.IDNull,DG.DB.Command.ParameterDirection.OUT);
                 cmd.AddString("@Item",Item);
                 cmd.AddString("@Description",Description);
                 cmd.AddID("@InventoryCodeID",InventoryCode.ID.Value);
@@ -638,8 +638,8 @@ namespace WSObjects {
 				cmd.AddDouble("@Quantity",_quantity);
 				// Output parameters; only the price is read back, and the contract ID is not
 				// returned.
-				cmd.AddDouble("@Price",0,DG.DB.Command.ParameterDirection.Output);
-				cmd.AddInt("@ContractID",0,DG.DB.Command.ParameterDirection.Output);
+				cmd.AddDouble("@Price",0,DG.DB.Command.ParameterDirection.OUT);
+				cmd.AddInt("@ContractID",0,DG.DB.Command.ParameterDirection.OUT);
 				DG.DB.Connection.ExecuteCommand(cmd);
 
 				ItemPriceData dt = new ItemPriceData();

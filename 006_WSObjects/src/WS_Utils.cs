@@ -1133,7 +1133,7 @@ namespace WSObjects
             cmd.AddString("@vs_UserID", sUserID);
             cmd.AddString("@vs_CompanyID", sCompanyID);
             cmd.AddString("@vs_SecuredObjectID", sSecuredObjectID);
-            cmd.AddInt("@ri_Rights", 0, Command.ParameterDirection.Output);
+            cmd.AddInt("@ri_Rights", 0, Command.ParameterDirection.OUT);
             Connection.ExecuteCommand(cmd);
             return cmd.ParameterInt("@ri_Rights");
         }
@@ -1183,7 +1183,7 @@ namespace WSObjects
             cmd.SetProcedure("Co_GetCounter");
             cmd.AddString("@vs_TableName", sTable);
             cmd.AddString("@vs_ColumnName", sColumn);
-            cmd.AddInt("@ri_Counter", 0, Command.ParameterDirection.Output);
+            cmd.AddInt("@ri_Counter", 0, Command.ParameterDirection.OUT);
             Connection.ExecuteCommand(cmd);
             return cmd.ParameterInt("@ri_Counter");
         }

@@ -57,7 +57,7 @@ namespace Enterprise.Tests
                 else
                     cmd.AddInt((string)args[i], (int)args[i + 1]);
             }
-            cmd.AddInt("@TotalCount", 0, Command.ParameterDirection.Output);
+            cmd.AddInt("@TotalCount", 0, Command.ParameterDirection.OUT);
             Connection.ExecuteCommandWithRs(cmd, out Results rs);
             iTotal = cmd.NZParameterInt("@TotalCount");
             return rs;
@@ -179,7 +179,7 @@ namespace Enterprise.Tests
             Command cmd = new Command();
             cmd.SetProcedure("Web_ARUnscheduledInvoiceExists");
             cmd.AddInt("@CustomerID", 40101);
-            cmd.AddBool("@Exists", false, Command.ParameterDirection.dmdOutput);
+            cmd.AddBool("@Exists", false, Command.ParameterDirection.OUT);
             Connection.ExecuteCommand(cmd);
             Assert.True(cmd.ParameterBool("@Exists"));
 

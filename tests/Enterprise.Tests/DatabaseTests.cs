@@ -28,7 +28,7 @@ namespace Enterprise.Tests
             Command cmd = new Command();
             cmd.SetProcedure("DbTest_List");
             cmd.AddString("@Prefix", "ap");
-            cmd.AddInt("@TotalCount", 0, Command.ParameterDirection.Output);
+            cmd.AddInt("@TotalCount", 0, Command.ParameterDirection.OUT);
             Assert.True(Connection.ExecuteCommandWithRs(cmd, out Results rs));
             Assert.Equal(2, rs.RecordCount());
             Assert.Equal("apple", rs.FieldValueString("Name"));

@@ -282,7 +282,7 @@ namespace Enterprise.Tests
             Command cmd = new Command();
             cmd.SetProcedure("Web_ARUnscheduledInvoiceExists");
             cmd.AddInt("@CustomerID", 52801);
-            cmd.AddBool("@Exists", false, Command.ParameterDirection.dmdOutput);
+            cmd.AddBool("@Exists", false, Command.ParameterDirection.OUT);
             Connection.ExecuteCommand(cmd);
             Assert.True(cmd.ParameterBool("@Exists"));
         }

@@ -127,7 +127,7 @@ namespace Enterprise.Tests
                 cmd.AddBool("@IsMasterMode", false);
                 cmd.AddInt("@CurPage", 1);
                 cmd.AddInt("@PageSize", 10);
-                cmd.AddInt("@TotalCount", 0, Command.ParameterDirection.direction_output);
+                cmd.AddInt("@TotalCount", 0, Command.ParameterDirection.OUT);
                 Assert.True(Connection.ExecuteCommandWithRs(cmd, out Results rs));
                 Assert.Equal(new object[] { 1, "S41201", new[] { "New", "Picked", "Shipped", "Back", "Canceled" }[i], new[] { 8.0, 2, 1, 2, 1 }[i] },
                     new object[] { cmd.NZParameterInt("@TotalCount"), rs.FieldValueString("SONumber"), rs.FieldValueString("ItemDescription"), rs.NZFieldValueDouble(asColumns[i]) });

@@ -566,7 +566,7 @@
 					cmd.AddInt("@NextMonth", nextMonth); 
 					cmd.AddInt("@CurPage", model.PageInfo.CurrentPage); 
 					cmd.AddInt("@PageSize", model.PageInfo.ItemsPerPage); 
-					cmd.AddInt("@TotalCount", model.PageInfo.TotalItems, Command.ParameterDirection.Output); 
+					cmd.AddInt("@TotalCount", model.PageInfo.TotalItems, Command.ParameterDirection.OUT); 
 					Results myResults; 
 					Connection.ExecuteCommandWithRs(cmd, out myResults); 
 					model.PageInfo.TotalItems = cmd.NZParameterInt("@TotalCount"); 

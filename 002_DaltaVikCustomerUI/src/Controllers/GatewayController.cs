@@ -330,7 +330,7 @@ namespace DaltaVik.CustomerUI.Controllers
             Command unschCommand = new Command();
             unschCommand.SetProcedure("Web_ARUnscheduledInvoiceExists");
             unschCommand.AddInt("@CustomerID", Globals.Environment.Session.CustomerID);
-            unschCommand.AddBool("@Exists", modelValue.HasUnscheduledInvoices, Command.ParameterDirection.dmdOutput);
+            unschCommand.AddBool("@Exists", modelValue.HasUnscheduledInvoices, Command.ParameterDirection.OUT);
             Connection.ExecuteCommand(unschCommand);
             modelValue.HasUnscheduledInvoices = unschCommand.ParameterBool("@Exists");
 

@@ -651,7 +651,7 @@ namespace DaltaVik.CustomerUI.Controllers
                     string NullParm = null;
 
                     cmdInsertMG.SetProcedure("MT_MeterReadingGroups_Insert");
-                    cmdInsertMG.AddInt("@vi_MeterReadingGroupID", 8, DG.DB.Command.ParameterDirection.OUTPUT); // output var
+                    cmdInsertMG.AddInt("@vi_MeterReadingGroupID", 8, DG.DB.Command.ParameterDirection.OUT); // output var
                     cmdInsertMG.AddInt("@vi_EquipmentID", EquipmentID);
                     cmdInsertMG.AddInt("@vi_MeterSourceID", iMeterReadingGroupID);
                     cmdInsertMG.AddDate("@vd_ReadingDate", dReadingDate);
@@ -695,10 +695,10 @@ namespace DaltaVik.CustomerUI.Controllers
                         }
                         if (!bIsValid)meterR.ActualReading = -1;
 
-                        cmdInsertMG.AddInt("@vi_MeterReadingID", 8, DG.DB.Command.ParameterDirection.OUTPUT); // output var
+                        cmdInsertMG.AddInt("@vi_MeterReadingID", 8, DG.DB.Command.ParameterDirection.OUT); // output var
                         cmdInsertMG.AddInt("@vi_MeterReadingGroupID", iMeterReadingGroupID);
                         cmdInsertMG.AddInt("@vi_MeterID", meterR.MeterID);
-                        cmdInsertMG.AddDecimal("@vd_Display", (decimal)meterR.DisplayReading, 6, 18, DG.DB.Command.ParameterDirection.INPUT);
+                        cmdInsertMG.AddDecimal("@vd_Display", (decimal)meterR.DisplayReading, 6, 18, DG.DB.Command.ParameterDirection.IN);
 
                         if (meterR.ActualReading == -1)
                         {
@@ -706,7 +706,7 @@ namespace DaltaVik.CustomerUI.Controllers
                         }
                         else
                         {
-                            cmdInsertMG.AddDecimal("@vd_Actual", (decimal)meterR.ActualReading, 6, 18, DG.DB.Command.ParameterDirection.INPUT);
+                            cmdInsertMG.AddDecimal("@vd_Actual", (decimal)meterR.ActualReading, 6, 18, DG.DB.Command.ParameterDirection.IN);
                         }
 
                         cmdInsertMG.AddZNInt("@vd_Credits", 0);

@@ -97,7 +97,7 @@ namespace DaltaVik.CustomerUI.Models
             ds.AddBool("@AllInvoices", mode == InvoiceListMode.All);
             ds.AddInt("@CurPage", PageInfo.CurrentPage);
             ds.AddInt("@PageSize", PageInfo.ItemsPerPage);
-            ds.AddInt("@TotalCount", PageInfo.TotalItems, Command.ParameterDirection.Output);
+            ds.AddInt("@TotalCount", PageInfo.TotalItems, Command.ParameterDirection.OUT);
             if (DG.DB.Connection.ExecuteCommandWithRs(ds, out res))
             {
                 // The output parameter is read only after the procedure has run. The value passed
@@ -218,7 +218,7 @@ namespace DaltaVik.CustomerUI.Models
             cmd1.AddInt("@CustomerID",custID);
             cmd1.AddInt("@CurPage", PageInfo.CurrentPage);
             cmd1.AddInt("@PageSize", PageInfo.ItemsPerPage);
-            cmd1.AddInt("@TotalCount", PageInfo.TotalItems, Command.ParameterDirection.Output);
+            cmd1.AddInt("@TotalCount", PageInfo.TotalItems, Command.ParameterDirection.OUT);
             DG.DB.Results result;
             // The return value is ignored here, unlike in the invoice list, so the result is read
             // even when the call reports failure.
@@ -382,7 +382,7 @@ namespace DaltaVik.CustomerUI.Models
             cmd1.AddInt("@NextMonth", nextMonth);
             cmd1.AddInt("@CurPage", PageInfo.CurrentPage);
             cmd1.AddInt("@PageSize", PageInfo.ItemsPerPage);
-            cmd1.AddInt("@TotalCount", PageInfo.TotalItems, Command.ParameterDirection.Output);
+            cmd1.AddInt("@TotalCount", PageInfo.TotalItems, Command.ParameterDirection.OUT);
 
             Results res;
             DG.DB.Connection.ExecuteCommandWithRs(cmd1, out res);

@@ -215,7 +215,7 @@ public class Equipment
 
         Command cmd = new Command();
         cmd.SetProcedure("MT_MeterReadingGroups_Insert");
-        cmd.AddInt("@vi_MeterReadingGroupID", 0, Command.ParameterDirection.OUTPUT);
+        cmd.AddInt("@vi_MeterReadingGroupID", 0, Command.ParameterDirection.OUT);
         cmd.AddInt("@vi_EquipmentID", EquipmentID);
         cmd.AddInt("@vi_MeterSourceID", iSourceID);
         cmd.AddDate("@vd_ReadingDate", dReadingDate);
@@ -230,10 +230,10 @@ public class Equipment
         {
             cmd.ClearParameters();
             cmd.SetProcedure("MT_MeterReadings_Insert");
-            cmd.AddInt("@vi_MeterReadingID", 0, Command.ParameterDirection.OUTPUT);
+            cmd.AddInt("@vi_MeterReadingID", 0, Command.ParameterDirection.OUT);
             cmd.AddInt("@vi_MeterReadingGroupID", iGroupID);
             cmd.AddInt("@vi_MeterID", m.MeterID);
-            cmd.AddDecimal("@vd_Display", (decimal)m.DisplayReading, 6, 18, Command.ParameterDirection.INPUT);
+            cmd.AddDecimal("@vd_Display", (decimal)m.DisplayReading, 6, 18, Command.ParameterDirection.IN);
             cmd.AddZNDouble("@vd_Actual", m.SeverityType > 0 ? 0 : m.ActualReading);
             cmd.AddBool("@vb_IsValidForBilling", m.SeverityType == 0);
             cmd.AddBool("@vb_IsRollOver", m.IsRollover);

@@ -108,7 +108,7 @@ namespace DaltaVik.CustomerUI.Models
             cmd.AddZNString("@RoutingNumber", RoutingNumber);
             cmd.AddZNDate("@ExpiresOn", ExpiresOn);
             cmd.AddBool("@Active", true);
-            cmd.AddInt("@NewID", 0, Command.ParameterDirection.Output);
+            cmd.AddInt("@NewID", 0, Command.ParameterDirection.OUT);
             Connection.ExecuteCommand(cmd);
             int iID = cmd.NZParameterInt("@NewID");
             if (iID == 0)

@@ -187,7 +187,7 @@ namespace DaltaVik.CustomerUI.Models
             cmd.AddInt("@ItemID", ItemID);
             cmd.AddInt("@Quantity", Quantity);
             cmd.AddInt("@CustomerID", Environment.Session.CustomerID);
-            cmd.AddCurrency("@CalculatedPrice", (currency)DisplayPrice, Command.ParameterDirection.direction_inputoutput);
+            cmd.AddCurrency("@CalculatedPrice", (currency)DisplayPrice, Command.ParameterDirection.INOUT);
             Connection.ExecuteCommand(cmd);
 
             DisplayPrice = (double)cmd.ParameterCurrency("@CalculatedPrice");
@@ -234,7 +234,7 @@ namespace DaltaVik.CustomerUI.Models
             cmd.AddBool("@IsMasterMode", Environment.Session.IsMasterMode);
             cmd.AddInt("@CurPage", PageInfo.CurrentPage);
             cmd.AddInt("@PageSize", PageInfo.ItemsPerPage);
-            cmd.AddInt("@TotalCount", PageInfo.TotalItems, Command.ParameterDirection.direction_output);
+            cmd.AddInt("@TotalCount", PageInfo.TotalItems, Command.ParameterDirection.OUT);
             Results rs;
             if (Connection.ExecuteCommandWithRs(cmd, out rs))
             {

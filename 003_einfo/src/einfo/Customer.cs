@@ -75,7 +75,7 @@ namespace einfo
             cmd.AddString("@InvoiceIDs", sInvoiceIDs);
             cmd.AddInt("@CurPage", iCurPage);
             cmd.AddInt("@PageSize", iPageSize);
-            cmd.AddInt("@TotalCount", 0, Command.ParameterDirection.Output);
+            cmd.AddInt("@TotalCount", 0, Command.ParameterDirection.OUT);
             List<CustomerInvoiceData> list = new List<CustomerInvoiceData>();
             Connection.ExecuteCommandWithRs(cmd, out Results rs);
             iTotalCount = cmd.NZParameterInt("@TotalCount");
@@ -187,7 +187,7 @@ namespace einfo
             cmd.AddString("@PaymentAccountID", sPaymentAccountID);
             cmd.AddZNInt("@VaultProviderID", iVaultProviderID);
             cmd.AddBool("@Active", bActive);
-            cmd.AddInt("@NewID", 0, Command.ParameterDirection.Output);
+            cmd.AddInt("@NewID", 0, Command.ParameterDirection.OUT);
             Connection.ExecuteCommand(cmd);
             return cmd.NZParameterInt("@NewID");
         }
@@ -203,7 +203,7 @@ namespace einfo
             cmd.AddDate("@PaymentDate", dPaymentDate);
             cmd.AddZNString("@TransactionNumber", sTransactionNumber);
             cmd.AddZNDouble("@Amount", dAmount);
-            cmd.AddInt("@PaymentID", 0, Command.ParameterDirection.Output);
+            cmd.AddInt("@PaymentID", 0, Command.ParameterDirection.OUT);
             Connection.ExecuteCommand(cmd);
             return cmd.NZParameterInt("@PaymentID");
         }

@@ -59,7 +59,7 @@ namespace einfo
             oCommand.SetProcedure("Co_GetCounter");
             oCommand.AddString("@vs_TableName", sTable);
             oCommand.AddString("@vs_ColumnName", sColumn);
-            oCommand.AddInt("@ri_Counter", 0, Command.ParameterDirection.Output);
+            oCommand.AddInt("@ri_Counter", 0, Command.ParameterDirection.OUT);
             Connection.ExecuteCommand(oCommand);
 
             return oCommand.ParameterInt("@ri_Counter");

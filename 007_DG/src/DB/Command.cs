@@ -29,10 +29,7 @@ namespace DG.DB
             IN = 0,
             OUT = 1,
             INOUT = 2,
-            RET = 3,
-            // Other spellings that callers use for the same directions.
-            INPUT = IN, Output = OUT, Out = OUT, OUTPUT = OUT, dmdOutput = OUT, direction_output = OUT,
-            direction_inputoutput = INOUT
+            RET = 3
         }
 
         #region Private methods
